@@ -1,0 +1,61 @@
+using System;
+using Umbraco.Courier.Core;
+
+
+namespace Umbraco.Courier.ItemProviders
+{
+    /// <summary>
+    /// Packs document type containers and adds each one's parent as a dependency, so parent folders
+    /// are created first on the target.
+    /// </summary>
+    public class DocumentTypeContainerItemProvider : GenericItemProvider<DocumentTypeContainer>
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public DocumentTypeContainerItemProvider()
+        {
+            this.Name = "Document type containers";
+            this.Description = "Takes a container id as the item ID";
+            this.Id = ItemProviderIds.documentTypeContainerItemProviderGuid;
+            this.ExtractionDirectory = "documenttypecontainers";
+            // Runs before the document type provider, which has an index of -50, so containers
+            // exist before the types placed inside them.
+            this.Index = -100;
+            this.ProviderIcon = "icon-folder";
+        }
+
+        /// <summary>
+        /// Handles the item pack.
+        /// </summary>
+        /// <param name="id">The id.</param>
+        /// <returns></returns>
+        public override DocumentTypeContainer HandleItemPack(ItemIdentifier id)
+        {
+            // Returns null when the item is not found, and nothing more gets packed.
+            var item = DatabasePersistence.RetrieveItem<DocumentTypeContainer>(id);
+
+            if (item == null)
+                return null;
+            
+            // figure out if this can be cast to a doc type container, or a doc type, if it can't then we know it's the root of the tree
+            if (item.ParentId != null
+                     && item.ParentId != Guid.Empty)
+            {
+                // we must add this as a dependency, otherwise the containers will be created but in the wrong order on the target server
+                var dependencyGuid = item.ParentType == Core.UmbracoNodeObjectTypeIds.DocumentTypeContainer
+                    ? ItemProviderIds.documentTypeContainerItemProviderGuid
+                    : item.ParentType == Core.UmbracoNodeObjectTypeIds.DocumentType
+                        ? ItemProviderIds.documentTypeItemProviderGuid
+                        : Guid.Empty;
+
+                // A parent of any other object type gives Guid.Empty, so no dependency is added
+                // for it.
+                if (dependencyGuid != Guid.Empty)
+                    item.Dependencies.Add(new Dependency(ExecutionContext.CreateId(item.ParentId.Value.ToString(), dependencyGuid)));
+            }
+
+            return item;
+        }
+    }
+}

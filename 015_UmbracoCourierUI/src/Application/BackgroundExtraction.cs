@@ -1,0 +1,9 @@
+namespace Umbraco.Courier.UI.Application
+{
+    public class BackgroundExtraction
+    {
+        public BackgroundExtraction()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Umbraco.Courier.UI.Pages
+{
+    public partial class WebForm1
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
