@@ -49,7 +49,9 @@ namespace Training.AutoDeploy
         [HttpGet]
         public HttpResponseMessage RestoreFromBaseLine()
         {
-            if (Umbraco.TypedContentAtRoot().Any() == false && _environment.Worker.Busy == false)
+            // A busy worker is answered as IsBusy does, not as "already has content".
+            if (_environment.Worker.Busy) return Request.CreateResponse(HttpStatusCode.ExpectationFailed);
+            if (Umbraco.TypedContentAtRoot().Any() == false)
             {
                 var path = Url.GetUmbracoApiServiceBaseUrl<EnvironmentController>(controller => controller.BeginSession(null));
                 var source = new Uri(BASELINEURL + path, UriKind.Absolute);

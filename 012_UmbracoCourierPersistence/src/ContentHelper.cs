@@ -9,13 +9,13 @@ namespace Umbraco.Courier.Persistence
 {
     using IContent = Umbraco.Core.Models.IContent;
 
-    class ContentHelper
+    class UmbracoContentHelper
     {
         public static void SaveContentXmlToDb(Umbraco.Core.Persistence.Database db, IContent c, int userId = 0)
         {
             var xml = c.ToXml();
 
-            using (var transaction = ApplicationContext.Current.DatabaseContext.Database.GetTransaction())
+            using (var transaction = db.GetTransaction())
             {
                 var contentXmlDto = new ContentXmlDto
                 {

@@ -190,8 +190,8 @@ namespace Umbraco.Licensing
             }
             if (restrictionsNode != null)
             {
-                var domainNodes = restrictionsNode.SelectNodes("//domain");
-                var ipNodes = restrictionsNode.SelectNodes("//ip");
+                var domainNodes = restrictionsNode.SelectNodes(".//domain"); // under <restrictions> only
+                var ipNodes = restrictionsNode.SelectNodes(".//ip");
                 foreach (XmlNode domainNode in domainNodes)
                 {
                     this.Domains.Add(domainNode.FirstChild.Value);
@@ -255,6 +255,7 @@ namespace Umbraco.Licensing
             string productName,
             string productVersion,
             string vendorID)
+            : this() // IPs, Domains and Properties start empty
         {
             this.Company = company;
             this.ContactName = contactName;
@@ -298,7 +299,7 @@ namespace Umbraco.Licensing
             }
             foreach (var domain in addableDomains)
             {
-                if (!this.Domains.Contains(domain))
+                if (!this.Domains.Contains(domain.ToLower())) // the list holds lower case
                 {
                     this.Domains.Add(domain.ToLower());
                 }

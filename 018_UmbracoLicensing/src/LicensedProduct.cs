@@ -6,6 +6,7 @@ namespace Umbraco.Licensing
     public enum LicensedProduct
     {
         UmbracoForms,
-        UmbracoDeploy
+        UmbracoDeploy,
+        UmbracoCourier
     }
 }

@@ -30,7 +30,7 @@ namespace Umbraco.Licensing
             this._Modulus = new BigInteger(parameters.Modulus);
             this._Exponent = new BigInteger(parameters.Exponent);
             this._P = (parameters.P != null) ? new BigInteger(parameters.P) : null;
-            this._Q = (parameters.P != null) ? new BigInteger(parameters.Q) : null;
+            this._Q = (parameters.Q != null) ? new BigInteger(parameters.Q) : null; // Q guards Q
             this._DP = (parameters.DP != null) ? new BigInteger(parameters.DP) : null;
             this._DQ = (parameters.DQ != null) ? new BigInteger(parameters.DQ) : null;
             this._InverseQ = (parameters.InverseQ != null) ? new BigInteger(parameters.InverseQ) : null;
@@ -107,7 +107,7 @@ namespace Umbraco.Licensing
             {
                 if (rgbRandomPad[i] == 0)
                 {
-                    rgbRandomPad[i] = (byte)i;
+                    rgbRandomPad[i] = (byte)(i % 255 + 1); // pad bytes must not be zero
                 }
             }
             Array.Copy(rgbRandomPad, 0, buffer, 2, cb);

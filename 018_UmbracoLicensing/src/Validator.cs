@@ -9,7 +9,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Umbraco.Cms.Core.Hosting;
 using Umbraco.Cms.Core.IO;
-using Umbraco.Extensions;
 using Umbraco.Licensing.Exceptions;
 using Umbraco.Licensing.Settings;
 
@@ -18,7 +17,7 @@ namespace Umbraco.Licensing
     /// <summary>
     /// Main umbraco license validator class.
     /// </summary>
-    public abstract class Validator
+    public class Validator
     {
         private const int TRIAL_DAYS = 14;
         private bool _licensingInitialized;
@@ -34,7 +33,7 @@ namespace Umbraco.Licensing
         private readonly bool _isHosted;
         private readonly IHttpContextAccessor _httpContextAccessor;
         private readonly IPhysicalFileSystem _physicalFileSystem;
-        public static ValidationResult ValidationState { get; private set; } = ValidationResult.TrialLicense;
+        public ValidationResult ValidationState { get; private set; } = ValidationResult.TrialLicense; // per instance: one product's state must not show in another's
 
         private string? _licenseFile = string.Empty;
         private string? _licenseParameters = string.Empty;
@@ -51,6 +50,14 @@ namespace Umbraco.Licensing
         private Validator()
         {
         }
+
+        /// <summary>Form the program's callers use: product name and signed parameters; licence files are read
+        /// from ~/bin, where the dashboards save them.</summary>
+        public Validator(string product, string licenseParameters)
+            : this((LicensedProduct)Enum.Parse(typeof(LicensedProduct), product, true), licenseParameters,
+                   new SystemWebHostingEnvironment(), new SystemWebHttpContextAccessor(), null,
+                   Options.Create(new LicensingSettings { Directory = "~/bin" }),
+                   Microsoft.Extensions.Logging.Abstractions.NullLogger<Validator>.Instance) { }
 
         /// <summary>
         ///     Instantiates a new Validator
@@ -174,6 +181,8 @@ namespace Umbraco.Licensing
                     return _licensingSettings.Value.UmbracoFormsLicensePath;
                 case LicensedProduct.UmbracoDeploy:
                     return _licensingSettings.Value.UmbracoDeployLicensePath;
+                case LicensedProduct.UmbracoCourier:
+                    return null;
                 default:
                     throw new NotSupportedException("Unexpected product: " + product);
             }
@@ -206,13 +215,14 @@ namespace Umbraco.Licensing
         /// <returns>An List of license files</returns>
         public List<EncryptedLicense> GetAllLicenseFiles(string directory)
         {
-            if (_licenseFiles != null)
+            if (_licenseFiles != null && directory == LicensesDirectory) // the cache holds the licences directory only
             {
                 return _licenseFiles;
             }
 
             var provider = new EncryptedLicenseProvider();
-            _licenseFiles = new List<EncryptedLicense>();
+            var licenseFiles = new List<EncryptedLicense>();
+            if (directory == LicensesDirectory) _licenseFiles = licenseFiles;
 
             var allLicenseFiles = GetLicenseFiles(directory, Product);
             if (allLicenseFiles.Length == 0)
@@ -229,11 +239,11 @@ namespace Umbraco.Licensing
                 EncryptedLicense? license = provider.GetLicense(LicensesParameters!, file);
                 if (license != null)
                 {
-                    _licenseFiles.Add(license);
+                    licenseFiles.Add(license);
                 }
             }
 
-            return _licenseFiles;
+            return licenseFiles;
         }
 
         private static string[] GetLicenseFiles(string directory, LicensedProduct product)
@@ -250,14 +260,8 @@ namespace Umbraco.Licensing
             }
 
             IEnumerable<FileInfo> allLicenseFiles = di.GetFiles(
-                product + "*.lic",
-                new EnumerationOptions
-                {
-                    MatchCasing = MatchCasing.CaseInsensitive,
-                    RecurseSubdirectories = false,
-                    IgnoreInaccessible = false,
-                    ReturnSpecialDirectories = false,
-                }).Where(f => f.Name.StartsWith(product.ToString(), StringComparison.InvariantCultureIgnoreCase));
+                "*.lic", // the product prefix is matched case-insensitively below (file patterns are case-sensitive on Mono)
+                SearchOption.TopDirectoryOnly).Where(f => f.Name.StartsWith(product.ToString(), StringComparison.InvariantCultureIgnoreCase));
 
             return allLicenseFiles.Select(f => f.FullName).ToArray();
         }
@@ -297,6 +301,7 @@ namespace Umbraco.Licensing
 
                 if (licenseResult == ValidationResult.CorruptedLicense ||
                     licenseResult == ValidationResult.TrialLicense ||
+                    licenseResult == ValidationResult.AuthorizedTrialLicense || // a trial licence within its days is recorded too
                     licenseResult == ValidationResult.InvalidUseOfCloudLicense)
                 {
                     ValidationState = licenseResult;
@@ -498,7 +503,7 @@ namespace Umbraco.Licensing
                 Check();
             }
 
-            return TRIAL_DAYS - (int)(DateTime.Now - _orderDate).TotalDays;
+            return _orderDate == DateTime.MinValue ? 0 : TRIAL_DAYS - (int)(DateTime.Now - _orderDate).TotalDays; // 0 when no licence was read
         }
 
         private string GetLicenseLimitations(EncryptedLicense license)
@@ -541,8 +546,9 @@ namespace Umbraco.Licensing
 
             if (license != null)
             {
-                // Get info
-                var info = LicenseInfo.GetLicenseInfo(license);
+                // Get info; a licence whose XML cannot be read is corrupted
+                LicenseInfo info;
+                try { info = LicenseInfo.GetLicenseInfo(license); } catch (Exception) { return ValidationResult.CorruptedLicense; }
                 _orderDate = info.OrderDate;
 
                 if (info.IsTrial is false)
@@ -607,7 +613,8 @@ namespace Umbraco.Licensing
                         foreach (var domain in info.Domains)
                         {
                             _licenseDomains!.Add(domain);
-                            if (currentDomain.EndsWith(domain.Replace("*.", "").Trim()))
+                            var d = domain.Replace("*.", "").Trim();
+                            if (currentDomain == d || currentDomain.EndsWith("." + d)) // whole labels only: badexample.com is not example.com
                             {
                                 result = ValidationResult.ValidLicenseByDomain;
                                 break;
@@ -691,6 +698,7 @@ namespace Umbraco.Licensing
         private EncryptedLicense? GetLicense()
         {
             var licenseProvider = new EncryptedLicenseProvider();
+            LicenseUtilities.HandleIOExceptions = HandleIO(); // read below, before ValidateLicense(license) sets it
 
             if (System.IO.File.Exists(_licenseFile) is false &&
                 LicenseUtilities.HandleIOExceptions is false)

@@ -29,7 +29,7 @@ namespace Umbraco.Courier.Persistence.Upgrades
         public MinorVersionUpgradeServiceController(UmbracoContext umbracoContext)
         {
             if (umbracoContext == null) throw new ArgumentNullException("umbracoContext");
-            _umbracoCoreUpgrader = new UmbracoCoreUpgrader(new InstallHelper(umbracoContext));
+            _umbracoCoreUpgrader = new UmbracoCoreUpgrader(umbracoContext);
         }
 
         public InstallSetup GetUpgradeSteps()
