@@ -22,6 +22,13 @@ public class PersistenceHelperTests : IClassFixture<HostFixture>
     }
 
     [Fact]
+    public void Startup_scan_hooks_the_upgrade_authentication_into_each_application()
+    {
+        var init = (System.Delegate)typeof(UmbracoApplicationBase).GetField("ApplicationInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Contains(init.GetInvocationList(), d => d.Target is AuthenticationEventHandler);
+    }
+
+    [Fact]
     public void Upgrade_endpoint_admits_only_the_upgrader_role()
     {
         var request = new HttpRequestMessage();
