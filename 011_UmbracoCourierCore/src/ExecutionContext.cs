@@ -347,10 +347,16 @@ namespace Umbraco.Courier.Core
         /// <param name="itemId">The item id.</param>
         /// <param name="parameters">The parameters.</param>
         /// <param name="queue">The system queue to execute this in</param>
-        public void QueueEvent(string eventAlias, ItemIdentifier itemId, SerializableDictionary<string, string> parameters, EventManagerSystemQueues queue)
+        public void QueueEvent(string eventAlias, ItemIdentifier itemId = null, SerializableDictionary<string, string> parameters = null, EventManagerSystemQueues queue = EventManagerSystemQueues.DeploymentComplete)
         {
             EnsureNotDisposed();
             this.OnContextActivity();
+            // Instant events run at once, so later items see their effect.
+            if (queue == EventManagerSystemQueues.Instant)
+            {
+                this.Events.ExecuteLocalEvent(eventAlias, itemId, parameters, this);
+                return;
+            }
             // Queued events are tagged with this context's UniqueId.
             this.Events.AddToQueue(this.UniqueId, eventAlias, itemId, parameters, queue);
         }
@@ -492,6 +498,9 @@ namespace Umbraco.Courier.Core
 
         #endregion
 
+        // Mend: this nested copy is written for the newer ObjectIdentifier API; the top-level
+        // CachedItemIdentifierCollection.cs has the same Contains/indexer/Add and takes over.
+#if NEWER_OBJECTIDENTIFIER_API
         /// <summary>
         /// A cached instance collection for ItemIdentifiers per each object type group
         /// </summary>
@@ -524,5 +533,6 @@ namespace Umbraco.Courier.Core
                 return _collection.ContainsKey(uniqueId);
             }
         }
+#endif
     }
 }

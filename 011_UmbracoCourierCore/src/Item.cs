@@ -55,6 +55,12 @@ namespace Umbraco.Courier.Core
         /// <value></value>
         public string Name { get; set; }
 
+        /// <summary>
+        /// The file name (without extension) the item is stored under in a revision.
+        /// </summary>
+        [XmlIgnore, HashIgnore, ScriptIgnore]
+        public virtual string CourierFileName => ItemId == null ? Name : ItemId.Id;
+
 
         [XmlIgnore]
         [ScriptIgnore]

@@ -88,10 +88,10 @@ namespace Umbraco.Courier.Core
             {
                 // Removes a context cache entry keyed "RetrieveItem_" plus the id. That is not
                 // where RetrieveItem caches, so the MemoryCache entry may stay.
-                var deleteCacheKey = "RetrieveItem_" + itemId;
-                object removed;
-                // After a successful delete, this returns false when no such cache entry existed.
-                return ExecutionContext.ContextCache.TryRemove(deleteCacheKey, out removed);
+                // Mend (S17): items are cached in RetrieveItemCache under their unique key, and a
+                // successful delete returns true.
+                RetrieveItemCache.Remove(itemId.UniqueKey());
+                return true;
             }
             return false;
         }
@@ -109,6 +109,8 @@ namespace Umbraco.Courier.Core
         public virtual void Rollback(string key) { }
 
         public abstract IList<T> Query<T>(string query, Dictionary<string, Object> parameters);
+
+        public IList<T> Query<T>(string query) { return Query<T>(query, new Dictionary<string, object>()); }
 
         /// <summary>
         /// Returns null rather than throwing when the exact type T has no handler; base or derived

@@ -16,6 +16,8 @@ namespace Umbraco.Courier.Core
             Item = item;
         }
 
+        public ItemEventArgs(ItemIdentifier itemId) : this(itemId, null) { }
+
         public Item Item { get; set; }
         public ItemIdentifier ItemId { get; set; }
     }

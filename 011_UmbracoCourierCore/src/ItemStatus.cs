@@ -14,6 +14,9 @@ namespace Umbraco.Courier.Core
         Error = 3,
         Cancelled = 4,
         NeedPostProcessing = 5,
-        Compared = 6
+        Compared = 6,
+        // Set by 013's persisters; they only produce the "did not complete" warning.
+        MissingRefs = 7,
+        UpdatedComplete = 8
     }
 }

@@ -90,7 +90,8 @@ namespace Umbraco.Courier.Core
             var list = new Dictionary<string, Setting>();
             foreach (PropertyInfo prop in this.GetType().GetProperties())
             {
-                object[] attributes = prop.GetCustomAttributes(true);
+                // Mend (S19): only Setting attributes count; other attributes ([XmlIgnore]) threw.
+                object[] attributes = prop.GetCustomAttributes(typeof(Setting), true);
                 if (attributes.Length > 0)
                 {
                     // Only the first attribute is used and it must be a Setting; any other first

@@ -129,7 +129,9 @@ namespace Umbraco.Courier.Core
                 }
             }
 
-            this.Provider.LoadSettings(this.SettingsXml);
+            // Mend (S13): an unknown type leaves no provider; RepositoryStorage.GetAll filters those.
+            if (Provider != null)
+                this.Provider.LoadSettings(this.SettingsXml);
 
         }
     }

@@ -106,6 +106,17 @@ namespace Umbraco.Courier.Core
         /// </summary>
         public abstract bool HasResourceData(ItemIdentifier itemId, Type itemType, Resource resource, string revisionAlias);
         /// <summary>
+        /// Reads the live site (no revision alias).
+        /// </summary>
+        public virtual byte[] GetResourceContents(ItemIdentifier itemId, Type itemType, Resource resource)
+        {
+            return GetResourceContents(itemId, itemType, resource, null);
+        }
+        public virtual bool HasResourceData(ItemIdentifier itemId, Type itemType, Resource resource)
+        {
+            return HasResourceData(itemId, itemType, resource, null);
+        }
+        /// <summary>
         /// Saves the resource contents.
         /// </summary>
         public abstract string SaveResourceContents(ItemIdentifier itemId, Type itemType, Resource resource, string revisionAlias);

@@ -6,7 +6,8 @@ using System.Linq;
 using Umbraco.Courier.Core.Enums;
 using Umbraco.Courier.Core.Helpers;
 
-using LinqExtensions = Umbraco.Courier.Core.Extensions.LinqExtensions;
+// Mend: unused alias of a type that does not exist (it clashed with class Extensions).
+//using LinqExtensions = Umbraco.Courier.Core.Extensions.LinqExtensions;
 
 namespace Umbraco.Courier.Core
 {
@@ -125,8 +126,9 @@ namespace Umbraco.Courier.Core
 			var conflicts = new List<ItemConflict>();
 
 			// Both lists are sorted in place, so the caller's order changes too.
-			this.Sort();
-			other.Sort();
+			// Mend (S18): Resource is not IComparable; sort by the storage path.
+			this.Sort((a, b) => string.CompareOrdinal(a.TemporaryStoragePath, b.TemporaryStoragePath));
+			other.Sort((a, b) => string.CompareOrdinal(a.TemporaryStoragePath, b.TemporaryStoragePath));
 
 			//check item counts first
 			if (other.Count != Count)

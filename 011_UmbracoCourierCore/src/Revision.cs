@@ -71,7 +71,8 @@ namespace Umbraco.Courier.Core
                     {
                         //try creating the revision based on its dir name if 
                         // the manifest file doesn't exist
-                        RevisionManifest.CreateFromRevisionName(Name);
+                        // Mend (S16): create it where it is loaded from (Directory-based path).
+                        RevisionManifest.GetOrCreateFromFile(manifestFileName, Guid.NewGuid());
                     }
 
                     _manifest = RevisionManifest.Load(manifestFileName);

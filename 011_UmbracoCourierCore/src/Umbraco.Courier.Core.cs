@@ -15,17 +15,22 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using Umbraco.Courier.Core.Configuration;
-using Umbraco.Courier.Core.Configuration.RestExtensions;
-using Umbraco.Courier.Core.Constants;
+// Mend: namespace of a newer generation, not part of this program.
+//using Umbraco.Courier.Core.Configuration.RestExtensions;
+// Mend: namespace of a newer generation, not part of this program.
+//using Umbraco.Courier.Core.Constants;
 using Umbraco.Courier.Core.Diagnostics;
 using Umbraco.Courier.Core.Enums;
 using Umbraco.Courier.Core.Exceptions;
 using Umbraco.Courier.Core.Helpers;
-using Umbraco.Courier.Core.LineageResources;
+// Mend: namespace of a newer generation, not part of this program.
+//using Umbraco.Courier.Core.LineageResources;
 using Umbraco.Courier.Core.Logging;
 using Umbraco.Courier.Core.ProviderModel;
-using Umbraco.Courier.Core.Rest;
-using Umbraco.Courier.Core.Settings;
+// Mend: namespace of a newer generation, not part of this program.
+//using Umbraco.Courier.Core.Rest;
+// Mend: namespace of a newer generation, not part of this program.
+//using Umbraco.Courier.Core.Settings;
 
 namespace Umbraco.Courier.Core
 {

@@ -86,7 +86,10 @@ namespace Umbraco.Courier.Core.Enums
         Always,
         Never,
         Compare,
-        NotDefined
+        NotDefined,
+        // Names used by 015's commit dialog: Force overwrites, Queued takes the site default.
+        Force = Always,
+        Queued = NotDefined
     }
 
 
@@ -100,6 +103,9 @@ namespace Umbraco.Courier.Core.Enums
         /// target.
         /// </summary>
         BeforeExtraction,
-        AfterExtraction
+        AfterExtraction,
+        // Names used by 014's item providers for extraction before the items.
+        First = BeforeExtraction,
+        Before = BeforeExtraction
     }
 }

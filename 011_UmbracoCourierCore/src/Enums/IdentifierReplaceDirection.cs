@@ -9,5 +9,8 @@ namespace Umbraco.Courier.Core.Enums
         FromGuidToNodeId,
         FromNodeNameToGuid,
         FromGuidToNodeName,
+        // Added for 014 AccessProvider (member names and ids of protected pages).
+        FromNameToNodeId,
+        FromNodeIdToName,
     }
 }

@@ -138,7 +138,8 @@ namespace Umbraco.Courier.Core.Extraction
                         ExtractReadyRevisionBatch();
                     }
                     Extracted.Raise(this, args);
-                    ExtractionManagerEvents.NotifyExtract(this, args, false);
+                    // Mend (S1): raise the static Extracted event, not Extracting again.
+                    ExtractionManagerEvents.NotifyExtract(this, args, true);
 
                     CourierLogHelper.Info<RevisionExtraction>("Completed extraction queue");
                     CompleteExtractionQueue();
@@ -544,6 +545,9 @@ namespace Umbraco.Courier.Core.Extraction
                 if (ExtractIsNeeded(node, hashes) == false)
                 {
                     CourierLogHelper.Debug<RevisionExtraction>("Extraction skipped for node: " + node.ItemId);
+                    // Mend (S2): a node passed over is done, or it stays ready and the batches
+                    // recurse without end.
+                    ExtractionGraph.MarkAsProcessed(node.ItemId);
                     continue;
                 }
 
@@ -556,7 +560,11 @@ namespace Umbraco.Courier.Core.Extraction
                 // processed, so unless it is marked elsewhere the graph cannot complete and the
                 // next pass throws.
                 if (node.ReferenceItem == null)
+                {
+                    // Mend (S2): see above.
+                    ExtractionGraph.MarkAsProcessed(node.ItemId);
                     continue;
+                }
 
 				// Fire off our extracting event (if there's any listeners)
 				var args = new ItemEventArgs(node.ReferenceItem.ItemId, node.ReferenceItem);
@@ -571,6 +579,8 @@ namespace Umbraco.Courier.Core.Extraction
                 else
                 {
                     CourierLogHelper.Warn<RevisionExtraction>("Extraction cancelled by event handler for node: " + node.ItemId);
+                    // Mend (S2): a cancelled node is skipped.
+                    ExtractionGraph.Skip(node.ItemId);
                 }
             }
 
@@ -701,7 +711,8 @@ namespace Umbraco.Courier.Core.Extraction
             if (batch.Count > 0)
             {
                 //Check the overwrite mode in the website before actually trying the transfer of resources
-                var overWrite = Settings.OverwriteResources;
+                // Mend (S3): the mode set for this extraction (task, pages), not only the site default.
+                var overWrite = ResourceOverwritemode;
                 for (var i = 0; i < batch.Count; i++)
                 {
                     var resource = batch[i].Resource;
@@ -797,7 +808,9 @@ namespace Umbraco.Courier.Core.Extraction
                 var itemstream = Source.Provider.GetResourceContents(node.ItemId, null, resource, RevisionAlias);
 
                 // Populate our cache item
-                node.ReferenceItem = Umbraco.Courier.Core.Serialization.Serializer.Deserialize<Item>(itemstream);
+                // Mend (S4): the abstract Item cannot be deserialised; the node's item provider
+                // reads its concrete type.
+                node.ReferenceItem = itemstream == null ? null : ItemProviderCollection.Instance.GetProvider(node.ItemId.ProviderId, Context).Deserialize(node.ItemId, new System.IO.MemoryStream(itemstream));
                 ExtractionGraph.SetReference(node);
             }
 

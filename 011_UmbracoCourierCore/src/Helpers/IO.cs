@@ -513,7 +513,14 @@ namespace Umbraco.Courier.Core.Helpers
         {
             // A drive letter in the second character marks an absolute path. Anything IsFile
             // rejects, including null or empty, counts as relative.
-            if (IsFile(path) && path.Length >= 2 && path[1] == Path.VolumeSeparatorChar)
+            // Mend (S10): a drive letter is "X:" (VolumeSeparatorChar is '/' on Mono/Linux).
+            if (IsFile(path) && path.Length >= 2 && path[1] == ':')
+            {
+                return false;
+            }
+
+            // Mend (S10): an absolute Unix path under the site's physical root is not relative.
+            if (IsFile(path) && IsUnderPhysicalRoot(path, Context.Current.BaseDirectory))
             {
                 return false;
             }
@@ -535,7 +542,8 @@ namespace Umbraco.Courier.Core.Helpers
 
             string codeBase = Assembly.GetExecutingAssembly().CodeBase;
 
-            string strRoot = Path.GetDirectoryName(codeBase.Substring(8));
+            // Mend (S11): Substring(8) dropped the leading '/' of a Unix path.
+            string strRoot = Path.GetDirectoryName(new Uri(codeBase).LocalPath);
 
             m_rootDir = strRoot.Substring(0, strRoot.LastIndexOf("bin") - 1);
             return m_rootDir;
@@ -620,7 +628,16 @@ namespace Umbraco.Courier.Core.Helpers
         internal static string MapPath(string path, bool useHttpContext, string basedirectory)
         {
             //Check if the path is already mapped
-            if ((path.Length >= 2 && path[1] == Path.VolumeSeparatorChar) || (path.StartsWith("\\")))
+            // Mend (S9): a drive letter is "X:"; on Mono/Linux Path.VolumeSeparatorChar is '/', so
+            // every "~/..." path counted as mapped.
+            if ((path.Length >= 2 && path[1] == ':') || (path.StartsWith("\\")))
+            {
+                return path;
+            }
+
+            // Mend (S9): on Mono/Linux an absolute path has no drive letter; one under the site's
+            // physical root is already mapped and must not be mapped again.
+            if (IsUnderPhysicalRoot(path, basedirectory))
             {
                 return path;
             }
@@ -654,5 +671,22 @@ namespace Umbraco.Courier.Core.Helpers
 
 
         private static string m_rootDir = "";
+
+        /// <summary>
+        /// True for a rooted path that starts with the physical root (the base directory, else
+        /// the hosting environment's application path).
+        /// </summary>
+        private static bool IsUnderPhysicalRoot(string path, string basedirectory)
+        {
+            var root = !string.IsNullOrEmpty(basedirectory) ? basedirectory : HostingEnvironment.ApplicationPhysicalPath;
+            if (string.IsNullOrEmpty(root) || string.IsNullOrEmpty(path) || !Path.IsPathRooted(path))
+            {
+                return false;
+            }
+            root = root.TrimEnd('/', '\\');
+            return path.Length > root.Length
+                ? path.StartsWith(root, StringComparison.Ordinal) && (path[root.Length] == '/' || path[root.Length] == '\\')
+                : path == root;
+        }
     }
 }

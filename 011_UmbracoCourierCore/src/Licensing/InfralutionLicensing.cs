@@ -67,8 +67,7 @@ namespace Umbraco.Courier.Core.Licensing
 
         }
         /// <summary>
-        /// With no HttpContext this returns true, meaning invalid, which is the opposite of IsValid
-        /// in the same situation.
+        /// With no HttpContext the check is not enforced (not invalid), as IsValid.
         /// </summary>
         public static bool IsInvalid()
         {
@@ -76,8 +75,8 @@ namespace Umbraco.Courier.Core.Licensing
             {
                 // if there is no HttpContext, the license component has not been loaded
                 // so the license check is not enforced and assumed to have run sometime before
-                // and to return true
-                return true;
+                // Mend (S20): so it is not invalid (this returned true, i.e. invalid).
+                return false;
             }
 
             // getValidator is called again below for the message, so it returns the same cached

@@ -6,11 +6,13 @@ using System.Xml;
 using Umbraco.Courier.Core.Collections;
 using Umbraco.Courier.Core.Collections.Manifests;
 using Umbraco.Courier.Core.Enums;
-using Umbraco.Courier.ProviderModel;
+// Mend: nothing of this namespace is used and it does not exist.
+//using Umbraco.Courier.ProviderModel;
 using System.Collections;
 using Umbraco.Courier.Core.Common.Extensions;
 using Umbraco.Courier.Core.ProviderModel;
-using Umbraco.Courier.Core.ResourceModel.Handlers;
+// Mend: nothing of this namespace is used and it does not exist.
+//using Umbraco.Courier.Core.ResourceModel.Handlers;
 using Umbraco.Courier.Core.Notifier;
 using Umbraco.Courier.Core.Exceptions;
 using Umbraco.Courier.Core.Helpers;
@@ -178,7 +180,9 @@ namespace Umbraco.Courier.Core.Packaging
                     {
                         var sourceHash = Source.Provider.Hash(provider.ItemId);
                         var destinationHash = _instantCompareTarget.Provider.Hash(provider.ItemId);
-                        var zeroHash = "0".HashSHA1();
+                        // Mend (S12): data-integrity hashes are the raw counts ("0" = no problem), as
+                        // the messages below print them.
+                        var zeroHash = "0";
                         // && binds tighter than ||, so each side is tested on its own. A side
                         // counts as a problem when its hash is present and differs from the hash
                         // of "0". A missing or empty hash on a side is not a problem.

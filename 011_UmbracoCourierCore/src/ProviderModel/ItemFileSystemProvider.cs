@@ -133,9 +133,9 @@ namespace Umbraco.Courier.Core.ProviderModel {
             lock (spinLock) {
                 string absPath = "", dirPath = "";
                 try {
-                    absPath = MapPath(path);
-                    // Only the mapped path is used to find the directory to create; the write
-                    // itself uses the path as passed in.
+                    // Mend (S8): the folder is created from the path that is written, not from a
+                    // second mapping of it.
+                    absPath = path;
                     dirPath = new FileInfo(absPath).Directory.FullName;
                     CreateFolder(dirPath.TrimEnd('\\'));
                     // Null and zero-length contents both produce an empty file, so the file still

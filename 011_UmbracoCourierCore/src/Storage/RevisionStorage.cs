@@ -266,7 +266,9 @@ namespace Umbraco.Courier.Core.Storage
 			// Save each item
 			foreach (var kvp in revision.RevisionCollection)
 			{
-				var itemMd5 = path.TrimEnd(IO.DirSepChar) + IO.DirSepChar + kvp.Key.Trim(IO.DirSepChar);
+				// Mend (S5): items live under <revision>/revision/, where GetFromDirectory and
+				// SaveRevisionItem read and write them.
+				var itemMd5 = path.TrimEnd(IO.DirSepChar) + IO.DirSepChar + Settings.RevisionFolderName + IO.DirSepChar + kvp.Key.Trim(IO.DirSepChar);
 				EnsureWithinFolder(path, itemMd5);
 
 				var parent = itemMd5.Substring(0, itemMd5.LastIndexOf(IO.DirSepChar));
@@ -279,7 +281,8 @@ namespace Umbraco.Courier.Core.Storage
 				{
 					if(fs == null)
 					{
-						return;
+						// Mend (S6): a missing item stream skips that item only, not the rest.
+						continue;
 					}
 					using(var destination = File.Create(itemMd5))
 					{
@@ -299,7 +302,8 @@ namespace Umbraco.Courier.Core.Storage
 			// Save virtual resources
 			foreach (var kvp in revision.VirtualResourceCollection)
 			{
-				var path2 = path.TrimEnd(IO.DirSepChar) + IO.DirSepChar + Settings.ResourcesFolderName + IO.DirSepChar + kvp.Key.Trim(IO.DirSepChar);
+				// Mend (S7): virtual resources have their own folder, so they reload as virtual.
+				var path2 = path.TrimEnd(IO.DirSepChar) + IO.DirSepChar + Settings.VirtualResourcesFolderName + IO.DirSepChar + kvp.Key.Trim(IO.DirSepChar);
 				EnsureWithinFolder(path, path2);
 				SaveFile(path2, kvp.Value.FileContent);
 			}
@@ -326,7 +330,9 @@ namespace Umbraco.Courier.Core.Storage
 
 		private static void SaveFile(string path, byte[] contents)
 		{
-			var directory = Context.Current.MapPath(path);
+			// Mend (S8): the path is already absolute; mapping it again doubled the site root on
+			// Linux, so the folder was created elsewhere than the file written below.
+			var directory = path;
 
 			var fileInfo = new FileInfo(directory);
 			var fileDirectory = fileInfo.Directory.FullName;
