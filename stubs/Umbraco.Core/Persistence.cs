@@ -26,6 +26,7 @@ namespace Umbraco.Core.Persistence
         public PrimaryKeyAttribute(string primaryKey) { Value = primaryKey; autoIncrement = true; }
         public string Value { get; private set; }
         public bool autoIncrement { get; set; }
+        public bool AutoIncrement { get { return autoIncrement; } set { autoIncrement = value; } }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -78,6 +79,11 @@ namespace Umbraco.Core.Persistence
         public T ExecuteScalar<T>(string sql, params object[] args)
         {
             return (T)ConvertValue(Run(sql, args, cmd => cmd.ExecuteScalar()), typeof(T));
+        }
+
+        public T ExecuteScalar<T>(Sql sql)
+        {
+            return ExecuteScalar<T>(sql.SQL, sql.Arguments);
         }
 
         public List<T> Fetch<T>(string sql, params object[] args)

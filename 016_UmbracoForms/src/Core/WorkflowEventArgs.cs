@@ -1,6 +1,5 @@
 using Umbraco.Core.Events;
 using Umbraco.Forms.Core.Enums;
-using Umbraco.Forms.Core.EventArgs;
 using Umbraco.Forms.Core.Interfaces;
 
 namespace Umbraco.Forms.Core

@@ -3,10 +3,9 @@ using System.Runtime.Serialization;
 using Umbraco.Forms.Core.Attributes;
 using Umbraco.Forms.Core.Enums;
 using Umbraco.Forms.Core.Interfaces;
-using Umbraco.Forms.Core.Persistence.Dtos;
 using Umbraco.Forms.Core.Providers;
 
-namespace Umbraco.Forms.Core.Models
+namespace Umbraco.Forms.Core // was .Models: 009 imports only Umbraco.Forms.Core(.Providers)
 {
     [DataContract(Name = "recordActionType")]
     public abstract class RecordActionType : ProviderBase, IRecordActionType

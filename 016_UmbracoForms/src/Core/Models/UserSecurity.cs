@@ -1,8 +1,8 @@
 using System.Runtime.Serialization;
-using NPoco;
+using Umbraco.Core.Persistence; // was NPoco (v8)
 using Umbraco.Core.Persistence.DatabaseAnnotations;
 
-namespace Umbraco.Forms.Core.Models
+namespace Umbraco.Forms.Core // was .Models: 009 Security.cs writes Core.UserSecurity
 {
     [DataContract(Name = "userSecurity")]
     [TableName("UFUserSecurity")]

@@ -16,6 +16,8 @@ using Umbraco.Forms.Core.Enums;
 using Umbraco.Forms.Data.CloneHelper;
 using Umbraco.Core.Strings;
 using Umbraco.Web;
+using Umbraco.Forms.Core.Data.Storage; // mend: the base BaseFileSystemStorage<T> lives there
+using Umbraco.Forms.Core.Models; // mend: FormDirectory
 
 namespace Umbraco.Forms.Data.Storage
 {
@@ -46,7 +48,7 @@ namespace Umbraco.Forms.Data.Storage
             var fullPath = directory.IsNullOrWhiteSpace() ? Folder : Folder + "/" + directory;
             return FormsFileSystem.Instance.GetDirectories(fullPath).Select(x =>
             {
-                return new FormDirectory { Name = Path.GetFileName(x), Path = x };
+                return new FormDirectory { Name = System.IO.Path.GetFileName(x), Path = x }; // mend: the base has a Path property
             }).ToList();
         }
 
@@ -77,13 +79,19 @@ namespace Umbraco.Forms.Data.Storage
         /// Gets a list of all forms, using umbraco cache
         /// </summary>
         /// <returns></returns>
-        public IEnumerable<Form> GetAllForms()
+        public List<Form> GetAllForms() // mend: List<Form>, callers use FindAll / assign to List<Form>
         {
             // Built by GetAll on a miss and kept for ten minutes unless a write clears it sooner.
             var cached = ApplicationContext.Current.ApplicationCache.RuntimeCache.GetCacheItem<IEnumerable<Form>>("Forms.FormStorage.All", GetAll, TimeSpan.FromMinutes(10));
             // Cloned for the same reason as the single-form lookups: the cached collection must
             // not be modified by callers.
-            return cached.Clone();
+            return cached.Clone().ToList();
+        }
+
+        /// <summary>Forms archived or not (the callers' form of GetAllForms).</summary>
+        public List<Form> GetAllForms(bool archived)
+        {
+            return GetAllForms().FindAll(f => f.Archived == archived);
         }
 
         /// <summary>
@@ -94,7 +102,7 @@ namespace Umbraco.Forms.Data.Storage
         public Form GetFormFromRecordId(Guid recordId)
         {
             var sql = new Umbraco.Core.Persistence.Sql();
-            sql.Select("Form AS FormId").From<Record>().Where<Record>(x => x.UniqueId == recordId);
+            sql.Select("Form AS FormId").From<Record>().Where<Record>(x => x.Id == recordId); // mend: the record key is Id
             // If no record matches, ExecuteScalar yields Guid.Empty and GetForm then throws for
             // that empty id.
             Guid formID = _databaseContext.Database.ExecuteScalar<Guid>(sql);
@@ -158,6 +166,12 @@ namespace Umbraco.Forms.Data.Storage
         public Form InsertForm(string name, string directory = "")
         {
             return InsertForm(new Form { Name = name }, directory);
+        }
+
+        /// <summary>The callers' two-argument form (009 InsertForm(f, false)).</summary>
+        public Form InsertForm(Form form, bool ignoreFieldCondtionRules)
+        {
+            return InsertForm(form, "", ignoreFieldCondtionRules);
         }
 
         public Form InsertForm(Form form, string directory = "", bool ignoreFieldCondtionRules = false)
@@ -267,7 +281,7 @@ namespace Umbraco.Forms.Data.Storage
                 // The form is saved back into whatever subfolder it already lives in; the
                 // directory argument is only used when no existing file is found.
                 TryFind(form.Id.ToString(), out correctPath);
-                if (correctPath != null)
+                if (!string.IsNullOrEmpty(correctPath)) // mend: TryFind gives string.Empty on a miss
                 {
                     SaveToSpecificPath(form, form.Id.ToString(), correctPath);
                 }

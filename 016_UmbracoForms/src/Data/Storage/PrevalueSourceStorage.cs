@@ -9,7 +9,7 @@ namespace Umbraco.Forms.Data.Storage {
     using Umbraco.Forms.Core.Data.Storage;
     using Umbraco.Forms.Core.Enums;
     using Umbraco.Forms.Core.Interfaces;
-    using Umbraco.Core.Composing;
+    using Umbraco.Core; // mend: was v8 Umbraco.Core.Composing
 
     #endregion
 
@@ -17,12 +17,12 @@ namespace Umbraco.Forms.Data.Storage {
     /// Stores prevalue sources as files keyed by their Guid, raising paired before/after events
     /// around each write or delete.
     /// </summary>
-    internal class PrevalueSourceStorage : BaseFileSystemStorage<IFieldPreValueSource, FieldPreValueSource>, IPrevalueSourceStorage {
+    public class PrevalueSourceStorage : BaseFileSystemStorage<FieldPreValueSource>, IDisposable { // mend: v7 shape, public, 1-arity base
         #region Constructors
 
-        public PrevalueSourceStorage(FileSystem.FormsFileSystemForSavedData fileSystem, Umbraco.Core.Scoping.IScopeProvider scopeProvider, Umbraco.Core.Logging.ILogger logger)
-            : base(fileSystem, scopeProvider, logger) {
-        }
+        public PrevalueSourceStorage() { } // mend: was the v8 DI constructor
+        public void Dispose() { }
+        private static ApplicationContext Current => ApplicationContext.Current; // mend: the v7 context in place of v8 Current
 
         #endregion
 
@@ -54,11 +54,11 @@ namespace Umbraco.Forms.Data.Storage {
 
         #region Methods
 
-        public IEnumerable<IFieldPreValueSource> GetAllPrevalueSources() {
+        public IEnumerable<FieldPreValueSource> GetAllPrevalueSources() {
             return this.GetAll();
         }
 
-        public IFieldPreValueSource GetPrevalueSource(Guid id) {
+        public FieldPreValueSource GetPrevalueSource(Guid id) {
             return this.GetFromFile(id);
         }
 
@@ -66,7 +66,7 @@ namespace Umbraco.Forms.Data.Storage {
         /// Any incoming Id is always overwritten, so inserting the same object twice yields two
         /// files with different ids.
         /// </summary>
-        public IFieldPreValueSource InsertPrevalueSource(IFieldPreValueSource prevaluesource) {
+        public FieldPreValueSource InsertPrevalueSource(FieldPreValueSource prevaluesource) {
                 using (var scope = Current.ScopeProvider.CreateScope())
                 {
                     // The id is set before Creating is dispatched so handlers see the final id the
@@ -88,7 +88,7 @@ namespace Umbraco.Forms.Data.Storage {
         /// <summary>
         /// Returns true whenever no exception is thrown; the shown code never returns false.
         /// </summary>
-        public bool DeletePrevalueSource(IFieldPreValueSource prevaluesource) {
+        public bool DeletePrevalueSource(FieldPreValueSource prevaluesource) {
                 using (var scope = Current.ScopeProvider.CreateScope())
                 {
                     scope.Events.Dispatch(this.Deleting, this, new FieldPreValueSourceEventArgs(prevaluesource), "PreValueSourceDeleting");
@@ -104,7 +104,7 @@ namespace Umbraco.Forms.Data.Storage {
         /// <summary>
         /// Saves under the existing Id with no existence check, so an unknown id writes a new file.
         /// </summary>
-        public IFieldPreValueSource UpdatePreValueSource(IFieldPreValueSource prevaluesource) {
+        public FieldPreValueSource UpdatePreValueSource(FieldPreValueSource prevaluesource) {
                 using (var scope = Current.ScopeProvider.CreateScope())
                 {
                     scope.Events.Dispatch(this.Saving, this, new FieldPreValueSourceEventArgs(prevaluesource), "PreValueSourceSaving");

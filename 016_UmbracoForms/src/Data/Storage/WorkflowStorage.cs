@@ -9,6 +9,7 @@ using Umbraco.Core.Events;
 using Umbraco.Core.Models;
 using Umbraco.Forms.Data.Storage;
 using Umbraco.Forms.Data.CloneHelper;
+using Umbraco.Forms.Core.Data.Storage; // mend: the base BaseFileSystemStorage<T> lives there
 
 namespace Umbraco.Forms.Data.Storage
 {
@@ -148,6 +149,19 @@ namespace Umbraco.Forms.Data.Storage
             }
             
             return workflow;
+        }
+
+        /// <summary>The callers' one-argument forms (009): the form is the workflow's own.</summary>
+        public Workflow InsertWorkflow(Workflow workflow)
+        {
+            using (var formStorage = new FormStorage())
+                return InsertWorkflow(formStorage.GetForm(workflow.Form), workflow);
+        }
+
+        public bool DeleteWorkflow(Workflow workflow)
+        {
+            using (var formStorage = new FormStorage())
+                return DeleteWorkflow(formStorage.GetForm(workflow.Form), workflow);
         }
 
         public bool DeleteWorkflow(Form form, Workflow workflow)

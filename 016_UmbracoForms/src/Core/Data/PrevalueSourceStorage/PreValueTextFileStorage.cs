@@ -52,7 +52,8 @@ namespace Umbraco.Forms.Core.Data.PrevalueSourceStorage
             }
         }
        
-        internal void SaveTextFile(Stream fileContentStream, string filename, Guid preValueId)
+        public void SaveTextFile( // public: 017 MovePreValueTextFiles calls it
+            Stream fileContentStream, string filename, Guid preValueId)
         {
             using (var scope = ApplicationContext.Current.ScopeProvider.CreateScope())
             {

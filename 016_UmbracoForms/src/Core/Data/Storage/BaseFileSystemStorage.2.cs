@@ -5,7 +5,7 @@ using System.Text;
 using Newtonsoft.Json;
 using Umbraco.Core;
 using Umbraco.Core.Events;
-using Umbraco.Forms.Data.FileSystem;
+using Umbraco.Forms.Data.Storage; // mend: was v8 Umbraco.Forms.Data.FileSystem
 
 namespace Umbraco.Forms.Core.Data.Storage
 {
@@ -31,21 +31,16 @@ namespace Umbraco.Forms.Core.Data.Storage
         /// </summary>
         private void GetAllInternal(string folder, List<string> files)
 		{
+			// mend: a folder's own files are always read, and child folders (already root-relative)
+			// are recursed as listed
 			var childFolders = FileSystem.GetDirectories(folder).ToList();
+			lock (FileLock)
+			{
+				files.AddRange(FileSystem.GetFiles(folder, "*.json"));
+			}
 			foreach (var childFolder in childFolders)
 			{
-				lock (FileLock)
-				{
-					files.AddRange(FileSystem.GetFiles(folder + "/" + childFolder, "*.json"));
-				}
 				GetAllInternal(childFolder, files);
-			}
-			if (!childFolders.Any())
-			{
-				lock (FileLock)
-				{
-					files.AddRange(FileSystem.GetFiles(folder, "*.json"));
-				}
 			}
 		}
         /// <summary>
@@ -108,10 +103,10 @@ namespace Umbraco.Forms.Core.Data.Storage
 		}
 		public override T GetFromFile(string id)
 		{
-			// Find throws FileNotFoundException when nothing matches, so the null check and
-			// default(T) below are reached only if the file system returns a null path.
-			var path = Find(id);
-			if (path != null)
+			// mend: a missing id gives default(T) (WorkflowStorage skips dangling ids) instead of
+			// Find's FileNotFoundException
+			string path;
+			if (TryFind(id, out path))
 			{
 				lock (FileLock)
 				{
@@ -137,7 +132,7 @@ namespace Umbraco.Forms.Core.Data.Storage
 
 		public override void DeleteFile(string id)
 		{
-			using (var scope = Umbraco.Core.Composing.Current.ScopeProvider.CreateScope())
+			using (var scope = ApplicationContext.Current.ScopeProvider /* mend: was v8 Current */.CreateScope())
 			{
 				// id is used as a search pattern, so a wildcard in it can match and delete several
 				// files; no match does nothing.
@@ -187,7 +182,7 @@ namespace Umbraco.Forms.Core.Data.Storage
 
 		public override void SaveToSpecificPath(T item, string id, string path)
 		{
-			using (var scope = Umbraco.Core.Composing.Current.ScopeProvider.CreateScope())
+			using (var scope = ApplicationContext.Current.ScopeProvider /* mend: was v8 Current */.CreateScope())
 			{
 
 				var serializedValue = JsonConvert.SerializeObject(item, Formatting.Indented);
