@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Umbraco.Courier.Core;
 using Umbraco.Courier.Core.Enums;
-using Umbraco.Courier.Core.Extensions;
+using Umbraco.Courier.Core.Logging;
 using Umbraco.Courier.Core.Helpers;
 using Umbraco.Courier.ItemProviders;
 
@@ -15,11 +15,14 @@ namespace Umbraco.Courier.DataResolvers
         /// Editor id that all the checks below compare against to pick out the picker data type.
         /// </summary>
         private Guid ultimatePickerDataTypeID = new Guid("cdbf0b5d-5cb2-445f-bc12-fcaaec07cf2c");
+        // The host names that editor by this alias; DataType items carry the alias, not the id.
+        private const string ultimatePickerAlias = "Umbraco.UltimatePicker";
+        private static bool IsPicker(DataType dt) { return dt != null && string.Equals(dt.PropertyEditorAlias, ultimatePickerAlias, StringComparison.OrdinalIgnoreCase); }
         public UltimatePicker()
         {
             //wire up any events if needed
 
-            DataTypeProvider.Instance().Extracted += new EventHandler<Core.ItemEventArgs>(UltimatePicker_Extracted);
+            // The core now calls Extracted (below) for every extracted DataType; no provider event to wire.
 
         }
 
@@ -27,6 +30,8 @@ namespace Umbraco.Courier.DataResolvers
         /// Assumes every extracted item from the data type provider is a DataType; any other type
         /// gives null here.
         /// </summary>
+        public override void Extracted(Item item) { UltimatePicker_Extracted(this, new Core.ItemEventArgs(item.ItemId, item)); }
+
         void UltimatePicker_Extracted(object sender, Core.ItemEventArgs e)
         {
             //check to see if this is the data type in question
@@ -34,7 +39,7 @@ namespace Umbraco.Courier.DataResolvers
 
             // Only data types using the picker editor are flagged, so only they get the
             // post-processing step.
-            if (dt.DataEditorId == ultimatePickerDataTypeID)
+            if (IsPicker(dt))
             {
                 e.Item.PostProcess = true;
             }
@@ -60,7 +65,7 @@ namespace Umbraco.Courier.DataResolvers
             // data types.
             var dt = item as DataType;
 
-            if (dt.DataEditorId == ultimatePickerDataTypeID)
+            if (IsPicker(dt))
             {
                 return true;
             }
@@ -71,11 +76,11 @@ namespace Umbraco.Courier.DataResolvers
         /// on save and verify, this will manipulate the item into an acceptable format to be imported
         /// </summary>
         /// <param name="item"></param>
-        public override void Postproccessing(Item item)
+        public override void PostProcessing(Item item)
         {
-            Logging.Debug("postprocessing ultimate picker");
+            CourierLogHelper.Debug<UltimatePicker>(() => "postprocessing ultimate picker");
             var b = item as DataType;
-            if (b.DataEditorId == ultimatePickerDataTypeID)
+            if (IsPicker(b))
             {
                 var dirty = false;
                 foreach (var p in b.Prevalues)
@@ -86,7 +91,7 @@ namespace Umbraco.Courier.DataResolvers
                         Guid nodeID;
                         if (Guid.TryParse(pieces[1], out nodeID))
                         {
-                            int localID = PersistenceManager.Default.GetNodeId(nodeID);
+                            int localID = ExecutionContext.DatabasePersistence.GetNodeId(nodeID);
 
                             // A result of 0 is treated as the node not existing here yet, so the
                             // guid stays in place rather than pointing at a wrong local node.
@@ -107,7 +112,7 @@ namespace Umbraco.Courier.DataResolvers
                 // The data type is only saved again when at least one prevalue was rewritten.
                 if (dirty)
                 {
-                    PersistenceManager.Default.PersistItem<DataType>(b);
+                    ExecutionContext.DatabasePersistence.PersistItem(b);
                 }
             }
         }
@@ -120,7 +125,7 @@ namespace Umbraco.Courier.DataResolvers
         {
             var b = item as DataType;
 
-            if (b.DataEditorId == ultimatePickerDataTypeID)
+            if (IsPicker(b))
             {
 
                 //do a lookup of the prevalue. if it exists, change it to the uniqueID
@@ -135,7 +140,7 @@ namespace Umbraco.Courier.DataResolvers
                         int nodeID = 0;
                         if (Int32.TryParse(pieces[1], out nodeID))
                         {
-                            var uniqueID = PersistenceManager.Default.GetUniqueId(nodeID);
+                            var uniqueID = ExecutionContext.DatabasePersistence.GetUniqueId(nodeID);
 
                             // An empty guid is treated as no matching node, so the local number is
                             // kept.

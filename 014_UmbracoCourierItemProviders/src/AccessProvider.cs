@@ -185,7 +185,7 @@ namespace Umbraco.Courier.ItemProviders
                 // FileMode.Create truncates any existing file, so the write lock must be held for
                 // the whole rewrite.
                 Locker.EnterWriteLock();
-                using (var configStream = File.Open(this._accessXmlFilePath, FileMode.Create))
+                using (var configStream = System.IO.File.Open(this._accessXmlFilePath, FileMode.Create))
                 {
                     xml.Save(configStream);
                     configStream.Close();
@@ -255,7 +255,7 @@ namespace Umbraco.Courier.ItemProviders
 
             // Load from access.config, which may not exist, so make sure this doesnt fail
             var xml = new XmlDocument();
-            if (File.Exists(this._accessXmlFilePath))
+            if (System.IO.File.Exists(this._accessXmlFilePath))
             {
                 xml.Load(this._accessXmlFilePath);
             }

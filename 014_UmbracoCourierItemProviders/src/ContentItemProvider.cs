@@ -110,7 +110,8 @@ namespace Umbraco.Courier.ItemProviders
                 docTypeId = containerDocType.ItemId.Id;
             }
 
-            documentTypeDependency.ItemId = ExecutionContext.CreateId(docTypeId, Core.ItemProviderIds.documentTypeItemProviderGuid);
+            // Mended: the type's own provider (was always the document-type provider, which packed a media type as a document type).
+            documentTypeDependency.ItemId = ExecutionContext.CreateId(docTypeId, ContentTypeItemProviderId);
             documentTypeDependency.Name = ContentTypeDependencyNamePrefix + item.ContentTypeAlias;
             documentTypeDependency.ForceHashCheck = true;
             item.Dependencies.Add(documentTypeDependency);

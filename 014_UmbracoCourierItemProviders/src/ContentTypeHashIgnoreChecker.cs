@@ -1,4 +1,3 @@
-using Umbraco.Core.Configuration.UmbracoSettings;
 using Umbraco.Courier.Core;
 using System;
 using System.Reflection;

@@ -130,7 +130,8 @@ namespace Umbraco.Courier.ItemProviders
                     if (UmbracoCompatibilityHelper.TransferContentTypesByUniqueIds)
                     {
                         // Check/add by unique id
-                        var masterDocType = DatabasePersistence.RetrieveItem<DocumentType>(this.ExecutionContext.CreateId(mct, this.Id));
+                        // Mended: RetrieveItem<T> (was DocumentType for every T, so media-type compositions were read as document types).
+                        var masterDocType = DatabasePersistence.RetrieveItem<T>(this.ExecutionContext.CreateId(mct, this.Id));
                         // A composition that cannot be found locally is dropped instead of
                         // producing a dangling dependency.
                         if (masterDocType != null)

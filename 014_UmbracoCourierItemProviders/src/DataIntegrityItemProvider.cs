@@ -44,7 +44,8 @@ namespace Umbraco.Courier.ItemProviders
             var query = string.Format("SELECT contentNodeId FROM cmsPropertyData WHERE contentNodeId " +
                                     "IN (SELECT Id FROM umbracoNode WHERE nodeObjectType = '{0}' " +
                                     "OR nodeObjectType = '{1}') " +
-                                    "GROUP BY contentNodeId, versionId, propertyTypeId HAVING COUNT(*) > 1 ", "10E2B09F-C28B-476D-B77A-AA686435E44A", "B796F64C-1F99-4FFB-B886-4BF4BC011A9C");
+                                    "GROUP BY contentNodeId, versionId, propertyTypeId HAVING COUNT(*) > 1 ", UmbracoNodeObjectTypeIds.Document, UmbracoNodeObjectTypeIds.Media);
+            // Mended: the first id was ContentItem (10E2B09F-...), which no document row carries, so documents were never counted.
             var invalidData =  DatabasePersistence.Query<int>(query);
             // A null result is treated as no duplicates.
             var count = invalidData == null ? 0 : invalidData.Count;

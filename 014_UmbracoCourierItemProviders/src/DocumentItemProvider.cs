@@ -29,7 +29,9 @@ namespace Umbraco.Courier.ItemProviders
             // the two cache clears above run for every item.
             if (!item.Draft)
             {
-                if (item.Published)
+                // Mended: blueprints are never published or unpublished.
+                if (item is Blueprint) { }
+                else if (item.Published)
                 {
                     // Publish and unpublish go on the dependency and manageable queues, while
                     // cache refresh and indexing go on the cleanup queue.

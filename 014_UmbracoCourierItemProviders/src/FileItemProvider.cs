@@ -6,7 +6,6 @@ using System.IO;
 using Umbraco.Courier.Core.Helpers;
 using Umbraco.Courier.Core.Serialization;
 using System.Xml;
-using Umbraco.Courier.ItemProviders.Properties;
 using Umbraco.Courier.Core.Enums;
 namespace Umbraco.Courier.ItemProviders
 {
@@ -123,17 +122,17 @@ namespace Umbraco.Courier.ItemProviders
         [Obsolete("Use the HandleDeserialize method with a stream instead")]
         public override Item HandleDeserialize(ItemIdentifier id, byte[] item)
         {
-            return Serializer.Deserialize<Core.File>(item);
+            return Serializer.Deserialize<File>(item);
         }
 
         public override Item HandleDeserialize(ItemIdentifier id, Stream stream)
         {
-            return Serializer.Deserialize<Core.File>(stream);
+            return Serializer.Deserialize<File>(stream);
         }
 
         public override Item HandleExtract(Item item)
         {
-            var file = (Core.File)item;
+            var file = (File)item;
             string outputFile = Context.Current.MapPath(file.FilePath);
             string outputDirectory = Path.GetDirectoryName(outputFile);
             
@@ -142,7 +141,7 @@ namespace Umbraco.Courier.ItemProviders
         
         public override Item HandlePack(ItemIdentifier id)
         {
-            var file = new Core.File();
+            var file = new File();
             file.ItemId = id;
 
             file.FilePath = id.Id;

@@ -6,8 +6,6 @@ using System.IO;
 using Umbraco.Courier.Core.Serialization;
 using Umbraco.Courier.Core.Helpers;
 using System.Xml;
-using Umbraco.Courier.ItemProviders.Properties;
-using Umbraco.Courier.Core.Datastore;
 using Umbraco.Courier.Core.Enums;
 namespace Umbraco.Courier.ItemProviders
 {

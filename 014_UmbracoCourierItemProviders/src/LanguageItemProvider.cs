@@ -1,6 +1,5 @@
 using System;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.Datastore;
 using Umbraco.Courier.Core.Enums;
 using Umbraco.Courier.Core.Helpers;
 

@@ -2,7 +2,6 @@ using System;
 using Umbraco.Courier.Core;
 using Umbraco.Courier.Core.Enums;
 using Umbraco.Courier.Core.Helpers;
-using Umbraco.Courier.ItemProviders.Umbraco;
 using Umbraco.Courier.Core.Interfaces;
 using ItemProviderIds = Umbraco.Courier.Core.ItemProviderIds;
 

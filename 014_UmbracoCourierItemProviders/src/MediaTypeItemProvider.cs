@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.Datastore;
 using Umbraco.Courier.Core.Enums;
-using Umbraco.Courier.ItemProviders.Properties;
 
 namespace Umbraco.Courier.ItemProviders
 {

@@ -7,7 +7,7 @@ namespace Umbraco.Courier.ItemProviders
 
         public RelationProvider()
         {
-            Id = ProviderIDCollection.relationItemProviderGuid;
+            Id = ProviderIDCollection.RelationItemProviderGuid;
         }
 
         public override Relation HandleItemPack(ItemIdentifier id)
@@ -17,8 +17,11 @@ namespace Umbraco.Courier.ItemProviders
             if (dto == null)
                 return null;
 
-            dto.Dependencies.Add(dto.ChildId);
-            dto.Dependencies.Add(dto.ParentId);
+            // Mended: Relation overrides both collections as plain properties the persister leaves null (NullReferenceException here and in resource packaging).
+            dto.Dependencies = dto.Dependencies ?? new DependencyCollection(dto.ItemId);
+            dto.Resources = dto.Resources ?? new ResourceCollection(dto.ItemId);
+            dto.Dependencies.Add(dto.ChildId.ToString(), ItemProviderIds.documentItemProviderGuid);
+            dto.Dependencies.Add(dto.ParentId.ToString(), ItemProviderIds.documentItemProviderGuid);
             // The relation type is keyed by its alias under the relation-type provider, so the
             // receiving side can resolve the type even where numeric ids differ.
             dto.Dependencies.Add(new ItemIdentifier(dto.RelationTypeAlias,ProviderIDCollection.relationTypeItemProviderGuid));

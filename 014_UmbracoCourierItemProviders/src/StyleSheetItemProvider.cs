@@ -7,8 +7,6 @@ using Umbraco.Courier.Core.Helpers;
 using Umbraco.Courier.Core;
 using System.Xml.Serialization;
 using Umbraco.Courier.Core.Logging;
-using Umbraco.Interfaces;
-using Umbraco.Courier.Core.Providers;
 
 
 
@@ -51,7 +49,7 @@ namespace Umbraco.Courier.ItemProviders
 
         // The lower-cased file name is used both for the existence check and for the resource
         // entry, so the packed resource path is the one that was found on disk.
-        if (File.Exists(Context.Current.MapPath(stylesheet.FileName.ToLower())))
+        if (System.IO.File.Exists(Context.Current.MapPath(stylesheet.FileName.ToLower())))
         {
             stylesheet.Resources.Add(stylesheet.FileName.ToLower());
             return stylesheet;

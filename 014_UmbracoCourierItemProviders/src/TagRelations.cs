@@ -7,7 +7,6 @@ using System.IO;
 using Umbraco.Courier.Core.Helpers;
 using System.Linq;
 using System.Configuration;
-using Umbraco.Courier.Core.Resolvers;
 using Umbraco.Courier.Persistence;
 using Umbraco.Courier.Core.Logging;
 

@@ -67,12 +67,12 @@ namespace Umbraco.Courier.ItemProviders
             // In WebForms mode the master page file is hashed, stored as Design and shipped as a
             // resource, but only if the file exists. In any other mode the view "~/views/{alias
             // without spaces}.cshtml" is shipped instead, without checking that it exists.
-            if (Settings.RenderMode == "WebForms")
+            if (Core.Settings.RenderMode == "WebForms")
             {
-                if (File.Exists(masterpagePath))
+                if (System.IO.File.Exists(masterpagePath))
                 {
-                    var bytes = File.ReadAllBytes(Context.Current.MapPath(item.MasterPagePath));
-                    var text = Settings.Encoding.GetString(bytes);
+                    var bytes = System.IO.File.ReadAllBytes(Context.Current.MapPath(item.MasterPagePath));
+                    var text = Core.Settings.Encoding.GetString(bytes);
                     item.MasterPageHash = Core.Helpers.IO.CheckSumFromString(text);
                     item.Design = text;
                     item.Resources.Add(item.MasterPagePath);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml.XPath;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.ItemProviders.Umbraco;
 
 namespace Umbraco.Courier.ItemProviders.ItemProviders
 {

@@ -82,11 +82,12 @@ namespace Umbraco.Courier.ItemProviders.ItemProviders
 
             // An icon or thumbnail starting with "." is not added as a file resource; any other
             // value is shipped as an image file under the Umbraco path.
-            if (!item.Icon.StartsWith("."))
-                item.Resources.Add(Settings.umbracoPath + "/images/umbraco/" + item.Icon);
+            // Mended: a member type without icon or thumbnail threw NullReferenceException here.
+            if (!string.IsNullOrEmpty(item.Icon) && !item.Icon.StartsWith("."))
+                item.Resources.Add(Core.Settings.umbracoPath + "/images/umbraco/" + item.Icon);
 
-            if (!item.Thumbnail.StartsWith("."))
-                item.Resources.Add(Settings.umbracoPath + "/images/thumbnails/" + item.Thumbnail);
+            if (!string.IsNullOrEmpty(item.Thumbnail) && !item.Thumbnail.StartsWith("."))
+                item.Resources.Add(Core.Settings.umbracoPath + "/images/thumbnails/" + item.Thumbnail);
 
             return item;
         }

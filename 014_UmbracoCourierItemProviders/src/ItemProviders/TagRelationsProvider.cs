@@ -1,5 +1,4 @@
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.Resolvers.Containers;
 using Umbraco.Courier.Persistence;
 
 namespace Umbraco.Courier.ItemProviders.ItemProviders
