@@ -70,8 +70,8 @@ namespace Umbraco.Core.Models
     public interface IDataTypeDefinition { }
     public interface IRelationType { }
     public interface IDictionaryItem { }
-    public interface IContentType { }
-    public interface IMediaType { }
+    public interface IContentType { int Id { get; } }
+    public interface IMediaType { int Id { get; } }
     public interface ILanguage { }
     public interface IMemberType { }
     public interface IDomain { }

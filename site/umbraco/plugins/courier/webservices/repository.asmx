@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Umbraco.Courier.RepositoryProviders.Webservices.Repository, Umbraco.Courier.RepositoryProviders" %>
