@@ -544,10 +544,10 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate
             //now get db values for ones we don't have
             if (missingKeys.Count > 0)
             {
-                // The query does not filter by nodeObjectType, yet results are cached under the
-                // requested type, so a node of another type can be cached under this type key.
-                var foundNodes = GetCurrentSession().CreateSQLQuery("SELECT id, uniqueID from umbracoNode WHERE id in (:ids)")
+                // Filtered by nodeObjectType, since results are cached under the requested type.
+                var foundNodes = GetCurrentSession().CreateSQLQuery("SELECT id, uniqueID from umbracoNode WHERE id in (:ids) AND nodeObjectType = :nodeObjectType")
                 .SetParameterList("ids", missingKeys)
+                .SetParameter("nodeObjectType", nodeObjectType)
                 .SetResultTransformer(Transformers.AliasToEntityMap)
                 .List();
                 foreach (var node in foundNodes.Cast<IDictionary>())

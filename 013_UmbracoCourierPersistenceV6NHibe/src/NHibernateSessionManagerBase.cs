@@ -59,8 +59,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate
 
         /// <summary>
         /// Does nothing once a factory exists or when no connection string is found, so
-        /// SessionFactory can stay null. A provider name other than the three handled also leaves
-        /// it null, and a later GetSession then fails on the null factory.
+        /// SessionFactory can stay null. A provider name other than the three handled throws.
         /// </summary>
         protected void InitSessionFactory()
         {
@@ -81,6 +80,11 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate
                     else if (_connectionString.ProviderName == "System.Data.SqlServerCe.4.0")
                     {
                         SessionFactory = GetMsSqlCeSessionFactory(_connectionString.ConnectionString);
+                    }
+                    else
+                    {
+                        // an unknown provider would leave no factory and fail later at the first GetSession
+                        throw new InvalidOperationException("Unsupported providerName for umbracoDbDSN: " + _connectionString.ProviderName);
                     }
                 }
             }
@@ -280,7 +284,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate
         /// </summary>
         private class DriverConnectionRetryProvider : DriverConnectionProvider
         {
-            public override System.Data.IDbConnection GetConnection()
+            public override System.Data.Common.DbConnection GetConnection()
             {
                 var conn = Driver.CreateConnection();
 

@@ -34,12 +34,15 @@ namespace Umbraco.Core
     public class DatabaseContext
     {
         private readonly string _connectionString, _providerName;
-        [ThreadStatic] private static UmbracoDatabase _threadDatabase;
+        // Mend: per context and thread (was one [ThreadStatic] static for all contexts, so a second
+        // context on another database, e.g. a second environment, handed out the first one's database).
+        private readonly System.Threading.ThreadLocal<UmbracoDatabase> _threadDatabase;
 
         public DatabaseContext(string connectionString, string providerName)
         {
             _connectionString = connectionString;
             _providerName = providerName;
+            _threadDatabase = new System.Threading.ThreadLocal<UmbracoDatabase>(() => new UmbracoDatabase(_connectionString, _providerName));
         }
 
         /// <summary>One database per request, or per thread outside a request.</summary>
@@ -48,7 +51,7 @@ namespace Umbraco.Core
             get
             {
                 var http = HttpContext.Current;
-                if (http == null) return _threadDatabase ?? (_threadDatabase = new UmbracoDatabase(_connectionString, _providerName));
+                if (http == null) return _threadDatabase.Value;
                 var db = http.Items[typeof(DatabaseContext)] as UmbracoDatabase;
                 if (db == null) http.Items[typeof(DatabaseContext)] = db = new UmbracoDatabase(_connectionString, _providerName);
                 return db;

@@ -18,7 +18,7 @@ CREATE TABLE [cmsContentType] (
   [nodeId] int NOT NULL,
   [alias] nvarchar(255) NULL,
   [icon] nvarchar(255) NULL,
-  [thumbnail] nvarchar(255) NOT NULL DEFAULT 'folder.png',
+  [thumbnail] nvarchar(255) NULL DEFAULT 'folder.png',
   [description] nvarchar(1500) NULL,
   [isContainer] bit NOT NULL DEFAULT 0,
   [allowAtRoot] bit NOT NULL DEFAULT 0
@@ -67,6 +67,10 @@ CREATE TABLE [umbracoUser2app] (
   [user] int NOT NULL,
   [app] nvarchar(50) NOT NULL
 );
+-- The host's fixed nodes: content root (-1) and the content (-20) and media (-21) recycle bins.
+INSERT INTO [umbracoNode] ([id], [trashed], [parentID], [nodeUser], [level], [path], [sortOrder], [uniqueID], [text], [nodeObjectType]) VALUES (-1, 0, -1, 0, 0, '-1', 0, '916724a5-173d-4619-b97e-b9de133dd6f5', 'SYSTEM DATA: umbraco master root', 'ea7d8624-4cfe-4578-a871-24aa946bf34d');
+INSERT INTO [umbracoNode] ([id], [trashed], [parentID], [nodeUser], [level], [path], [sortOrder], [uniqueID], [text], [nodeObjectType]) VALUES (-20, 0, -1, 0, 0, '-1,-20', 0, '0f582a79-1e41-4cf0-bfa0-76340651891a', 'Recycle Bin', '01bb7ff2-24dc-4c0c-95a2-c24ef72bbac8');
+INSERT INTO [umbracoNode] ([id], [trashed], [parentID], [nodeUser], [level], [path], [sortOrder], [uniqueID], [text], [nodeObjectType]) VALUES (-21, 0, -1, 0, 0, '-1,-21', 0, 'bf7c7cbc-952f-4518-97a2-69e9c7b33842', 'Recycle Bin', 'cf3d8e34-1c1c-41e9-ae56-878b57b32113');
 INSERT INTO [umbracoUserType] ([id], [userTypeAlias], [userTypeName], [userTypeDefaultPermissions]) VALUES (1, 'admin', 'Administrators', 'CADMOSKTPIURZ:5F7');
 INSERT INTO [umbracoUserType] ([id], [userTypeAlias], [userTypeName], [userTypeDefaultPermissions]) VALUES (2, 'editor', 'Editors', 'CADMOSKTPUZ:5F');
 INSERT INTO [umbracoUser] ([id], [userType], [userName], [userLogin], [userPassword], [userEmail], [userLanguage]) VALUES (0, 1, 'Administrator', 'admin', NULL, 'admin@localhost', 'en');

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -18,12 +17,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
             _isContainer = false;
             // These sets hash their members, so items added before being saved rely on the cached
             // reference hash in the base class to stay findable.
-            _propertyGroups = new HashedSet<CmsPropertyTypeGroup>();
-            _propertyTypes = new HashedSet<CmsPropertyType>();
-            _allowedContentTypes = new HashedSet<CmsContentTypeAllowedContentType>();
-            _cmsDocumentTypes = new HashedSet<CmsDocumentType>();
-            _parentRelations = new HashedSet<CmsContentType2ContentType>();
-            _childRelations = new HashedSet<CmsContentType2ContentType>();
+            _propertyGroups = new HashSet<CmsPropertyTypeGroup>();
+            _propertyTypes = new HashSet<CmsPropertyType>();
+            _allowedContentTypes = new HashSet<CmsContentTypeAllowedContentType>();
+            _cmsDocumentTypes = new HashSet<CmsDocumentType>();
+            _parentRelations = new HashSet<CmsContentType2ContentType>();
+            _childRelations = new HashSet<CmsContentType2ContentType>();
         }
 
         #endregion

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -16,7 +15,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
         {
             _id = 0;
             // Starts empty so property data can be added to a new version straight away.
-            _cmsPropertyData = new HashedSet<CmsPropertyData>();
+            _cmsPropertyData = new HashSet<CmsPropertyData>();
         }
 
         #endregion

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -14,7 +13,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
         {
             _pk = 0;
             // Starts empty so pre-values can be added before the data type is saved.
-            _preValues = new HashedSet<CmsDataTypePreValue>();
+            _preValues = new HashSet<CmsDataTypePreValue>();
         }
 
         #endregion

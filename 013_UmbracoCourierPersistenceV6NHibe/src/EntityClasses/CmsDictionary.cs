@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -16,7 +15,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
         {
             _pk = 0;
             // Starts empty so translations can be attached before saving.
-            _cmsLanguageTexts = new HashedSet<CmsLanguageText>();
+            _cmsLanguageTexts = new HashSet<CmsLanguageText>();
         }
 
         #endregion

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -13,7 +12,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
         public CmsMacro()
         {
             // Starts empty so properties can be added to a new macro.
-            _cmsMacroProperties = new HashedSet<CmsMacroProperty>();
+            _cmsMacroProperties = new HashSet<CmsMacroProperty>();
             _id = 0;
         }
 

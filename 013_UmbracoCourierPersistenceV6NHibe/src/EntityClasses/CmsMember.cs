@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -14,7 +13,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
         {
        
             // Starts empty so group links can be added to a new member.
-            _cmsMember2MemberGroups = new HashedSet<CmsMember2MemberGroup>();
+            _cmsMember2MemberGroups = new HashSet<CmsMember2MemberGroup>();
         }
 
         #endregion

@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Iesi.Collections.Generic;
+using System.Collections.Generic;
 
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses

@@ -1,6 +1,6 @@
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
     using System;
-    using Iesi.Collections.Generic;
+    using System.Collections.Generic;
 
     #pragma warning disable 1591
 
@@ -29,7 +29,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
         /// stays 0 until the store assigns one.
         /// </summary>
         public CmsPropertyType() {
-            _cmsTagRelationships = new HashedSet<CmsTagRelationship>();
+            _cmsTagRelationships = new HashSet<CmsTagRelationship>();
             _id = default(int);
         }
 

@@ -1,6 +1,6 @@
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
     using System;
-    using Iesi.Collections.Generic;
+    using System.Collections.Generic;
 
     #pragma warning disable 1591
 
@@ -22,7 +22,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
         /// until saved.
         /// </summary>
         public CmsPropertyTypeGroup() {
-            _cmsPropertyTypes = new HashedSet<CmsPropertyType>();
+            _cmsPropertyTypes = new HashSet<CmsPropertyType>();
             _id = default(int);
         }
 

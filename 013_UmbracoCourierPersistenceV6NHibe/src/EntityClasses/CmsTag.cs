@@ -1,5 +1,5 @@
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
-    using Iesi.Collections.Generic;
+    using System.Collections.Generic;
 
     #pragma warning disable 1591
 
@@ -18,7 +18,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
         /// The relationship set starts empty; Id is 0 until the tag is stored.
         /// </summary>
         public CmsTag() {
-            _cmsTagRelationships = new HashedSet<CmsTagRelationship>();
+            _cmsTagRelationships = new HashSet<CmsTagRelationship>();
             _id = default(int);
         }
 

@@ -1,6 +1,6 @@
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
     using System;
-    using Iesi.Collections.Generic;
+    using System.Collections.Generic;
 
     #pragma warning disable 1591
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -21,7 +20,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
         /// </summary>
         public CmsTaskType()
         {
-            _cmsTasks = new Iesi.Collections.Generic.HashedSet<CmsTask>();
+            _cmsTasks = new HashSet<CmsTask>();
             _id = 0;
         }
 

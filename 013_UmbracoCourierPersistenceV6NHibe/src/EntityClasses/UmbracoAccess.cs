@@ -1,6 +1,6 @@
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
     using System;
-    using Iesi.Collections.Generic;
+    using System.Collections.Generic;
 
     #pragma warning disable 1591
 
@@ -21,7 +21,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses {
         /// Rule set starts empty; the Guid Id is not generated here and must be set before saving.
         /// </summary>
         public UmbracoAccess() {
-            _umbracoAccessRules = new HashedSet<UmbracoAccessRule>();
+            _umbracoAccessRules = new HashSet<UmbracoAccessRule>();
         }
         #endregion
 

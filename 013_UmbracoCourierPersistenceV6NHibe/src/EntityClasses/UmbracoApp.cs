@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -22,8 +21,8 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 
         public UmbracoApp()
         {
-            _umbracoAppTrees = new Iesi.Collections.Generic.HashedSet<UmbracoAppTree>();
-            _umbracoUser2apps = new Iesi.Collections.Generic.HashedSet<UmbracoUser2app>();
+            _umbracoAppTrees = new HashSet<UmbracoAppTree>();
+            _umbracoUser2apps = new HashSet<UmbracoUser2app>();
         }
 
         public virtual string AppAlias

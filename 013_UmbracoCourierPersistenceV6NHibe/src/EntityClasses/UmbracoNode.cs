@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
@@ -39,9 +38,9 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
         /// </summary>
         public UmbracoNode()
         {
-            _childUmbracoNodes = new Iesi.Collections.Generic.HashedSet<UmbracoNode>();
-            _childRelations = new Iesi.Collections.Generic.HashedSet<UmbracoRelation>();
-            _parentRelations = new Iesi.Collections.Generic.HashedSet<UmbracoRelation>();
+            _childUmbracoNodes = new HashSet<UmbracoNode>();
+            _childRelations = new HashSet<UmbracoRelation>();
+            _parentRelations = new HashSet<UmbracoRelation>();
             _id = 0;
         }
 
@@ -137,7 +136,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 
         /// <summary>
         /// Equality uses the integer Id, not UniqueId; two new nodes with id 0 are equal, so adding
-        /// both to a HashedSet keeps only one.
+        /// both to a HashSet keeps only one.
         /// </summary>
         protected override int PkValue
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -24,7 +23,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 
         public UmbracoRelationType()
         {
-            _umbracoRelations = new Iesi.Collections.Generic.HashedSet<UmbracoRelation>();
+            _umbracoRelations = new HashSet<UmbracoRelation>();
             _id = 0;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 {
@@ -24,7 +23,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
 
         public UmbracoUserType()
         {
-            _umbracoUsers = new Iesi.Collections.Generic.HashedSet<UmbracoUser>();
+            _umbracoUsers = new HashSet<UmbracoUser>();
             _id = 0;
         }
 

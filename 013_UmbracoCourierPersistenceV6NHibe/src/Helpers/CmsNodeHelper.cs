@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Iesi.Collections.Generic;
 using NHibernate;
 using NHibernate.Criterion;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.DataResolver;
 using Umbraco.Courier.Core.Logging;
 using Umbraco.Courier.Core.ProviderModel;
 using Umbraco.Courier.ItemProviders;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
-using Umbraco.Courier.Persistence.V6.NHibernate.Extensions;
 using ExecutionContext = Umbraco.Courier.Core.ExecutionContext;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
@@ -37,7 +34,8 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
                 Text = name,
                 CreateDate = DateTime.Now,
                 NodeObjectType = nodeObjectType,
-                User = session.Load<UmbracoUser>(0)
+                // Get, not Load: Load never returns null, so the missing-admin check below could not fire.
+                User = session.Get<UmbracoUser>(0)
             };
 
             if (node.User == null)

@@ -1,4 +1,4 @@
-using Iesi.Collections.Generic;
+using System.Collections.Generic;
 using NHibernate;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
 using Umbraco.Courier.Core;

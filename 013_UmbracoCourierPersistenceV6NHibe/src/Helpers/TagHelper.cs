@@ -10,7 +10,6 @@ using NHibernate.Transform;
 using Umbraco.Courier.Core;
 using Umbraco.Courier.ItemProviders;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
-using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses.Relational.v7;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 {

@@ -8,6 +8,7 @@ using NHibernate.Linq;
 using NHibernate.SqlCommand;
 using Umbraco.Courier.Core;
 using Umbraco.Courier.ItemProviders;
+using Template = Umbraco.Courier.ItemProviders.Template;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
@@ -32,7 +33,8 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
             // node path in the older layout.
             var node = _nodeHelper.Create(template.Name, Guid.NewGuid(), NodeObjectTypes.Template, session);
 
-            session.Save(node);
+            // SaveAndSetPath gives a root template its path -1,{id} (a plain Save left the placeholder -1).
+            _nodeHelper.SaveAndSetPath(node, session);
 
             item.UmbracoNode = node;
 

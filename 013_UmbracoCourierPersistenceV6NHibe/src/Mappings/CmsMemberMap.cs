@@ -20,7 +20,8 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Mappings
             // Inverse means the group rows own the link; adding to this set alone writes nothing.
             HasMany(x => x.CmsMember2MemberGroups).Access.CamelCaseField(Prefix.Underscore).Cascade.None().Fetch.Select().BatchSize(100).AsSet().Inverse().LazyLoad().KeyColumns.Add("Member");
             // SaveUpdate cascade saves the node first, which supplies the foreign id above.
-            References(x => x.UmbracoNode).Access.CamelCaseField(Prefix.Underscore).Cascade.SaveUpdate().Unique().Fetch.Join().Column("nodeId");
+            // Not.Update/Not.Insert: nodeId is written by the id mapping above (a second writable nodeId stops NHibernate 5 building the session factory).
+            References(x => x.UmbracoNode).Not.Update().Not.Insert().Access.CamelCaseField(Prefix.Underscore).Cascade.SaveUpdate().Unique().Fetch.Join().Column("nodeId");
         }
     }
 }

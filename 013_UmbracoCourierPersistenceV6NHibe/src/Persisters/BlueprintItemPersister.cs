@@ -18,6 +18,11 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
         {
             get { return UmbracoNodeObjectTypeIds.Blueprint; }
         }
+        // Blueprints are listed under their own provider (the document provider filters Document nodes).
+        protected override Guid ContentItemProviderId
+        {
+            get { return ItemProviderIds.BlueprintItemProviderGuid; }
+        }
         protected override string SystemItemIcon
         {
             get { return "icon-blueprint"; }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NHibernate.Criterion;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.ExtensionMethods;
 using Umbraco.Courier.Core.ProviderModel;
 using Umbraco.Courier.ItemProviders;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
@@ -16,6 +15,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
     /// </summary>
     public abstract class ContainerItemPersisterBase<T> : NHibernateItemCrud<T> where T : Container, new()
     {
+        // Deleting is not offered for this item type (as for the other persisters); nothing in the program calls it.
+        public override bool DeleteItem(ItemIdentifier itemId)
+        {
+            throw new NotImplementedException();
+        }
+
         protected abstract Guid UmbracoNodeObjectType { get; }
 
         protected abstract Guid ItemProviderId { get; }

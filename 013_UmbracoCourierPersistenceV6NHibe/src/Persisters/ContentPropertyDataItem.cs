@@ -55,7 +55,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
                 return item;
             }
 
-            Iesi.Collections.Generic.ISet<CmsPropertyData> properties;
+            ISet<CmsPropertyData> properties;
             Guid contentVersionId;
 
             // Starts as the document-type object type; only the media branch switches it, so
@@ -167,7 +167,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
                 return null;
             }
 
-            Iesi.Collections.Generic.ISet<CmsPropertyData> properties;
+            ISet<CmsPropertyData> properties;
             // Documents and blueprints reuse this from the document's ContentVersion, so
             // ContentTypeAlias is read the same way for every kind.
             CmsContentVersion version = null;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.Providers;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
 using Umbraco.Courier.Persistence.V6.NHibernate.Helpers;
 using Umbraco.Courier.ItemProviders;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.Providers;
 using Umbraco.Courier.ItemProviders;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
 using Umbraco.Courier.Persistence.V6.NHibernate.Helpers;
@@ -14,6 +13,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
     [ItemCrud(typeof(DataType), typeof(NHibernateProvider))]
     public class DataTypeItem : NHibernateItemCrud<DataType>
     {
+        // Deleting is not offered for this item type (as for the other persisters); nothing in the program calls it.
+        public override bool DeleteItem(ItemIdentifier itemId)
+        {
+            throw new NotImplementedException();
+        }
+
         /// <summary>
         /// Creates or updates the data type and reconciles its prevalues by alias: matching aliases
         /// are updated, new ones are inserted and missing ones are deleted.

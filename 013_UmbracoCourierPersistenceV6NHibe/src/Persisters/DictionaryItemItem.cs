@@ -21,6 +21,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
     [ItemCrud(typeof(DictionaryItem), typeof(NHibernateProvider))]
     public class DictionaryItemItem : NHibernateItemCrud<DictionaryItem>
     {
+        // Deleting is not offered for this item type (as for the other persisters); nothing in the program calls it.
+        public override bool DeleteItem(ItemIdentifier itemId)
+        {
+            throw new NotImplementedException();
+        }
+
         public override List<SystemItem> AvailableItems(ItemIdentifier itemId)
         {
             var items = new List<SystemItem>();

@@ -9,7 +9,7 @@ using Umbraco.Courier.Persistence.V6.NHibernate.Helpers;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
 {
-    public abstract class DocumentItem<T> : ContentItemPersister<T> where T : Document, new()
+    public abstract partial class DocumentItem<T> : ContentItemPersister<T> where T : Document, new()
     {
         protected abstract override DocumentHelper DocumentHelper { get; }
 

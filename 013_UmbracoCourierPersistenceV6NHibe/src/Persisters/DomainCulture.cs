@@ -13,6 +13,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
     [ItemCrud(typeof(DomainCultureItem), typeof (NHibernateProvider))]
     public class DomainCulture : NHibernateItemCrud<DomainCultureItem>
     {
+        // Deleting is not offered for this item type (as for the other persisters); nothing in the program calls it.
+        public override bool DeleteItem(ItemIdentifier itemId)
+        {
+            throw new System.NotImplementedException();
+        }
+
         public override List<SystemItem> AvailableItems(ItemIdentifier itemId)
         {
             return new List<SystemItem>();

@@ -17,6 +17,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
     [ItemCrud(typeof(Language), typeof(NHibernateProvider))]
     public class LanguageItem : NHibernateItemCrud<Language>
     {
+        // Deleting is not offered for this item type (as for the other persisters); nothing in the program calls it.
+        public override bool DeleteItem(ItemIdentifier itemId)
+        {
+            throw new NotImplementedException();
+        }
+
         /// <summary>
         /// Languages with an empty ISO code are excluded, since GetCultureInfo cannot resolve them
         /// into a display name.

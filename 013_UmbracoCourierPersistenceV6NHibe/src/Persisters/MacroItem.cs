@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Umbraco.Courier.Core;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
-using Umbraco.Courier.Core.Interfaces.IDataResolvers;
-using Umbraco.Courier.Exceptions;
 using Umbraco.Courier.ItemProviders;
 using Umbraco.Courier.Persistence.V6.NHibernate;
 using NHibernate;
@@ -18,6 +16,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
     [ItemCrud(typeof(Macro), typeof(NHibernateProvider))]
     public class MacroItem : NHibernateItemCrud<Macro>
     {
+        // Deleting is not offered for this item type (as for the other persisters); nothing in the program calls it.
+        public override bool DeleteItem(ItemIdentifier itemId)
+        {
+            throw new NotImplementedException();
+        }
+
         public override List<SystemItem> AvailableItems(ItemIdentifier itemId)
         {
             var session = GetCurrentSession();

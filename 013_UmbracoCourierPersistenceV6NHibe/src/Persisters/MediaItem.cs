@@ -1,13 +1,8 @@
 using System;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.Interfaces.IDataResolvers;
-using Umbraco.Courier.Exceptions;
 using Umbraco.Courier.ItemProviders;
 using Umbraco.Courier.Persistence.V6.NHibernate;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
-using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses.Property;
-using Umbraco.Courier.Persistence.V6.NHibernate.Interfaces;
-using Umbraco.Courier.Persistence.V6.NHibernate.Resolvers;
 using NHibernate;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
@@ -18,6 +13,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
     [ItemCrud(typeof(Media), typeof(NHibernateProvider))]
     public class MediaItem : ContentItemPersister<Media>
     {
+        // Deleting is not offered for this item type (as for the other persisters); nothing in the program calls it.
+        public override bool DeleteItem(ItemIdentifier itemId)
+        {
+            throw new NotImplementedException();
+        }
+
         protected override Guid ContentObjectType { get { return NodeObjectTypes.Media; } }
 
         protected override Guid ContentItemProviderId

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Umbraco.Courier.Core;
-using Umbraco.Courier.Core.Interfaces.IDataResolvers;
-using Umbraco.Courier.Exceptions;
 using Umbraco.Courier.ItemProviders;
 using Umbraco.Courier.Persistence.V6.NHibernate;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
@@ -13,6 +11,12 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
     [ItemCrud(typeof(MemberGroup), typeof(NHibernateProvider))]
     public class MemberGroupItem : NHibernateItemCrud<MemberGroup>
     {
+        // Deleting is not offered for this item type (as for the other persisters); nothing in the program calls it.
+        public override bool DeleteItem(ItemIdentifier itemId)
+        {
+            throw new NotImplementedException();
+        }
+
         public override List<SystemItem> AvailableItems(ItemIdentifier itemId)
         {
             // Member groups are flat, so asking for the children of any item always gives an empty
@@ -64,7 +68,8 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
             {
                 // entity not found, create a new one
                 entity = CmsNodeHelper.Create(item.Name, groupId, UmbracoNodeObjectTypeIds.MemberGroup, session);
-                session.Save(entity);
+                // SaveAndSetPath gives the new node its path -1,{id} (a plain Save left the placeholder -1).
+                CmsNodeHelper.SaveAndSetPath(entity, session);
                 item.UniqueId = entity.UniqueId.Value;
                 item.ItemId.Id = item.UniqueId.ToString();
             }

@@ -45,13 +45,24 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
         }
 
         /// <summary>
-        /// Adds nothing to the base behaviour. Member property settings are only read here, not
-        /// written.
+        /// After the base behaviour, writes the member property settings (can edit, show on
+        /// profile) of each property the item names.
         /// </summary>
         protected override MemberType PerformPersistItem(MemberType docType, CmsContentType contentTypeEntity, ISession session)
         {
             docType = base.PerformPersistItem(docType, contentTypeEntity, session);
 
+            var existing = MemberTypeHelper.GetMemberPropertyTypes(contentTypeEntity, session);
+            foreach (var memberProp in docType.MemberProperties)
+            {
+                var propertyType = contentTypeEntity.PropertyTypes.FirstOrDefault(x => x.Alias == memberProp.Alias);
+                if (propertyType == null) continue;
+                var row = existing.FirstOrDefault(x => x.PropertytypeId == propertyType.Id)
+                          ?? new CmsMemberType { UmbracoNode = contentTypeEntity.UmbracoNode, PropertytypeId = propertyType.Id };
+                row.MemberCanEdit = memberProp.IsEditable;
+                row.ViewOnProfile = memberProp.IsVisible;
+                session.SaveOrUpdate(row);
+            }
 
             return docType;
         }

@@ -4,7 +4,6 @@ using Umbraco.Courier.Core;
 using Umbraco.Courier.Core.Common.Extensions;
 using Umbraco.Courier.ItemProviders;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
-using Umbraco.Courier.Persistence.V6.NHibernate.Queries;
 
 namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
 {

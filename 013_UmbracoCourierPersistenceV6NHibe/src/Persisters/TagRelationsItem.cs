@@ -5,7 +5,6 @@ using Umbraco.Courier.Core;
 using Umbraco.Courier.Core.Logging;
 using Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses;
 using Umbraco.Courier.Persistence.V6.NHibernate.Helpers;
-using Umbraco.Courier.Core.Persistence;
 using Umbraco.Courier.ItemProviders;
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Umbraco.Courier.Core;
 using Umbraco.Courier.Core.Common.Extensions;
 using Umbraco.Courier.Core.Logging;
-using Umbraco.Courier.Core.Persistence;
 using Umbraco.Courier.Persistence.V6.NHibernate.Helpers;
 using Umbraco.Courier.ItemProviders;
 
