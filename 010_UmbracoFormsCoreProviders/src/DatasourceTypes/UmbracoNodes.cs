@@ -82,7 +82,7 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
         {
             try
             {
-                List<FormDataSourceMapping> mappings = record.GetForm().DataSource.Mappings;
+                List<FormDataSourceMapping> mappings = record.GetForm().DataSourceMappings; // DataSource is the source id; the mappings are on the form
                 int parent = -1;
                 if (!int.TryParse(Parent, out parent) && UmbracoContext.Current != null && UmbracoContext.Current.PageId.HasValue && UmbracoContext.Current.PageId.Value > 0)
                 {
@@ -232,7 +232,7 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
             int prevalueSource = 0;
             Dictionary<object, string> prevalues = new Dictionary<object, string>();
 
-            var mappings = form.DataSource.Mappings;
+            var mappings = form.DataSourceMappings; // DataSource is the source id; the mappings are on the form
             FormDataSourceMapping mapping = mappings.Where(x => object.Equals(x.DataFieldKey, field.DataSourceFieldKey)).FirstOrDefault();
 
             if (mapping != null && int.TryParse(mapping.PrevalueTable, out prevalueSource))

@@ -41,7 +41,8 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
         [Setting("Document Type", description = "The ID of the document type", control = "Umbraco.Forms.Core.FieldSetting.TextField")]
         public string DocumentType { get; set; }
 
-        public override System.Collections.Generic.List<Data.Storage.Record> GetRecords(Form form, int page, int maxItems, object sortByField, Umbraco.Forms.Data.Storage.Sorting Order)
+        // Record was written Data.Storage.Record, which binds Umbraco.Forms.Core.Data.Storage here
+        public override System.Collections.Generic.List<Record> GetRecords(Form form, int page, int maxItems, object sortByField, Umbraco.Forms.Data.Storage.Sorting Order)
         {
             return null;
         }

@@ -1,10 +1,8 @@
 using System;
-using Umbraco.Forms.Core.Data.Storage;
+using Umbraco.Forms.Data.Storage; // was the v8 Core.Data.Storage: RecordStorage/WorkflowStorage live here
 using Umbraco.Forms.Core.Enums;
 using Umbraco.Forms.Core.Models;
-using Umbraco.Forms.Core.Persistence.Dtos;
 using Umbraco.Forms.Core.Services;
-using Umbraco.Core.Composing;
 
 namespace Umbraco.Forms.Core.Providers.RecordActions
 {
@@ -22,9 +20,9 @@ namespace Umbraco.Forms.Core.Providers.RecordActions
 
         public override RecordActionStatus Execute(Record record, Form form)
         {
-            // A new storage and service chain is built on every call from the ambient scope
-            // provider; each object takes the one built before it.
-            var recordStorage = new RecordStorage(Current.ScopeProvider, Composing.FormsCurrent.Services.Fields);
+            // A new storage and service chain is built on every call; each object takes the
+            // one built before it.
+            var recordStorage = new RecordStorage(); // was the v8 ctor (scope provider, field service)
             var workflowStorage = new WorkflowStorage();
             var workflowService = new WorkflowService(recordStorage, workflowStorage);
             var recordService = new RecordService(recordStorage, workflowService);
@@ -32,7 +30,7 @@ namespace Umbraco.Forms.Core.Providers.RecordActions
             // involved.
             recordService.Approve(record, form);
 
-            return RecordActionStatus.Failed;
+            return RecordActionStatus.Completed; // was Failed after a successful action (the entries screen then shows an error)
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using Umbraco.Forms.Core.Enums;
 using Umbraco.Forms.Core.Models;
-using Umbraco.Forms.Core.Persistence.Dtos;
 
 namespace Umbraco.Forms.Core.Providers.RecordActions
 {

@@ -2,13 +2,12 @@ using System;
 using System.Net.Mail;
 using System.Xml;
 using Umbraco.Core;
-using Umbraco.Core.Composing;
 using Umbraco.Core.Configuration;
 using Umbraco.Core.Logging;
 using Umbraco.Forms.Core.Attributes;
 using Umbraco.Forms.Core.Enums;
 using Umbraco.Forms.Core.Models;
-using Umbraco.Forms.Core.Persistence.Dtos;
+using Umbraco.Forms.Core.Infrastructure;
 
 namespace Umbraco.Forms.Core.Providers.RecordActions
 {
@@ -66,7 +65,7 @@ namespace Umbraco.Forms.Core.Providers.RecordActions
             }
             catch (Exception exception)
             {
-                Current.Logger.Error<SendToEmail>(exception, "Error sending mail.");
+                LogHelper.Error<SendToEmail>("Error sending mail.", exception); // was the v8 Current.Logger
             }
         }
     }
