@@ -157,6 +157,23 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Tests
         }
 
         [Fact]
+        public void A_page_and_its_values_persisted_in_one_session_keep_the_values()
+        {
+            // as a deployment does: the document, then its property data, in one session and transaction
+            ContentTypes();
+            var page = new Document { Name = "One session", UniqueId = Guid.NewGuid(), ContentTypeAlias = "page", Published = true };
+            var values = new ContentPropertyData
+            {
+                ItemId = Id(page.UniqueId, ItemProviderIds.propertyDataItemProviderGuid), ContentUniqueId = page.UniqueId, ContentTypeAlias = "page",
+                NodeObjectType = UmbracoNodeObjectTypeIds.Document, Published = true
+            };
+            values.Data.Add(new ContentProperty { UniqueId = _pageType.Properties.Single().UniqueId, Alias = "bodyText", DataType = _textType.UniqueID, DBType = "Nvarchar", Value = "Same session" });
+            _env.Run(_env.A, p => { p.PersistItem(page); return p.PersistItem(values); });
+            var onA = _env.Run(_env.A, p => p.RetrieveItem<ContentPropertyData>(values.ItemId));
+            Assert.Equal("Same session", onA.Data.Single(x => x.Alias == "bodyText").Value);
+        }
+
+        [Fact]
         public void A_draft_on_top_of_the_live_version_keeps_the_page_published()
         {
             ContentTypes();

@@ -65,6 +65,26 @@ namespace Umbraco.Courier.RepositoryProviders.Tests
         }
 
         [Fact]
+        public void A_client_session_keeps_its_database_session_across_requests()
+        {
+            // each service call is its own request: the session's context must not keep its
+            // database session in the request that opened it
+            var key = System.Guid.NewGuid().ToString();
+            var ctx = Repository.SessionContext(key);
+            try
+            {
+                Assert.Same(ctx, Repository.SessionContext(key));
+                Assert.Equal(key, ctx.UniqueId);
+                Assert.True(ctx.UseGlobalSession);
+            }
+            finally
+            {
+                Umbraco.Courier.Core.ContextManager.Instance.End(key);
+                ctx.Dispose();
+            }
+        }
+
+        [Fact]
         public void The_client_does_not_reach_an_environment_that_does_not_answer()
         {
             var client = new CourierWebserviceRepositoryProvider { Url = "http://127.0.0.1:9", Credentials = Admin };
