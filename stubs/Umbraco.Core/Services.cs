@@ -49,6 +49,29 @@ namespace Umbraco.Core.Models
         public DateTime CreateDate { get; set; }
         public bool Published { get; set; }
         public int ContentTypeId { get; set; }
+        /// <summary>Property values of the newest version (alias, value as text).</summary>
+        public List<KeyValuePair<string, string>> Properties { get; set; } = new List<KeyValuePair<string, string>>();
+    }
+
+    /// <summary>One cmsPropertyData row with its property type alias.</summary>
+    public class PropertyValue
+    {
+        public string Alias { get; set; }
+        public int? IntValue { get; set; }
+        public decimal? DecimalValue { get; set; }
+        public DateTime? DateValue { get; set; }
+        public string Text { get; set; }
+        public string LongText { get; set; }
+
+        public string Value
+        {
+            get
+            {
+                return LongText ?? Text ?? (IntValue.HasValue ? IntValue.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                    : DecimalValue.HasValue ? DecimalValue.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                    : DateValue.HasValue ? DateValue.Value.ToString("s") : "");
+            }
+        }
     }
 
     public static class ContentExtensions
@@ -61,7 +84,8 @@ namespace Umbraco.Core.Models
                 new XAttribute("parentID", content.ParentId), new XAttribute("level", content.Level),
                 new XAttribute("sortOrder", content.SortOrder), new XAttribute("createDate", content.CreateDate.ToString("s")),
                 new XAttribute("nodeName", content.Name ?? ""), new XAttribute("path", content.Path ?? ""),
-                new XAttribute("isDoc", ""));
+                new XAttribute("isDoc", ""),
+                (content as Content)?.Properties.Select(p => new XElement(p.Key, p.Value)));
         }
     }
 
@@ -148,12 +172,19 @@ namespace Umbraco.Core.Services
             var published = _objectType == NodeObjectTypes.Document
                 ? "(SELECT COUNT(*) FROM cmsDocument d WHERE d.nodeId = n.id AND d.published = 1)"
                 : "0";
-            return Db.Database.Fetch<Content>(
+            var nodes = Db.Database.Fetch<Content>(
                 "SELECT n.id AS Id, n.uniqueID AS [Key], n.text AS Name, n.parentID AS ParentId, n.level AS Level, n.path AS Path, " +
                 "n.sortOrder AS SortOrder, n.createDate AS CreateDate, t.alias AS ContentTypeAlias, t.nodeId AS ContentTypeId, " + published + " AS Published " +
                 "FROM umbracoNode n LEFT JOIN cmsContent c ON c.nodeId = n.id LEFT JOIN cmsContentType t ON t.nodeId = c.contentType " +
                 "WHERE n.nodeObjectType = @objectType AND n.trashed = 0" + (where == null ? "" : " AND " + where) + " ORDER BY n.level, n.sortOrder",
                 args.Concat(new object[] { new { objectType = _objectType } }).ToArray());
+            foreach (var node in nodes)
+                node.Properties = Db.Database.Fetch<PropertyValue>(
+                    "SELECT pt.Alias AS Alias, pd.dataInt AS IntValue, pd.dataDecimal AS DecimalValue, pd.dataDate AS DateValue, pd.dataNvarchar AS Text, pd.dataNtext AS LongText " +
+                    "FROM cmsPropertyData pd INNER JOIN cmsPropertyType pt ON pt.id = pd.propertytypeid WHERE pd.contentNodeId = @0 " +
+                    "AND pd.versionId = (SELECT TOP 1 VersionId FROM cmsContentVersion WHERE ContentId = @0 ORDER BY id DESC) ORDER BY pt.sortOrder",
+                    node.Id).Select(v => new KeyValuePair<string, string>(v.Alias, v.Value)).ToList();
+            return nodes;
         }
 
         /// <summary>Rewrites the cmsContentXml rows of the given nodes.</summary>

@@ -226,7 +226,9 @@ namespace Umbraco.Courier.RepositoryProviders.Tests
 
             // PublishDocument (queued for the transaction's end) wrote the page's content xml on B
             var homeOnB = B.Db.Fetch<int>("SELECT id FROM umbracoNode WHERE uniqueID = @0", _site.Home.UniqueId).Single();
-            Assert.Contains("E2E home", B.Db.Fetch<string>("SELECT xml FROM cmsContentXml WHERE nodeId = @0", homeOnB).Single());
+            var xml = B.Db.Fetch<string>("SELECT xml FROM cmsContentXml WHERE nodeId = @0", homeOnB).Single();
+            Assert.Contains("E2E home", xml);
+            Assert.Contains("<bodyText>Hello</bodyText>", xml);
         }
 
         [Fact]
