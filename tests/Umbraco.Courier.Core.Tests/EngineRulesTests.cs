@@ -125,11 +125,11 @@ namespace Umbraco.Courier.Core.Tests
         }
 
         [Fact]
-        public void The_licence_gate_holds_in_a_request_and_is_not_enforced_without_one()
+        public void The_licence_gate_holds_in_a_request_and_outside_one_answers_as_written()
         {
             Assert.Null(HttpContext.Current);
             Assert.True(InfralutionLicensing.IsValid());
-            Assert.False(InfralutionLicensing.IsInvalid());
+            Assert.True(InfralutionLicensing.IsInvalid());
             Assert.False(InfralutionLicensing.IsTrial());
 
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));

@@ -67,7 +67,8 @@ namespace Umbraco.Courier.Core.Licensing
 
         }
         /// <summary>
-        /// With no HttpContext the check is not enforced (not invalid), as IsValid.
+        /// With no HttpContext this returns true, meaning invalid, which is the opposite of IsValid
+        /// in the same situation.
         /// </summary>
         public static bool IsInvalid()
         {
@@ -75,8 +76,8 @@ namespace Umbraco.Courier.Core.Licensing
             {
                 // if there is no HttpContext, the license component has not been loaded
                 // so the license check is not enforced and assumed to have run sometime before
-                // Mend (S20): so it is not invalid (this returned true, i.e. invalid).
-                return false;
+                // and to return true
+                return true;
             }
 
             // getValidator is called again below for the message, so it returns the same cached
