@@ -4,7 +4,6 @@
 using System;
 using System.Linq;
 using Umbraco.Core.Models;
-using Umbraco.Core.Models.Rdbms;
 
 namespace Umbraco.Core.Models
 {
@@ -31,8 +30,7 @@ namespace Umbraco.Core.Services
             Db.Execute("UPDATE cmsDocument SET published = 0 WHERE nodeId = @0", content.Id);
             if (Db.Execute("UPDATE cmsDocument SET published = 1, documentUser = @1 WHERE nodeId = @0 AND newest = 1", content.Id, userId) == 0)
                 return false;
-            var dto = new ContentXmlDto { NodeId = content.Id, Xml = content.ToXml().ToString() };
-            if (Db.Update(dto) == 0) Db.Insert(dto);
+            NodeService.SaveXml(Db, content);
             return true;
         }
 

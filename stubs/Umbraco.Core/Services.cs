@@ -190,11 +190,14 @@ namespace Umbraco.Core.Services
         /// <summary>Rewrites the cmsContentXml rows of the given nodes.</summary>
         protected void SaveXml(IEnumerable<IContentBase> nodes)
         {
-            foreach (var node in nodes)
-            {
-                var dto = new ContentXmlDto { NodeId = node.Id, Xml = node.ToXml().ToString() };
-                if (Db.Database.Update(dto) == 0) Db.Database.Insert(dto);
-            }
+            foreach (var node in nodes) SaveXml(Db.Database, node);
+        }
+
+        /// <summary>Writes the node's cmsContentXml row (the published cache).</summary>
+        public static void SaveXml(Persistence.Database db, IContentBase node)
+        {
+            var dto = new ContentXmlDto { NodeId = node.Id, Xml = node.ToXml().ToString() };
+            if (db.Update(dto) == 0) db.Insert(dto);
         }
     }
 

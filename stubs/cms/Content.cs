@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml;
 using umbraco.BusinessLogic;
 using umbraco.cms.businesslogic.datatype;
 using umbraco.cms.businesslogic.propertytype;
@@ -95,30 +94,10 @@ namespace umbraco.cms.businesslogic.web
             return true;
         }
 
-        /// <summary>The published XML of the node (element = type alias, attributes of the node, one element per property).</summary>
-        internal XmlElement ToXml(XmlDocument xd)
-        {
-            var x = xd.CreateElement(ContentType.Alias);
-            Action<string, object> attr = (n, v) => x.SetAttribute(n, Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
-            attr("id", Id); attr("parentID", _row.ParentId); attr("level", _row.Level); attr("writerID", _row.UserId);
-            attr("nodeType", ContentType.Id); attr("sortOrder", _row.SortOrder); attr("createDate", _row.CreateDate.ToString("s"));
-            attr("updateDate", _row.UpdateDate.ToString("s")); attr("nodeName", Text); attr("path", _row.Path); attr("isDoc", "");
-            foreach (var pt in ContentType.PropertyTypes)
-            {
-                var e = xd.CreateElement(pt.Alias);
-                var v = getProperty(pt.Alias).Value;
-                e.AppendChild(xd.CreateTextNode(v is DateTime ? ((DateTime)v).ToString("s") : Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture)));
-                x.AppendChild(e);
-            }
-            return x;
-        }
-
-        /// <summary>Writes the published XML of the node to cmsContentXml (the published cache).</summary>
+        /// <summary>Writes the published XML of the node to cmsContentXml (the published cache), as the host's content service does.</summary>
         internal static void WriteContentXml(int id)
         {
-            var xml = new Document(id).ToXml(new XmlDocument()).OuterXml;
-            Db.Execute("DELETE FROM cmsContentXml WHERE nodeId = @0", id);
-            Db.Execute("INSERT INTO cmsContentXml (nodeId, xml) VALUES (@0, @1)", id, xml);
+            Umbraco.Core.Services.NodeService.SaveXml(Db, ApplicationContext.Current.Services.ContentService.GetById(id));
         }
 
         [TableName("umbracoNode"), PrimaryKey("id")]
