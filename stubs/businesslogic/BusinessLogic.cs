@@ -14,24 +14,58 @@ namespace umbraco.BusinessLogic
         public User(int id)
         {
             var rows = ApplicationContext.Current.DatabaseContext.Database.Fetch<UserRow>(
-                "SELECT id AS Id, userName AS Name, userDisabled AS Disabled FROM umbracoUser WHERE id = @0", id);
+                "SELECT u.id AS Id, u.userName AS Name, u.userDisabled AS Disabled, t.userTypeAlias AS TypeAlias FROM umbracoUser u " +
+                "LEFT JOIN umbracoUserType t ON t.id = u.userType WHERE u.id = @0", id);
             if (rows.Count == 0) throw new ArgumentException("No user exists with id " + id);
             Id = rows[0].Id;
             Name = rows[0].Name;
             Disabled = rows[0].Disabled;
+            _typeAlias = rows[0].TypeAlias;
         }
 
+        private readonly string _typeAlias;
         public int Id { get; private set; }
         public string Name { get; private set; }
         public bool Disabled { get; private set; }
 
-        public static User GetUser(int id) { return new User(id); }
+        /// <summary>The user of id, or null when none exists.</summary>
+        public static User GetUser(int id)
+        {
+            return ApplicationContext.Current.DatabaseContext.Database.ExecuteScalar<int>("SELECT COUNT(*) FROM umbracoUser WHERE id = @0", id) > 0 ? new User(id) : null;
+        }
+
+        /// <summary>The back-office user: sign-in is not rebuilt, so always the fixed administrator (id 0).</summary>
+        public static User GetCurrent() { return new User(0); }
+
+        public static User[] getAll()
+        {
+            return ApplicationContext.Current.DatabaseContext.Database.Fetch<int>("SELECT id FROM umbracoUser ORDER BY id")
+                .Select(id => new User(id)).ToArray();
+        }
+
+        public bool IsAdmin() { return _typeAlias == "admin"; }
+
+        /// <summary>The sections the user may open (umbracoUser2app).</summary>
+        public Application[] Applications
+        {
+            get
+            {
+                return ApplicationContext.Current.DatabaseContext.Database.Fetch<string>("SELECT app FROM umbracoUser2app WHERE [user] = @0", Id)
+                    .Select(a => new Application { alias = a }).ToArray();
+            }
+        }
+
+        public void addApplication(string alias)
+        {
+            ApplicationContext.Current.DatabaseContext.Database.Execute("INSERT INTO umbracoUser2app ([user], app) VALUES (@0, @1)", Id, alias);
+        }
 
         public class UserRow
         {
             public int Id { get; set; }
             public string Name { get; set; }
             public bool Disabled { get; set; }
+            public string TypeAlias { get; set; }
         }
     }
 
