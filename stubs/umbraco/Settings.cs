@@ -33,6 +33,21 @@ namespace umbraco
         }
     }
 
+    public static partial class library
+    {
+        public static string ReplaceLineBreaks(string text) { return text.Replace("\r\n", "<br/>").Replace("\n", "<br/>"); }
+
+        /// <summary>The request's cookie value, or "".</summary>
+        public static string RequestCookies(string key)
+        {
+            var cookie = HttpContext.Current.Request.Cookies[key];
+            return cookie != null ? cookie.Value : "";
+        }
+
+        /// <summary>The query string value, or "".</summary>
+        public static string RequestQueryString(string key) { return HttpContext.Current.Request.QueryString[key] ?? ""; }
+    }
+
     public static class helper
     {
         /// <summary>The query string value, else the form value, else "".</summary>
