@@ -172,7 +172,7 @@ namespace Umbraco.Core
         }
     }
 
-    public static class ObjectExtensions
+    public static partial class ObjectExtensions
     {
         public static void DisposeIfDisposable(this object input)
         {

@@ -71,4 +71,20 @@ namespace Umbraco.Core.Persistence.DatabaseAnnotations
         public LengthAttribute(int length) { Length = length; }
         public int Length { get; private set; }
     }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class PrimaryKeyColumnAttribute : Attribute
+    {
+        public bool AutoIncrement { get; set; }
+        public string Name { get; set; }
+        public string OnColumns { get; set; }
+    }
+
+    public enum NullSettings { Null, NotNull }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class NullSettingAttribute : Attribute
+    {
+        public NullSettings NullSetting { get; set; }
+    }
 }

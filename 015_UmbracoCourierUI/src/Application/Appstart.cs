@@ -10,7 +10,7 @@ namespace Umbraco.Courier.UI.Application
         {
             // Loads the storage providers at startup, so they exist before any content deployment
             // runs.
-            ItemPersistenceProviderCollection.Instance.GetProviders();
+            var _ = ItemPersistenceProviderCollection.Instance;
         }
     }
 }

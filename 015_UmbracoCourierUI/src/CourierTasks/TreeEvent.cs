@@ -68,10 +68,9 @@ namespace Umbraco.Courier.UI.CourierTasks
                             if (!string.IsNullOrWhiteSpace(contextString))
                             {
                                 var item = new MenuItem { Name = "Courier", Icon = UIConfiguration.RevisionExtractContextMenuIcon, SeperatorBefore = true, };
-                                // The identifier is passed as both itemid and itemname without URL
-                                // encoding, so it must not contain query string separators.
+                                // Mend: the identifier is passed URL-encoded as both itemid and itemname.
                                 item.LaunchDialogUrl(
-                                    "plugins/courier/dialogs/transferItem.aspx?providerguid=" + itemProvider.ItemProviderId + "&itemid=" + contextString + "&itemname=" + contextString,
+                                    "plugins/courier/dialogs/transferItem.aspx?providerguid=" + itemProvider.ItemProviderId + "&itemid=" + System.Web.HttpUtility.UrlEncode(contextString) + "&itemname=" + System.Web.HttpUtility.UrlEncode(contextString),
                                     "Deploy");
 
                                 e.Menu.Items.Add(item);

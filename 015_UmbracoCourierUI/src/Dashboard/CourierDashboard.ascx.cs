@@ -11,6 +11,7 @@ using Panel = System.Web.UI.WebControls.Panel;
 
 namespace Umbraco.Courier.UI.Dashboard
 {
+    using Licensing = Umbraco.Licensing.Webservices.Licensing;
     public partial class CourierDashboard : System.Web.UI.UserControl
     {
 

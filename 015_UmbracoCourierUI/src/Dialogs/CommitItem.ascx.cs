@@ -282,7 +282,7 @@ namespace Umbraco.Courier.UI.Dialogs
         {
             paneSelectItems.Visible = true;
 
-            if (stepOneDDl.Items.Count > 2)
+            if (stepOneDDl.Items.Count > 1) // Mend: the selector shows with two locations or more
             {
                 phSelectDestination.Visible = true;
             }
@@ -365,8 +365,9 @@ namespace Umbraco.Courier.UI.Dialogs
             // Set default override flags
             task.OverwriteExistingResources = OverwriteMode.Queued;
 
-            if (OverrideItems) task.OverwriteExistingitems = OverwriteMode.Force;
-            if (OverrideDependencies) task.OverwriteExistingDependencies = OverwriteMode.Force;
+            // Mend: without the user's "replace" setting items and dependencies are compared, not left at Always.
+            task.OverwriteExistingitems = OverrideItems ? OverwriteMode.Force : OverwriteMode.Compare;
+            task.OverwriteExistingDependencies = OverrideDependencies ? OverwriteMode.Force : OverwriteMode.Compare;
             if (OverrideFiles) task.OverwriteExistingResources = OverwriteMode.Force;
 
             TaskManager.Instance.Add(task);
@@ -387,7 +388,7 @@ namespace Umbraco.Courier.UI.Dialogs
                 Id = SystemItem.ItemId.ProviderId
             };
 
-            var item = new Item
+            var item = new Umbraco.Courier.Core.Collections.Manifests.Item
             {
                 Id = SystemItem.ItemId.Id,
                 ProviderId = SystemItem.ItemId.ProviderId,

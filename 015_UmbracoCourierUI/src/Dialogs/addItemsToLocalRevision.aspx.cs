@@ -75,9 +75,8 @@ namespace Umbraco.Courier.UI.Dialogs
             if (systemItem.HasChildren)
             {
                 var rpChild = (Repeater)e.Item.FindControl("rpChildren");
-                // The children come from the selected provider, not from systemItem, so every item
-                // that has children is bound to the same list.
-                rpChild.DataSource = ItemProviderCollection.Instance.GetProviderAvailableSystems(new Guid(ddProviders.SelectedValue));
+                // Mend: the children of this item, from the selected provider.
+                rpChild.DataSource = ItemProviderCollection.Instance.GetProviderAvailableSystems(new Guid(ddProviders.SelectedValue), systemItem.ItemId);
                 rpChild.DataBind();
             }
         }        

@@ -99,7 +99,7 @@ namespace Umbraco.Courier.UI.Dialogs
             {
                 Core.Storage.RepositoryStorage _repoStore = new Core.Storage.RepositoryStorage(context);
                 using (var packager =
-                    new Core.Packaging.RevisionPackaging(context, _repoStore.GetByAlias(selectedDestination.Value), null, this.SnapShotDirectory))
+                    new Core.Packaging.RevisionPackaging(context, _repoStore.GetByAlias(selectedDestination.Value), new Core.Repository(RepositoryProviderCollection.Instance.GetDefault(context)), this.SnapShotDirectory))
                 {
                     packager.ClearQueue();
                     

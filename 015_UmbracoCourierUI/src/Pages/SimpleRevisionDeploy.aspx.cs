@@ -7,7 +7,6 @@ using Umbraco.Courier.Core;
 using Umbraco.Courier.UI.Security;
 using Umbraco.Courier.UI.Trees;
 using Umbraco.Courier.UI.Usercontrols;
-using Umbraco.Courier.UI.Utilities;
 using Umbraco.Courier.Core.Configuration;
 using Umbraco.Courier.Core.Storage;
 
@@ -30,7 +29,7 @@ namespace Umbraco.Courier.UI.Pages
                
                 using (var ctx = new ExecutionContext())
                 {
-                    var types = ProviderModel.ItemProviderCollection.Instance.GetProviders(ctx).Where(p => p.AvailableSystemItems().Count > 0 && !CourierSecurity.ValidateNegativeSetting(CourierSecurity.BuildKey(p.Id, UserProviderSettings.DenyUsage)));
+                    var types = Core.ProviderModel.ItemProviderCollection.Instance.GetProviders(ctx).Where(p => p.AvailableSystemItems().Count > 0 && !CourierSecurity.ValidateNegativeSetting(CourierSecurity.BuildKey(p.Id, UserProviderSettings.DenyUsage)));
                     ddl_types.DataSource = types;
                     ddl_types.DataTextField = "Name";
                     ddl_types.DataValueField = "Id";

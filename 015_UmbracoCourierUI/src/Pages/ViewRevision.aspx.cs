@@ -6,6 +6,7 @@ using System.Web.Script.Services;
 using System.Web.Services;
 using Umbraco.Courier.Core;
 using Umbraco.Courier.Core.Storage;
+using Umbraco.Courier.Core.ProviderModel;
 using Umbraco.Courier.RepositoryProviders.NetworkshareProvider;
 using System.Text;
 
@@ -109,11 +110,13 @@ namespace Umbraco.Courier.UI.Pages
                 try
                 {
                     string revisionFolder = Request.QueryString["revision"];
-                    using (var storage = new RevisionStorage())
+                    using (var ctx = new ExecutionContext())
+                    using (var storage = new RevisionStorage(ctx))
                     {
                         var provider = new PackagedNetworkShareProvider();
                         var revision = provider.GetRevision(revisionFolder, UploadPackageField.FileContent);
-                        var outputDirectory = Path.Combine(Settings.revisionsPath, revisionFolder);
+                        // Mend: the revision's mapped folder, so the old revision is cleared before the upload.
+                        var outputDirectory = _revisionPath;
                         if (Directory.Exists(outputDirectory))
                             Directory.Delete(outputDirectory, true);
                         
@@ -137,12 +140,13 @@ namespace Umbraco.Courier.UI.Pages
                 return;
             string path = umbraco.IO.IOHelper.MapPath(Settings.revisionsPath + "/" + revision);
 
-            using (var revisionStorage = new RevisionStorage())
+            using (var ctx = new ExecutionContext())
+            using (var revisionStorage = new RevisionStorage(ctx))
             {
                 var id = Guid.NewGuid().ToString();
                 var rev = revisionStorage.GetFromDirectory(id, path);
 
-                var provider = new PackagedNetworkShareProvider {Path = Path.Combine(Settings.rootPath, "_temp")};
+                var provider = new PackagedNetworkShareProvider {Path = umbraco.IO.IOHelper.MapPath(Settings.rootPath + "/_temp")}; // Mend: mapped, not relative to the working folder
 
                 if (!Directory.Exists(provider.Path))
                     Directory.CreateDirectory(provider.Path);
@@ -166,15 +170,13 @@ namespace Umbraco.Courier.UI.Pages
         {
             if (!IsRevisionFolder(Request.QueryString["revision"]))
                 return;
-            using (var manager = new ExtractionManager())
+            using (var ctx = new ExecutionContext())
+            using (var manager = new Core.Extraction.RevisionExtraction(ctx, new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), Request.QueryString["revision"]))
             {
                 var revisionFolder = Request.QueryString["revision"];
                 
-                manager.Unload();
-                manager.Load(revisionFolder);
-                manager.BuildGraph();
 
-                var directoryToOutput = Path.Combine(manager.ExtractionDirectory, Settings.ResourcesFolderName);
+                var directoryToOutput = Path.Combine(_revisionPath, Settings.ResourcesFolderName);
                 var filePath = Path.Combine(directoryToOutput, "graph.xml");
                 if (!Directory.Exists(directoryToOutput))
                     Directory.CreateDirectory(directoryToOutput);
@@ -195,14 +197,12 @@ namespace Umbraco.Courier.UI.Pages
         {
             if (!IsRevisionFolder(Request.QueryString["revision"]))
                 return;
-            using (var manager = new ExtractionManager())
+            using (var ctx = new ExecutionContext())
+            using (var manager = new Core.Extraction.RevisionExtraction(ctx, new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), Request.QueryString["revision"]))
             {
                 var revisionFolder = Request.QueryString["revision"];
 
-                manager.Unload();
-                manager.Load(revisionFolder);
-                manager.BuildGraph();
-                var directoryToOutput = Path.Combine(manager.ExtractionDirectory, Settings.ResourcesFolderName);
+                var directoryToOutput = Path.Combine(_revisionPath, Settings.ResourcesFolderName);
                 var filePath = Path.Combine(directoryToOutput, "mindmap.bmd");
                 if(!Directory.Exists(directoryToOutput))
                     Directory.CreateDirectory(directoryToOutput);
@@ -248,10 +248,9 @@ namespace Umbraco.Courier.UI.Pages
         [WebMethod]
         public static string RevisionAsJson(string revisionFolder)
         {
-            using (var manager = new ExtractionManager())
+            using (var ctx = new ExecutionContext())
+            using (var manager = new Core.Extraction.RevisionExtraction(ctx, new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), revisionFolder))
             {
-                manager.Load(revisionFolder);
-                manager.BuildGraph();
                 return manager.ExtractionGraph.ToJSON();
             }
         }

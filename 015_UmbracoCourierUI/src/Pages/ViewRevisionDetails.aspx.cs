@@ -10,7 +10,6 @@ using Umbraco.Courier.Core;
 using Umbraco.Courier.Core.Configuration;
 using Umbraco.Courier.Core.Storage;
 using Umbraco.Courier.UI.Trees;
-using Umbraco.Courier.UI.Utilities;
 
 namespace Umbraco.Courier.UI.Pages
 {

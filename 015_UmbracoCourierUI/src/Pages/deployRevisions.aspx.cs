@@ -13,7 +13,7 @@ namespace Umbraco.Courier.UI.Pages
     /// Lists the requested revisions and, on submit, queues one extraction task per revision, then
     /// opens the task overview.
     /// </summary>
-    public class deployRevisions : Umbraco.Courier.Core.CourierBaseLicensedPage
+    public class deployRevisions : CourierBaseLicensedPage
     {
         private const string ScriptIncludes = "<script type=\"text/javascript\" src=\"/umbraco_client/ui/jquery.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/Application/NamespaceManager.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/Application/jQuery/jquery.cookie.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/ui/jqueryui.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/Application/UmbracoUtils.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/Application/UmbracoApplicationActions.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/Application/UmbracoClientManager.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/ui/default.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/modal/modal.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/panel/javascript.js\"></script><script type=\"text/javascript\" src=\"/umbraco_client/scrollingmenu/javascript.js\"></script><script type=\"text/javascript\" src=\"../Scripts/jquery.simplemodal-1.2.3.js\" ></script>";
 
@@ -89,7 +89,7 @@ namespace Umbraco.Courier.UI.Pages
                 var repositorySource = new Repository(RepositoryProviderCollection.Instance.GetDefault(context));
                 var repositoryDestination = new Repository(RepositoryProviderCollection.Instance.GetDefault(context));
 
-                var task = new ExtractionTask(context, repositorySource, repositoryDestination, action);
+                var task = new ExtractionTask(context, repositorySource, repositoryDestination, action, User);
 
                 task.OverwriteExistingDependencies = OverwriteMode.Always;
                 task.OverwriteExistingitems = OverwriteMode.Always;
@@ -100,7 +100,7 @@ namespace Umbraco.Courier.UI.Pages
 
             // In .NET Framework this redirect ends the response by default, so it must stay after
             // the loop that queues every task.
-            Response.Redirect("viewtaskmanager.aspx");
+            Response.Redirect(UIConfiguration.TaskManagerView); // Mend: the page's real casing
         }       
     }
 }

@@ -16,13 +16,14 @@ namespace Umbraco.Courier.UI.Pages
                 int uid = Convert.ToInt32(Request["userid"]);
 
                 User u = new User(uid);
-                cbl_providers.DataSource = Core.ProviderModel.ItemProviderCollection.Instance.GetProviders(ctx);
-                cbl_providers.DataTextField = "Name";
-                cbl_providers.DataValueField = "Id";
-                cbl_providers.DataBind();
 
                 if (!Page.IsPostBack)
                 {
+                    // Mend: bound on the first request only, so the posted ticks reach the Save click.
+                    cbl_providers.DataSource = Core.ProviderModel.ItemProviderCollection.Instance.GetProviders(ctx);
+                    cbl_providers.DataTextField = "Name";
+                    cbl_providers.DataValueField = "Id";
+                    cbl_providers.DataBind();
                     var userSettings = Core.ProviderModel.ItemProviderCollection.Instance.GetProviders(ctx);
                     System.Web.UI.WebControls.ListItem item;
                     string userSetting;

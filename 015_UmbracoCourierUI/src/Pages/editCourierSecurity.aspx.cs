@@ -7,6 +7,7 @@ using Umbraco.Courier.Core.ProviderModel;
 using Umbraco.Courier.UI.Security;
 using Umbraco.Courier.UI.Usercontrols;
 using ExecutionContext = Umbraco.Courier.Core.ExecutionContext;
+using ProviderSecurity = Umbraco.Courier.UI.Usercontrols.ProviderSecurity;
 
 namespace Umbraco.Courier.UI.Pages {
     public class editCourierSecurity : CourierBasePage {

@@ -34,12 +34,7 @@ namespace Umbraco.Courier.UI.Trees
 
         public string Icon
         {
-            get {
-                if (!CompatibilityHelper.IsVersion4dot5OrNewer)
-                    return UIConfiguration.pluginRoot + UIConfiguration.TransferRevisionContextMenuIcon;
-                else
-                    return String.Format(".sprDummy' style='background: transparent url({1}/{0}) center center no-repeat", UIConfiguration.TransferRevisionContextMenuIcon, UIConfiguration.pluginRoot);
-            }
+            get { return UIConfiguration.TransferRevisionContextMenuIcon; } // Mend: the icon class, as ActionTransferItem
         }
 
         public string JsFunctionName

@@ -1,4 +1,3 @@
-using Umbraco.Courier.Core.Event;
 using System.Text;
 using System.Collections.Generic;
 using umbraco.interfaces;

@@ -59,6 +59,11 @@ namespace Umbraco.Courier.Core.Common.Extensions
             return string.IsNullOrWhiteSpace(value);
         }
 
+        public static string InvariantFormat(this string format, params object[] args)
+        {
+            return string.Format(CultureInfo.InvariantCulture, format, args);
+        }
+
         public static bool? ParseBool(this string value)
         {
             bool result;
