@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Umbraco.Courier.UI.Webservices.Courier, Umbraco.Courier.UI" %>

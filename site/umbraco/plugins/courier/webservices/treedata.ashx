@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="Umbraco.Courier.UI.Webservices.TreeData, Umbraco.Courier.UI" %>
