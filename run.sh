@@ -21,6 +21,8 @@ fi
 # Lay the site out: the site's files, the parts' markup, then every part's and stand-in's assemblies.
 mkdir -p "$DATA/bin" "$DATA/App_Data"
 cp -r "$ROOT/site/." "$DATA/"
+mkdir -p "$DATA/umbraco/lib/jquery"
+cp -u /usr/share/javascript/jquery/jquery.min.js "$DATA/umbraco/lib/jquery/"   # Debian's libjs-jquery
 for out in "$ROOT"/0*/bin/Release "$ROOT"/stubs/*/bin/Release; do
   [ -d "$out" ] && cp -u "$out"/*.dll "$DATA/bin/" 2>/dev/null || true
 done

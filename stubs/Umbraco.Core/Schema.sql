@@ -78,5 +78,6 @@ INSERT INTO [umbracoUser] ([id], [userType], [userName], [userLogin], [userPassw
 INSERT INTO [umbracoUser2app] ([user], [app]) VALUES (0, 'content');
 INSERT INTO [umbracoUser2app] ([user], [app]) VALUES (0, 'courier');
 INSERT INTO [umbracoUser2app] ([user], [app]) VALUES (0, 'contour');
+INSERT INTO [umbracoUser2app] ([user], [app]) VALUES (0, 'settings');
 INSERT INTO [umbracoUser2app] ([user], [app]) VALUES (1, 'courier');
 INSERT INTO [umbracoUser2app] ([user], [app]) VALUES (1, 'contour');
