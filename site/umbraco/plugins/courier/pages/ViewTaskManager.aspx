@@ -35,6 +35,13 @@
               return;
             }
             setTimeout(poll, 2000);
+          }, function (error) {
+            // a failed task: the task manager answers with its error
+            var message = error;
+            try { message = JSON.parse(error).Message; } catch (e) { }
+            jQuery('#processedTasks').html('<li>' + courierText(message) + '</li>');
+            jQuery('#taskState').text(message);
+            setTimeout(poll, 2000);
           });
         });
       });
