@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 namespace umbraco.presentation.templateControls
 {
     /// <summary>Renders the macro of Alias with the tag's other attributes as its parameters.</summary>
-    public class Macro : WebControl
+    public partial class Macro : WebControl
     {
         public string Alias { get; set; }
     }

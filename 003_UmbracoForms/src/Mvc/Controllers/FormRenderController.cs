@@ -180,7 +180,8 @@ namespace Umbraco.Forms.Mvc.Controllers
 
                                 if (regex.Match(incomingValue).Success == false && incomingValue != "")
                                 {
-                                    var errorMessage = string.IsNullOrEmpty(form.InvalidErrorMessage) ? field.InvalidErrorMessage : form.InvalidErrorMessage;
+                                    // The field's own message wins over the form's, as for the captcha and mandatory messages below.
+                                    var errorMessage = string.IsNullOrEmpty(field.InvalidErrorMessage) ? form.InvalidErrorMessage : field.InvalidErrorMessage;
                                     ModelState.AddModelError(field.Id.ToString(), string.Format(errorMessage.ParsePlaceHolders(), field.Caption));
                                 }
                                 else

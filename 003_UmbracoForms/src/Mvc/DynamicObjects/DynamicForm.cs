@@ -127,15 +127,15 @@ namespace Umbraco.Forms.Mvc.DynamicObjects
             if (_record != null)
             {
                 // A caption matches when, after dropping every character other than letters,
-                // digits, spaces and hyphens, it equals the member name ignoring case. For
-                // example, "Name*" matches "name".
+                // digits and hyphens, it equals the member name ignoring case. For
+                // example, "Name*" matches "name" and "First Name" matches "FirstName".
                 var name = binder.Name;
 
                 //Test to see if there is a question or field with the name, this allows for fields that are named to match 
                 //properties of Umbraco.Forms.Core.Record, for example if you have a field called State
 
                 //'allow' special and unicode characters in the Caption name (strip them out)
-                Regex Cleanregex = new Regex("[^a-zA-Z0-9 -]");
+                Regex Cleanregex = new Regex("[^a-zA-Z0-9-]");
 
                 //test to see if the name matches a field in the record
                 if (_record.RecordFields.Where(f => Cleanregex.Replace(f.Value.Field.Caption, "").ToLower() == name.ToLower()).Count() > 0)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Web.Mvc;
 using System.ComponentModel.DataAnnotations;
+using Umbraco.Forms.MVC.Models;
 
 namespace Umbraco.Forms.Mvc.Models
 {
