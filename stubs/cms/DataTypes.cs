@@ -13,7 +13,7 @@ namespace umbraco.cms.businesslogic.datatype
     /// <summary>A data type definition: the node id, its db type and its legacy data type.</summary>
     public partial class DataTypeDefinition
     {
-        private readonly string _editor;
+        private string _editor;
 
         public DataTypeDefinition(int id)
         {
@@ -44,6 +44,31 @@ namespace umbraco.cms.businesslogic.datatype
                 }
                 return dataType;
             }
+            set { _editor = value.Id.ToString(); }
+        }
+
+        /// <summary>Every data type definition (cmsDataType rows).</summary>
+        public static DataTypeDefinition[] GetAll()
+        {
+            return ApplicationContext.Current.DatabaseContext.Database.Fetch<int>("SELECT nodeId FROM cmsDataType")
+                .Select(id => new DataTypeDefinition(id)).ToArray();
+        }
+
+        /// <summary>A new data type node (umbracoNode, object type data type) with an empty cmsDataType row.</summary>
+        public static DataTypeDefinition MakeNew(umbraco.BusinessLogic.User u, string text)
+        {
+            var db = ApplicationContext.Current.DatabaseContext.Database;
+            db.Execute("INSERT INTO umbracoNode (trashed, parentID, nodeUser, level, path, sortOrder, uniqueID, text, nodeObjectType) " +
+                "VALUES (0, -1, @0, 1, '-1', 0, @1, @2, @3)", u.Id, Guid.NewGuid(), text, new Guid("30A2A501-1978-4DDB-A57B-F7EFED43BA3C"));
+            var id = db.ExecuteScalar<int>("SELECT MAX(id) FROM umbracoNode");
+            db.Execute("UPDATE umbracoNode SET path = @0 WHERE id = @1", "-1," + id, id);
+            db.Execute("INSERT INTO cmsDataType (nodeId, propertyEditorAlias, dbType) VALUES (@0, '', 'Nvarchar')", id);
+            return new DataTypeDefinition(id);
+        }
+
+        public void Save()
+        {
+            ApplicationContext.Current.DatabaseContext.Database.Execute("UPDATE cmsDataType SET propertyEditorAlias = @0 WHERE nodeId = @1", _editor, Id);
         }
 
         public class Row

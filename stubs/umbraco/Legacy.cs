@@ -63,6 +63,14 @@ namespace umbraco
 
     public static partial class xmlHelper
     {
+        /// <summary>The XML file at the site path (e.g. /config/dashboard.config).</summary>
+        public static XmlDocument OpenAsXmlDocument(string filePath)
+        {
+            var doc = new XmlDocument();
+            doc.Load(IO.IOHelper.MapPath(filePath));
+            return doc;
+        }
+
         public static XmlNode ImportXmlNodeFromText(string text, ref XmlDocument xmlDoc)
         {
             var doc = new XmlDocument();
