@@ -36,7 +36,7 @@ namespace Umbraco.Forms.Core.Installer
             {
                 Node("<nodeType alias=\"forms\"><header>Form</header><usercontrol>/plugins/umbracoContour/createForm.ascx</usercontrol><tasks><create assembly=\"Umbraco.Forms.UI\" type=\"Tasks.FormTasks\" /><delete assembly=\"Umbraco.Forms.UI\" type=\"Tasks.FormTasks\" /></tasks></nodeType>"),
                 Node("<nodeType alias=\"datasources\"><header>Data source</header><usercontrol>/create/simple.ascx</usercontrol><tasks><create assembly=\"Umbraco.Forms.UI\" type=\"Tasks.DataSourceTasks\" /><delete assembly=\"Umbraco.Forms.UI\" type=\"Tasks.DataSourceTasks\" /></tasks></nodeType>"),
-                Node("<nodeType alias=\"prevaluesource\"><header>Prevalue source</header><usercontrol>/create/simple.ascx</usercontrol><tasks><create assembly=\"Umbraco.Forms.UI\" type=\"Tasks.PrevalueSourceTasks\" /><delete assembly=\"Umbraco.Forms.UI\" type=\"Tasks.PrevalueSourceTasks\" /></tasks></nodeType>")
+                Node("<nodeType alias=\"prevaluesources\"><header>Prevalue source</header><usercontrol>/create/simple.ascx</usercontrol><tasks><create assembly=\"Umbraco.Forms.UI\" type=\"Tasks.PrevalueSourceTasks\" /><delete assembly=\"Umbraco.Forms.UI\" type=\"Tasks.PrevalueSourceTasks\" /></tasks></nodeType>")
             };
         }
 
