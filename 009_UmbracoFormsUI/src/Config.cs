@@ -104,7 +104,9 @@ namespace Umbraco.Forms.UI
             XmlDocument doc = new XmlDocument();
             doc.Load(templates[index].FullName);
             Form form = Umbraco.Forms.Data.ImportExportHelper.ImportFormFromXml(doc, true, "");
-            return form;
+            form.Name = name; // the form takes the name given
+            using (var storage = new Umbraco.Forms.Data.Storage.FormStorage())
+                return storage.UpdateForm(form);
         }
 
         public static string GetSetting(string key)

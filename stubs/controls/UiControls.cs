@@ -112,7 +112,7 @@ namespace umbraco.uicontrols
                 writer.Write("<li><a href=\"#\" onclick=\"setActiveTab('" + ClientID + "','" + p.ClientID + "'," + ids + ");return false;\">" + HttpUtility.HtmlEncode(p.Text) + "</a></li>");
             writer.Write("</ul>");
             RenderChildren(writer);
-            writer.Write("</div><script type=\"text/javascript\">if (!window.setActiveTab) window.setActiveTab = function (viewId, pageId, tabs) {"
+            writer.Write("</div><script type=\"text/javascript\">var " + ClientID + "_tabs = " + ids + "; if (!window.setActiveTab) window.setActiveTab = function (viewId, pageId, tabs) {"
                 + " for (var i = 0; i < tabs.length; i++) document.getElementById(tabs[i]).style.display = tabs[i] == pageId ? '' : 'none'; };"
                 + (pages.Count > 0 ? " setActiveTab('" + ClientID + "','" + pages[0].ClientID + "'," + ids + ");" : "") + "</script>");
         }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Xml;
-using umbraco.cms.businesslogic.member;
 using Umbraco.Forms.Data.Storage;
 using Umbraco.Forms.Core;
 
@@ -248,22 +247,23 @@ namespace Umbraco.Forms.UI.Dashboard
 
                     fStorage.Dispose();
 
-                    // Give access to forms for current user
-                    var existingUser = umbraco.BusinessLogic.User.GetCurrent();
-                    if (existingUser != null)
+                }
+
+                // Give access to forms for current user (also to a form made from a template)
+                var existingUser = umbraco.BusinessLogic.User.GetCurrent();
+                if (existingUser != null)
+                {
+                    if (!existingUser.IsAdmin())
                     {
-                        if (!existingUser.IsAdmin())
-                        {
-                            UserFormSecurity security = new UserFormSecurity();
-                            security.Form = f.Id;
-                            security.User = existingUser.Id;
-                            security.HasAccess = true;
-                            security.AllowInEditor = true;
-                            security.SecurityType = Core.Enums.FormSecurityType.Default;
-                            UserFormSecurityStorage userFormSecStorage = new UserFormSecurityStorage();
-                            userFormSecStorage.InsertUserFormSecurity(security);
-                            userFormSecStorage.Dispose();
-                        }
+                        UserFormSecurity security = new UserFormSecurity();
+                        security.Form = f.Id;
+                        security.User = existingUser.Id.ToString();
+                        security.HasAccess = true;
+                        security.AllowInEditor = true;
+                        security.SecurityType = Core.Enums.FormSecurityType.Default;
+                        UserFormSecurityStorage userFormSecStorage = new UserFormSecurityStorage();
+                        userFormSecStorage.InsertUserFormSecurity(security);
+                        userFormSecStorage.Dispose();
                     }
                 }
 

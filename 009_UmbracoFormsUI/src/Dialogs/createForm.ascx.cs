@@ -20,9 +20,10 @@ namespace Umbraco.Forms.UI.Dialogs {
 		protected void Page_Load(object sender, EventArgs e) {
 			sbmt.Text = umbraco.ui.Text("create");
 
-			foreach(string file in Config.GetTemplates()) {
-				formTemplate.Items.Add(new ListItem(file, file));
-			}
+			if (!IsPostBack) // listed once, also when a failed validator renders the dialog again
+				foreach(string file in Config.GetTemplates()) {
+					formTemplate.Items.Add(new ListItem(file, file));
+				}
 		}
 
 		protected void sbmt_Click(object sender, EventArgs e) {

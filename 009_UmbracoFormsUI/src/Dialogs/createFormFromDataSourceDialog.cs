@@ -264,16 +264,16 @@ namespace Umbraco.Forms.UI.Dialogs
                         case FieldDataType.Attachment:
                             // Types are matched by the provider's Id.ToString(), which is
                             // lowercase; that is why each literal is lowercased here.
-                            dd.SelectedValue = "D5C0C390-AE9A-11DE-A69E-666455D89593".ToLower();
+                            dd.SelectedValue = "84A17CF8-B711-46a6-9840-0E4A072AD000".ToLower();
                             break;
                         case FieldDataType.Bool:
-                            dd.SelectedValue = "F8B4C3B8-AF28-11DE-9DD8-EF5956D89593".ToLower();
+                            dd.SelectedValue = Config.DefaultBitFieldType.ToLower();
                             break;
                         case FieldDataType.Date:
-                            dd.SelectedValue = "3F92E01B-29E2-4a30-BF33-9DF5580ED52C".ToLower();
+                            dd.SelectedValue = Config.DefaultDateTimeFieldType.ToLower();
                             break;
                         case FieldDataType.Int:
-                            dd.SelectedValue = "023F09AC-1445-4bcb-B8FA-AB49F33BD046".ToLower();
+                            dd.SelectedValue = Config.DefaultIntegerFieldType.ToLower();
                             break;
                         case FieldDataType.String:
                             dd.SelectedValue = "3F92E01B-29E2-4a30-BF33-9DF5580ED52C".ToLower();

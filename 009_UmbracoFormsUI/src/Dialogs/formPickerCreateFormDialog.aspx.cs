@@ -18,7 +18,6 @@ using Umbraco.Forms.UI.Usercontrols;
 using umbraco.BasePages;
 using Umbraco.Forms.Core.Providers;
 using Umbraco.Forms.Core.Common;
-using Umbraco.Forms.Core.Validation;
 using Umbraco.Forms.UI.Pages;
 
 namespace Umbraco.Forms.UI.Dialogs
@@ -109,7 +108,7 @@ namespace Umbraco.Forms.UI.Dialogs
                     createpane.Visible = false;
 
 
-                    ScriptManager.RegisterClientScriptBlock(this, GetType(), "setguid", "$(document).ready(function() { setActiveTab('ctl00_body_form_options','ctl00_body_form_options_tab01',ctl00_body_form_options_tabs); setFormGuid('" + f.Id + "'); });", true);
+                    ScriptManager.RegisterClientScriptBlock(this, GetType(), "setguid", "$(document).ready(function() { setActiveTab('" + form_options.ClientID + "','" + form_options.ClientID + "_tab01'," + form_options.ClientID + "_tabs); setFormGuid('" + f.Id + "'); });", true);
                 }
                 else
                 {
@@ -163,7 +162,7 @@ namespace Umbraco.Forms.UI.Dialogs
                 }
                 else
                 {
-                    f = Form.Create();
+                    f = Umbraco.Forms.Core.Form.Create(); // Form alone is Page.Form here
 
                     Core.Page p = Core.Page.CreatePage();
                     p.Caption = txtCreate.Text;
@@ -191,7 +190,7 @@ namespace Umbraco.Forms.UI.Dialogs
                 form_options.Visible = true;
                 createpane.Visible = false;
 
-                ScriptManager.RegisterClientScriptBlock(this, GetType(), "setguid", "$(document).ready(function() { setActiveTab('body_form_options','body_form_options_tab01',body_form_options_tabs); setFormGuid('" + f.Id + "'); $('#button').show(); });", true);
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "setguid", "$(document).ready(function() { setActiveTab('" + form_options.ClientID + "','" + form_options.ClientID + "_tab01'," + form_options.ClientID + "_tabs); setFormGuid('" + f.Id + "'); $('#button').show(); });", true);
             }
         }
         private void LoadFormSettings(Form f)

@@ -1,5 +1,4 @@
 using System.Web;
-using Umbraco.Forms.Core.ApplicationSettings;
 
 namespace Umbraco.Forms.UI.Installer
 {

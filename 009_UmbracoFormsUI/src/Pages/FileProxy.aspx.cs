@@ -12,7 +12,7 @@ namespace Umbraco.Forms.UI.Pages
         {
             if (Request["file"] != null)
             {
-                string storageDirectory = Umbraco.Forms.Core.Config.GetSetting("UploadStorageDirectory");
+                string storageDirectory = Config.GetSetting("UploadStorageDirectory");
                 string baseDir = System.IO.Path.GetFullPath(Server.MapPath(storageDirectory));
                 if (!baseDir.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
                     baseDir += System.IO.Path.DirectorySeparatorChar;

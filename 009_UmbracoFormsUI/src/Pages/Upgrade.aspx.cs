@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using umbraco.DataLayer;
-using Umbraco.Forms.Data.Migration;
 using Umbraco.Forms.Data.Storage;
 using umbraco.cms.businesslogic;
 using umbraco.cms.businesslogic.datatype;

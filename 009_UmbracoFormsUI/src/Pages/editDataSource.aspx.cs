@@ -12,9 +12,7 @@ using umbraco.uicontrols;
 using Umbraco.Forms.Core.Providers;
 using Umbraco.Forms.Data.Storage;
 using Umbraco.Forms.Core;
-using Umbraco.Forms.Data.Layer.Extensions;
 using Umbraco.Forms.Core.Extensions;
-using Umbraco.Forms.Core.Attributes.Flattened;
 using umbraco.cms.presentation.Trees;
 using umbraco;
 

@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.UI.WebControls;
 using Umbraco.Forms.Core;
 using Umbraco.Forms.Core.Enums;
-using Umbraco.Forms.Presentation.Web.UI;
 using Umbraco.Forms.Data.Storage;
 using umbraco.uicontrols;
 using Umbraco.Forms.Core.Common;
@@ -179,12 +178,12 @@ namespace Umbraco.Forms.UI.Pages
                 storage.UpdatePreValueSource(ps);
                 this.LoadPrevalues();
 
-                Page.speechBubble(umbraco.BasePages.BasePage.speechBubbleIcon.save, "Prevalue source saved", "");
+                speechBubble(umbraco.BasePages.BasePage.speechBubbleIcon.save, "Prevalue source saved", "");
             }
             else
             {
                 this.panePrevalues.Visible = false;
-                Page.speechBubble(umbraco.BasePages.BasePage.speechBubbleIcon.error, "Prevalue source not saved", "Settings are incorrect");
+                speechBubble(umbraco.BasePages.BasePage.speechBubbleIcon.error, "Prevalue source not saved", "Settings are incorrect");
             }
 
             storage.Dispose();

@@ -90,7 +90,7 @@ namespace Umbraco.Forms.UI.Tasks
 
                 Umbraco.Forms.Core.UserFormSecurity userFormSecurity = new Core.UserFormSecurity();
                 userFormSecurity.Form = form.Id;
-                userFormSecurity.User = currentUser.Id;
+                userFormSecurity.User = currentUser.Id.ToString();
                 userFormSecurity.HasAccess = true;
                 userFormSecurity.AllowInEditor = true;
                 userFormSecurity.SecurityType = Core.Enums.FormSecurityType.Edit;

@@ -16,7 +16,7 @@ namespace Umbraco.Forms.UI.Trees
         protected override void CreateRootNode(ref XmlTreeNode rootNode)
         {
             rootNode.Icon = FolderIcon;
-            rootNode.OpenIcon = FolderIcon_O;
+            rootNode.OpenIcon = FolderIconOpen;
             rootNode.NodeType = TreeAlias;
             rootNode.NodeID = "init";
 

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Collections;
 using umbraco.cms.businesslogic.macro;
-using Umbraco.Forms.Presentation.Web.UI;
 using Umbraco.Forms.Core;
 
 namespace Umbraco.Forms.UI.Pages.tinymce3
@@ -23,7 +22,7 @@ namespace Umbraco.Forms.UI.Pages.tinymce3
         {
             int umbPageId = int.Parse(umbraco.helper.Request("umbPageId"));
             Guid umbVersionId = new Guid(umbraco.helper.Request("umbVersionId"));
-            Guid formGuid = new Guid("6c829825-3a8e-4c0e-936c-616035d5b39e");
+            Guid formGuid = new Guid(tb_guid.Text);
 
             string formsLink = "macroAlias=\"" + Configuration.macroAlias + "\" formGuid=\"" + formGuid.ToString() + "\"";
             

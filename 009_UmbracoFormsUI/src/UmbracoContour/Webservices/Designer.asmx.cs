@@ -450,9 +450,17 @@ namespace UmbracoContour.Webservices
                 {
                     //overwrite umbraco page, if not empty
                     var nodeidint = 0;
+                    // one target at a time: the submit paths test GoToPageOnSubmit first
                     if (int.TryParse(nodeid, out nodeidint))
+                    {
                         form.GoToPageOnSubmit = nodeidint;
-                    else form.XPathOnSubmit = nodeid;
+                        form.XPathOnSubmit = string.Empty;
+                    }
+                    else
+                    {
+                        form.XPathOnSubmit = nodeid;
+                        form.GoToPageOnSubmit = 0;
+                    }
                 }
                 else
                 {
