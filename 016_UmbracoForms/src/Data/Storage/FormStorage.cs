@@ -186,6 +186,7 @@ namespace Umbraco.Forms.Data.Storage
                 {
                     form.Id = Guid.NewGuid();
                 }
+                FreshIds(form);
 
                 SetFieldAlias(form);
 
@@ -221,6 +222,34 @@ namespace Umbraco.Forms.Data.Storage
             }
 
             return form;
+        }
+
+        /// <summary>Ids that a stored form already uses (a form made from a template or a copy of one) are replaced,
+        /// the condition rules following their fields: the parts are looked up by id across all forms.</summary>
+        private void FreshIds(Form form)
+        {
+            var all = GetAllForms();
+            if (all.Any(f => f.Id == form.Id)) form.Id = Guid.NewGuid();
+            var used = new HashSet<Guid>(all.SelectMany(f => f.Pages.Select(p => p.Id)
+                .Concat(f.Pages.SelectMany(p => p.FieldSets).Select(fs => fs.Id)).Concat(f.AllFields.Select(x => x.Id))));
+            used.Remove(Guid.Empty);
+            var map = new Dictionary<Guid, Guid>();
+            foreach (var page in form.Pages)
+            {
+                if (used.Contains(page.Id)) page.Id = Guid.NewGuid();
+                foreach (var fieldset in page.FieldSets)
+                {
+                    if (used.Contains(fieldset.Id)) fieldset.Id = Guid.NewGuid();
+                    foreach (var field in fieldset.Fields)
+                        if (used.Contains(field.Id)) field.Id = map[field.Id] = Guid.NewGuid();
+                }
+            }
+            Guid to;
+            foreach (var field in form.AllFields.Where(f => f.Condition != null))
+            {
+                if (map.TryGetValue(field.Condition.Field, out to)) field.Condition.Field = to;
+                foreach (var rule in field.Condition.Rules) if (map.TryGetValue(rule.Field, out to)) rule.Field = to;
+            }
         }
 
         public bool DeleteForm(Form form)
