@@ -129,6 +129,8 @@ namespace Umbraco.Core.Services
             ContentTypeService = new ContentTypeService(db);
             UserService = new UserService(db);
             FileService = new FileService();
+            MigrationEntryService = new MigrationEntryService(db);
+            MacroService = new MacroService(db);
         }
 
         public IContentService ContentService { get; private set; }
@@ -145,7 +147,7 @@ namespace Umbraco.Core.Services
         IEnumerable<IContent> GetRootContent();
     }
 
-    public interface IMediaService { }
+    public partial interface IMediaService { }
     public interface IFileService { }
     public class FileService : IFileService { }
 
@@ -216,7 +218,7 @@ namespace Umbraco.Core.Services
         }
     }
 
-    public class MediaService : NodeService, IMediaService
+    public partial class MediaService : NodeService, IMediaService
     {
         public MediaService(DatabaseContext db) : base(db, NodeObjectTypes.Media) { }
 

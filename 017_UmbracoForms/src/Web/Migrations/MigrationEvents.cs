@@ -24,9 +24,9 @@ namespace Umbraco.Forms.Web.Migrations
         {
             // Try to get latest installed umbraco forms migration number
             var databaseFormsVersion = new SemVersion(0,0,0);
-            // The highest recorded Forms migration is taken as the installed version; with none
-            // recorded it stays 0.0.0, so every step runs.
-            var latestUmFormsMigration = ApplicationContext.Current.Services.MigrationEntryService.GetAll("UmbracoForms").OrderByDescending(x => x.Version).FirstOrDefault();
+            // The highest recorded Forms migration (by version precedence: SemVersion has no default
+            // ordering) is taken as the installed version; with none recorded it stays 0.0.0, so every step runs.
+            var latestUmFormsMigration = ApplicationContext.Current.Services.MigrationEntryService.GetAll("UmbracoForms").OrderByDescending(x => x.Version, SemVersion.PrecedenceComparer).FirstOrDefault();
             if (latestUmFormsMigration != null)
             {
                 databaseFormsVersion = latestUmFormsMigration.Version;

@@ -67,7 +67,7 @@ namespace Umbraco.Forms.Web.Migrations.TargetVersionSix
                 // before were switching this around find all form .json files
                 removedJsonFilePaths.AddRange(Directory.GetFiles(oldPath,
                     "*",
-                    SearchOption.AllDirectories).Where(path1 => path1.ToLower().Contains("\\templates\\") == false));
+                    SearchOption.AllDirectories).Where(path1 => path1.ToLower().Contains(Path.DirectorySeparatorChar + "templates" + Path.DirectorySeparatorChar) == false));
             }
 
             Directory.CreateDirectory(path);
@@ -90,17 +90,17 @@ namespace Umbraco.Forms.Web.Migrations.TargetVersionSix
         /// </summary>
         private static void MoveDirectory(string source, string target)
         {
-            // Trailing separators are trimmed so the Replace below matches the prefix of each
+            // Trailing separators (this runtime's) are trimmed so the Replace below matches the prefix of each
             // folder path.
-            var sourcePath = source.TrimEnd('\\', ' ');
-            var targetPath = target.TrimEnd('\\', ' ');
+            var sourcePath = source.TrimEnd(Path.DirectorySeparatorChar, ' ');
+            var targetPath = target.TrimEnd(Path.DirectorySeparatorChar, ' ');
             var files = Directory.EnumerateFiles(sourcePath, "*", SearchOption.AllDirectories)
                                  .GroupBy(Path.GetDirectoryName);
             foreach (var folder in files)
             {
                 
                 // dont bother moving the templates folder as we dont use it any more
-                if (folder.Key.ToLower().Contains("\\templates")) continue;
+                if (folder.Key.ToLower().Contains(Path.DirectorySeparatorChar + "templates")) continue;
                 
                 // Replace changes every match of the source path, not only the prefix. Example:
                 // source "C:\a", folder "C:\a\x" becomes "<target>\x".

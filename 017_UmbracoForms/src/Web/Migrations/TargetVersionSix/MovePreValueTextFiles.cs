@@ -102,7 +102,8 @@ namespace Umbraco.Forms.Web.Migrations.TargetVersionSix
                     // Both the file on disk and the media item are removed; the stream must
                     // already be closed.
                     _mediaService.DeleteMediaFile(textFilePath);
-                    _mediaService.Delete(media);
+                    // The path may have no media item: only an existing one is deleted.
+                    if (media != null) _mediaService.Delete(media);
 
                     Logger.Info<MovePreValueTextFiles>(string.Format("Succesfully moved the Forms PreValue textfile for PreValue '{0}' from '{1}' to '{2}'", prevalueSource.Name, oldMedialPath, newPath));
                     
