@@ -20,7 +20,18 @@ namespace Umbraco.Forms.Mvc.Models
         public string PreviousClicked { get; set; }
         public Record Record { get; set; }
 
-        public Form Form { get; private set; }
+        private Form _form;
+
+        /// <summary>The form of FormId (loaded on first use when Build has not run, e.g. for a repeated submit).</summary>
+        public Form Form
+        {
+            get
+            {
+                if (_form == null || _form.Id != FormId)
+                    using (var forms = new FormStorage()) _form = forms.GetForm(FormId);
+                return _form;
+            }
+        }
         public List<FieldsetViewModel> FieldSets { get; private set; } = new List<FieldsetViewModel>();
         public string PageCaption { get; private set; }
         public bool IsFirstPage { get { return FormStep <= 1; } }
@@ -28,8 +39,7 @@ namespace Umbraco.Forms.Mvc.Models
 
         public void Build()
         {
-            using (var forms = new FormStorage())
-                Form = forms.GetForm(FormId);
+            _form = null;
             if (!string.IsNullOrEmpty(RecordId) && Record == null)
                 using (var records = new RecordStorage())
                     Record = records.GetRecord(new Guid(RecordId));
