@@ -15,12 +15,12 @@ namespace Umbraco.Forms.Data
 
     public static class DictionaryHelper
     {
-        /// <summary>"#key" → the host dictionary item (when it has a text), else the text as given.</summary>
+        /// <summary>"#key" → the host dictionary item (when it has a text), else the key without "#"; other texts as given.</summary>
         public static string GetText(string text)
         {
             if (string.IsNullOrEmpty(text) || !text.StartsWith("#")) return text;
             var item = umbraco.library.GetDictionaryItem(text.Substring(1));
-            return string.IsNullOrEmpty(item) ? text : item;
+            return string.IsNullOrEmpty(item) ? text.Substring(1) : item;
         }
     }
 
