@@ -3,7 +3,7 @@
 <asp:Content ContentPlaceHolderID="body" runat="server">
 <script type="text/javascript" src="scripts/contour.js"></script>
 <script type="text/javascript" src="scripts/designer.js"></script>
-<script type="text/javascript">
+<asp:PlaceHolder ID="phScript" runat="server"><script type="text/javascript">
     var formGuid = '<%= Request["guid"] %>';
     function indicationType() {
         if (document.getElementById('<%= rbMandatoryOnly.ClientID %>').checked) return 1;
@@ -41,7 +41,7 @@
     function ShowFormWorkflows() {
         document.location.href = 'editFormWorkflows.aspx?guid=' + formGuid;
     }
-</script>
+</script></asp:PlaceHolder>
 <umb:TabView ID="TabView1" runat="server" />
 <umb:Pane ID="DesignerPane" runat="server" />
 <umb:Pane ID="MainSettingsPane" runat="server" Text="Form">

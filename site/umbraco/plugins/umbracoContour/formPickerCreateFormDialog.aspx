@@ -3,7 +3,7 @@
 <asp:Content ContentPlaceHolderID="body" runat="server">
 <script type="text/javascript" src="scripts/contour.js"></script>
 <script type="text/javascript" src="scripts/designer.js"></script>
-<script type="text/javascript">
+<asp:PlaceHolder ID="phScript" runat="server"><script type="text/javascript">
     var formGuid = '<%= Request["guid"] %>';
     function setFormGuid(guid) { formGuid = guid; }
     // saves the design and settings, then hands the form's id to the content editor
@@ -39,7 +39,7 @@
             chk('<%= cbShowValidationSummary.ClientID %>'), chk('<%= cbHideFieldValidation.ClientID %>'), val('<%= txtMessage.ClientID %>'), nodeId(),
             function (ok) { alert(ok ? 'Settings saved as default' : 'Settings could not be saved'); });
     }
-</script>
+</script></asp:PlaceHolder>
 <umb:Pane ID="createpane" runat="server" Text="Create a form">
   <umb:PropertyPanel ID="PropertyPanel3" runat="server" Text="Name"><asp:TextBox ID="txtCreate" runat="server" />
     <asp:RequiredFieldValidator ID="RequiredFieldValidator1" runat="server" ControlToValidate="txtCreate" ErrorMessage="*" /></umb:PropertyPanel>
