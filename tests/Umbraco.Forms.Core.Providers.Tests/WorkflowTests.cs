@@ -57,7 +57,7 @@ public class WorkflowTests
         // fields whose captions give the same name are joined; "{a}" is too short to match; a missing record leaves the text
         Assert.Equal("Ann, Cy {a} " + record.Id, StringHelper.ParsePlaceHolders(null, record, "{name} {a} {record.id}"));
         Assert.Equal("{name}", StringHelper.ParsePlaceHolders(null, null, "{name}"));
-        Assert.Equal("#no-such-key", StringHelper.ParsePlaceHolders(null, null, "#no-such-key"));
+        Assert.Equal("no-such-key", StringHelper.ParsePlaceHolders(null, null, "#no-such-key")); // a key without dictionary text reads as the key
     }
 
     [Fact]
