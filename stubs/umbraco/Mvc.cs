@@ -14,14 +14,10 @@ namespace Umbraco.Web.Mvc
 
 namespace Umbraco.Web.UI.JavaScript
 {
-    /// <summary>The back office's server variables; handlers may add entries while they are built.</summary>
+    /// <summary>The back office's server variables; handlers may add entries while they are built. The stand-in's
+    /// legacy back office builds no server variables, so nothing raises the event.</summary>
     public static class ServerVariablesParser
     {
         public static event EventHandler<Dictionary<string, object>> Parsing;
-
-        internal static void OnParsing(Dictionary<string, object> items)
-        {
-            Parsing?.Invoke(null, items);
-        }
     }
 }
