@@ -12,10 +12,10 @@ using Xunit;
 [Collection("ui")]
 public class TreeTests
 {
-    private static JToken Nodes(string query)
+    private static JToken Nodes(string query, string tree = "forms")
     {
-        UiFixture.Request("/umbraco/tree.aspx", "app=contour&treeType=forms" + query);
-        var entry = Registry.Trees("contour").Single(t => (string)t.Attribute("alias") == "forms");
+        UiFixture.Request("/umbraco/tree.aspx", "app=contour&treeType=" + tree + query);
+        var entry = Registry.Trees("contour").Single(t => (string)t.Attribute("alias") == tree);
         return JObject.FromObject(TreePage.Render(Registry.CreateTree(entry), false))["nodes"];
     }
 
@@ -39,6 +39,15 @@ public class TreeTests
 
         var children = Nodes("&form=" + plain.Id).Select(n => (string)n["text"]).ToList();
         Assert.Equal(new[] { "Workflows", "Entries" }, children);
+    }
+
+    [Fact]
+    public void SecurityTreeListsTheOtherUsersOfTheSection()
+    {
+        // the seeded editor (id 1) holds the section; the administrator is not listed
+        var users = Nodes("", "formsecurity");
+        Assert.Equal(new[] { "1" }, users.Select(n => (string)n["id"]));
+        Assert.Equal("javascript:openFormsSecurity('1');", (string)users[0]["action"]);
     }
 
     [Fact]
