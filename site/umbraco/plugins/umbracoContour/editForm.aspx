@@ -43,7 +43,7 @@
     }
 </script></asp:PlaceHolder>
 <umb:TabView ID="TabView1" runat="server" />
-<umb:Pane ID="DesignerPane" runat="server" />
+<umb:Pane ID="DesignerPane" runat="server"><p><a href="#" onclick="ShowPreviewFormDialog(); return false;">Preview the form</a></p></umb:Pane>
 <umb:Pane ID="MainSettingsPane" runat="server" Text="Form">
   <umb:PropertyPanel ID="ppName" runat="server" Text="Name"><asp:TextBox ID="txtName" runat="server" /></umb:PropertyPanel>
   <umb:PropertyPanel ID="ppGuid" runat="server" Text="Id"><%= Request["guid"] %></umb:PropertyPanel>
