@@ -20,7 +20,12 @@ fi
 
 # Lay the site out: the site's files, the parts' markup, then every part's and stand-in's assemblies.
 mkdir -p "$DATA/bin" "$DATA/App_Data"
-cp -r "$ROOT/site/." "$DATA/"
+# The host's registries (config/, umbraco/config/) are the environment's own once laid out: the parts' installers
+# add to them, so only what is missing is copied there.
+mkdir -p "$DATA/umbraco"
+cp -rn "$ROOT/site/config" "$DATA/"
+cp -rn "$ROOT/site/umbraco/config" "$DATA/umbraco/"
+tar -C "$ROOT/site" --exclude=./config --exclude=./umbraco/config -cf - . | tar -C "$DATA" -xf -
 mkdir -p "$DATA/umbraco/lib/jquery"
 cp -u /usr/share/javascript/jquery/jquery.min.js "$DATA/umbraco/lib/jquery/"   # Debian's libjs-jquery
 for out in "$ROOT"/0*/bin/Release "$ROOT"/stubs/*/bin/Release; do

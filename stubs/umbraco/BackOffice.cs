@@ -47,7 +47,7 @@ namespace Umbraco.Web.BackOffice
                     new XElement("div", new XAttribute("id", "trees"), new XAttribute("data-app", app ?? ""), trees.Select(t =>
                         new XElement("ul", new XAttribute("class", "tree"), new XAttribute("data-alias", (string)t.Attribute("alias")), ""))),
                     new XElement("iframe", new XAttribute("name", "right"), new XAttribute("id", "right"),
-                        new XAttribute("src", dashboard ? "dashboard.aspx?app=" + app : "about:blank"), ""),
+                        new XAttribute("src", dashboard ? "dashboard/dashboard.aspx?app=" + app : "about:blank"), ""),
                     new XElement("div", new XAttribute("id", "modal"), new XAttribute("style", "display:none"),
                         new XElement("div", new XElement("span", new XAttribute("id", "modalTitle"), ""),
                             new XElement("a", new XAttribute("href", "#"), new XAttribute("onclick", "UmbClientMgr.closeModalWindow(); return false;"), "close")),
@@ -108,7 +108,7 @@ namespace Umbraco.Web.BackOffice
         }
     }
 
-    /// <summary>The page behind /umbraco/dashboard.aspx?app=: the tabs of the dashboard.config sections whose area
+    /// <summary>The page behind /umbraco/dashboard/dashboard.aspx?app= (a folder below the shell, so a dashboard's "../#/section/framed/url" reaches the shell): the tabs of the dashboard.config sections whose area
     /// is the section, each tab's controls loaded.</summary>
     public class DashboardPage : umbraco.BasePages.UmbracoEnsuredPage
     {

@@ -168,7 +168,9 @@
             });
         });
         document.addEventListener('click', function () { byId('menu').style.display = 'none'; });
-        var route = /^#\/\w+\/framed\/(.+)$/.exec(location.hash);
-        if (route) UmbClientMgr.contentFrame(decodeURIComponent(route[1]));
+        // A route "#/<section>/framed/<url>" (the url encoded twice) opens the url in the section's content frame.
+        var route = /^#\/(\w+)\/framed\/(.+)$/.exec(location.hash);
+        if (route && route[1] != app) location.replace('umbraco.aspx?app=' + route[1] + location.hash);
+        else if (route) UmbClientMgr.contentFrame(decodeURIComponent(decodeURIComponent(route[2])));
     });
 })();

@@ -3,8 +3,8 @@
 <html>
 <head runat="server">
   <title>Dashboard</title>
-  <script type="text/javascript" src="lib/jquery/jquery.min.js"></script>
-  <script type="text/javascript" src="js/umbracoClient.js"></script>
+  <script type="text/javascript" src="../lib/jquery/jquery.min.js"></script>
+  <script type="text/javascript" src="../js/umbracoClient.js"></script>
 </head>
 <body>
   <form id="form1" runat="server">
