@@ -34,8 +34,14 @@ namespace umbraco.BusinessLogic
             return ApplicationContext.Current.DatabaseContext.Database.ExecuteScalar<int>("SELECT COUNT(*) FROM umbracoUser WHERE id = @0", id) > 0 ? new User(id) : null;
         }
 
-        /// <summary>The back-office user: sign-in is not rebuilt, so always the fixed administrator (id 0).</summary>
-        public static User GetCurrent() { return new User(0); }
+        /// <summary>The back-office user. Sign-in is not rebuilt: the user whose id the cookie UMB_UCONTEXT holds, else
+        /// the fixed administrator (id 0).</summary>
+        public static User GetCurrent()
+        {
+            var cookie = System.Web.HttpContext.Current?.Request.Cookies["UMB_UCONTEXT"];
+            int id;
+            return (cookie != null && int.TryParse(cookie.Value, out id) ? GetUser(id) : null) ?? new User(0);
+        }
 
         public static User[] getAll()
         {

@@ -109,7 +109,7 @@ namespace Umbraco.Web.Security
         public WebSecurity(HttpContextBase httpContext, ApplicationContext applicationContext) { _application = applicationContext; }
 
         /// <summary>Sign-in is not rebuilt: the back-office user is the fixed administrator.</summary>
-        public int GetUserId() { return 0; }
+        public int GetUserId() { return umbraco.BusinessLogic.User.GetCurrent().Id; }
 
         public Umbraco.Core.Models.Membership.IUser CurrentUser
         {
