@@ -12,6 +12,12 @@ public class UiFixture : HostFixture
     {
         var data = IOHelper.MapPath("~/App_Data/UmbracoForms");
         if (Directory.Exists(data)) Directory.Delete(data, true);
+        // The create-dialog node types, as the package's installer adds them to the shipped ui.xml.
+        var ui = new System.Xml.XmlDocument();
+        ui.Load(IOHelper.MapPath("~/umbraco/config/create/ui.xml"));
+        foreach (System.Xml.XmlNode node in Umbraco.Forms.Core.Installer.Resources.CreateNodes())
+            ui.DocumentElement.AppendChild(ui.ImportNode(node, true));
+        ui.Save(IOHelper.MapPath("~/umbraco/config/create/ui.xml"));
     }
 
     /// <summary>A request of the back office for that path and query.</summary>
