@@ -119,21 +119,9 @@ namespace umbraco.uicontrols
     }
 
     /// <summary>The body of a tab, with an optional button bar.</summary>
-    public class TabPage : WebControl
+    public class TabPage : UmbracoPanel
     {
-        private ScrollingMenu _menu;
-
-        public string Text { get; set; }
         public bool HasMenu { get; set; }
-
-        public ScrollingMenu Menu
-        {
-            get
-            {
-                if (_menu == null) Controls.AddAt(0, _menu = new ScrollingMenu());
-                return _menu;
-            }
-        }
 
         protected override void Render(HtmlTextWriter writer)
         {
