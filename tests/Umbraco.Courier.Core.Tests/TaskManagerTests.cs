@@ -58,10 +58,13 @@ namespace Umbraco.Courier.Core.Tests
             Assert.Equal("error", TaskManager.Instance.ProcessedTasks[failing.UniqueId].State);
             Assert.Equal("boom", Assert.Throws<InvalidOperationException>(() => TaskManager.Instance.GetSuccessfulProcessedTasks()).Message);
 
-            var a = new WorkTask("a", () => { throw new Exception("A"); });
+            // a fails only after b is added: an Add clears the errors processed before it.
+            gate.Reset();
+            var a = new WorkTask("a", () => { gate.Wait(5000); throw new Exception("A"); });
             var b = new WorkTask("b", () => { throw new Exception("B"); });
             TaskManager.Instance.Add(a);
             TaskManager.Instance.Add(b);
+            gate.Set();
             WaitUntilProcessed(b);
             var both = Assert.Throws<AggregateException>(() => TaskManager.Instance.GetSuccessfulProcessedTasks());
             Assert.StartsWith("Errors occurred in tasks:Work on b, Work on a. Check log", both.Message);
