@@ -74,4 +74,48 @@ public class DiscoveryTests
         var textarea = FieldTypeProviderCollection.Instance.GetProvider(new Guid("023F09AC-1445-4bcb-B8FA-AB49F33BD046"));
         Assert.Equal(TextBoxMode.MultiLine, ((TextBox)textarea.Editor).TextMode);
     }
+
+    [Fact]
+    public void UploadOnTheWebFormsFormIsSavedUnderTheSettingAndItsPathIsTheValue()
+    {
+        var upload = FieldTypeProviderCollection.Instance.GetProvider(new Guid("84A17CF8-B711-46a6-9840-0E4A072AD000"));
+        upload.AssociatedField = Field.Create();
+        upload.Rendered = true;
+        upload.Editor.ID = upload.AssociatedField.Id.ToString().Replace("-", "_");   // as RenderForm names it, inside the form's control
+        new System.Web.UI.UserControl { ID = "form" }.Controls.Add(upload.Editor);
+
+        var value = (string)upload.ProcessValue(new PostedContext(upload.Editor.UniqueID)).Single();
+
+        Assert.EndsWith("/notes.txt", value);
+        Assert.Equal("hello", File.ReadAllText(Umbraco.Core.IO.IOHelper.MapPath(Configuration.GetSetting("UploadStorageDirectory") + value)));
+    }
+
+    /// <summary>A request that posts the file notes.txt under one name.</summary>
+    private class PostedContext : System.Web.HttpContextBase
+    {
+        private readonly PostedRequest _request;
+        public PostedContext(string name) { _request = new PostedRequest(name); }
+        public override System.Web.HttpRequestBase Request { get { return _request; } }
+
+        private class PostedRequest : System.Web.HttpRequestBase
+        {
+            private readonly Files _files;
+            public PostedRequest(string name) { _files = new Files(name); }
+            public override System.Web.HttpFileCollectionBase Files { get { return _files; } }
+        }
+
+        private class Files : System.Web.HttpFileCollectionBase
+        {
+            private readonly string _name;
+            public Files(string name) { _name = name; }
+            public override System.Web.HttpPostedFileBase this[string name] { get { return name == _name ? new Notes() : null; } }
+        }
+
+        private class Notes : System.Web.HttpPostedFileBase
+        {
+            public override int ContentLength { get { return 5; } }
+            public override string FileName { get { return "notes.txt"; } }
+            public override void SaveAs(string filename) { File.WriteAllText(filename, "hello"); }
+        }
+    }
 }

@@ -190,6 +190,34 @@ public class RecordTests
         Assert.True(resumed.OnLastPage);
         Assert.Equal("Cy", resumed.Form.AllFields[0].Values.Single());
     }
+
+    [Fact]
+    public void EditModeReopensAnApprovedEntryAndSubmitsItInPlaceWithoutSubmittedWorkflows()
+    {
+        var form = _host.NewForm();
+        var tag = form.Id.ToString("N").Substring(0, 6);
+        AddWorkflow(form, tag, FormState.Submitted, 0);
+        form = new FormStorage().GetForm(form.Id);
+        var record = Submit(form, "Ann", "Hello");
+
+        var edit = new RecordService(new RecordStorage().GetRecord(record.Id), false) { EditMode = true };
+        edit.Resume(0);
+        var reopened = new RecordStorage().GetRecord(record.Id);
+        Assert.Equal(FormState.PartiallySubmitted, reopened.State);
+        Assert.Equal(form.Pages[0].Id, reopened.CurrentPage);
+        foreach (var value in new[] { "Bo", "Hi" })
+        {
+            var field = edit.CurrentPage.FieldSets[0].Fields[0];
+            field.FieldType.Rendered = true;
+            ((TextBox)field.FieldType.Editor).Text = value;
+            edit.NextPage();
+        }
+
+        var stored = new RecordStorage().GetAllRecords(form.Id).Single();
+        Assert.Equal(FormState.Approved, stored.State);
+        Assert.Equal("Bo", stored.GetRecordField(form.AllFields[0].Id).ValuesAsString());
+        Assert.Single(RecordingWorkflow.Runs, r => r.StartsWith(tag));
+    }
 }
 
 [Collection("forms")]

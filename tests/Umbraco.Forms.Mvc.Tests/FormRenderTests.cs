@@ -69,15 +69,30 @@ public class FormRenderTests
         Assert.Equal(2, step2.FormStep);
         Assert.Equal(FormState.PartiallySubmitted, new RecordStorage().GetRecord(new Guid(step2.RecordId)).State);
 
-        var done = Post(form, new FormViewModel { FormId = form.Id, FormStep = 2, RecordId = step2.RecordId }, new NameValueCollection { { comment.ToString(), "Hello" } });
+        var done = Post(form, new FormViewModel { FormId = form.Id, FormStep = 2, RecordId = step2.RecordId }, new NameValueCollection { { comment.ToString(), "Hello, world" } });
         Assert.True(done.SubmitHandled);
         Assert.Equal(step2.RecordId, done.RecordId);
         var record = new RecordStorage().GetRecord(new Guid(done.RecordId));
         Assert.Equal(FormState.Approved, record.State);
         Assert.Equal(1050, record.UmbracoPageId);
         Assert.Equal("Ada", record.GetRecordField(first).ValuesAsString());
-        Assert.Equal("Hello", record.GetRecordField(comment).ValuesAsString());
+        Assert.Equal(new object[] { "Hello, world" }, record.GetRecordField(comment).Values);
         Assert.Equal("Thanks Ada", StringHelper.ParsePlaceHolders(null, done.Record, done.Form.MessageOnSubmit));
+    }
+
+    [Fact]
+    public void FieldModelListsTheValuesOfAStoredPrevalueSource()
+    {
+        var storage = new Umbraco.Forms.Core.Data.PrevalueSourceStorage.PreValueTextFileStorage();
+        var path = storage.GenerateFilePath("sizes.txt", Guid.NewGuid());
+        storage.SaveValuesIntoFile(new System.Collections.Generic.List<string> { "Small", "Large" }, path);
+        var source = new FieldPreValueSource { FieldPreValueSourceTypeId = new Guid("35C2053E-CBF7-4793-B27C-6E97B7671A2D") };
+        source.Settings["TextFile"] = path;
+        using (var sources = new PrevalueSourceStorage()) sources.InsertPrevalueSource(source);
+
+        var model = new Umbraco.Forms.MVC.Models.FieldViewModel { Field = new Field { PreValueSourceId = source.Id } };
+
+        Assert.Equal(new[] { "Small", "Large" }, model.PreValues.Select(v => v.Value));
     }
 
     [Fact]

@@ -54,5 +54,16 @@ public class DesignerTests
         saved = FormTests.Stored(form.Id);
         Assert.Equal(0, saved.GoToPageOnSubmit);
         Assert.Equal("//page", saved.XPathOnSubmit);
+
+        // saved again with its values reordered, one dropped and one added: exactly those, in that order, each with an id
+        colour = saved.AllFields[1];
+        var blue = colour.PreValues[1];
+        design = design.Replace("<div class=\"field\" fieldcaption=\"Colour\"", "<div class=\"field\" rel=\"" + colour.Id + "\" fieldcaption=\"Colour\"")
+            .Replace("<div class=\"prevalue\">Red</div><div class=\"prevalue\">Blue</div>", "<div class=\"prevalue\" rel=\"" + blue.Id + "\">Blue</div><div class=\"prevalue\">Green</div>");
+        Assert.True(new UmbracoContour.Webservices.Designer().Save(form.Id.ToString(), "Designed", true, "Thanks", "", "", "", false, false, design, 1, "*", false, true));
+        var values = FormTests.Stored(form.Id).AllFields[1].PreValues;
+        Assert.Equal(new[] { "Blue", "Green" }, values.Select(v => v.Value));
+        Assert.Equal(blue.Id, values[0].Id);
+        Assert.False(string.IsNullOrEmpty((string)values[1].Id));
     }
 }

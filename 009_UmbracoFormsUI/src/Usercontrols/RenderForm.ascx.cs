@@ -362,6 +362,7 @@ namespace Umbraco.Forms.UI.Usercontrols
                         HttpCookie formCookie = new HttpCookie(formSessionKey);
                         formCookie.Expires = DateTime.Now.AddHours(1);
                         formCookie.Value = formService.Record.Id.ToString();
+                        Response.Cookies.Add(formCookie);
                     }
                 }
                 else

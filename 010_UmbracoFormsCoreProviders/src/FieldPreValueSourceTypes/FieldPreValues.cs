@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace Umbraco.Forms.Core.Providers.FieldPreValueSourceTypes
 {
@@ -7,6 +9,9 @@ namespace Umbraco.Forms.Core.Providers.FieldPreValueSourceTypes
     /// (009 editPrevalues, EditForm name it by Guid).</summary>
     public class FieldPreValues : FieldPreValueSourceType, IFieldPreValueCrudSupport
     {
+        /// <summary>The field each handed-out value was read from, so that DeleteValue takes it off that field.</summary>
+        private static readonly ConditionalWeakTable<PreValue, Field> Owners = new ConditionalWeakTable<PreValue, Field>();
+
         public FieldPreValues()
         {
             Id = new Guid("cc9f9b2a-a746-11de-9e17-681b56d89593");
@@ -14,14 +19,21 @@ namespace Umbraco.Forms.Core.Providers.FieldPreValueSourceTypes
             Description = "Values entered on the field";
         }
 
+        /// <summary>A copy of the field's list, so that values can be deleted while the caller goes through it.</summary>
         public override List<PreValue> GetPreValues(Field field)
         {
-            return field != null && field.PreValues != null ? field.PreValues : new List<PreValue>();
+            if (field == null || field.PreValues == null) return new List<PreValue>();
+            foreach (var value in field.PreValues) Owners.GetValue(value, v => field);
+            return field.PreValues.ToList();
         }
 
         public override List<Exception> ValidateSettings() { return new List<Exception>(); }
 
-        /// <summary>The values live on the field, which the designer saves; nothing to delete here.</summary>
-        public void DeleteValue(PreValue value) { }
+        /// <summary>Takes the value off its field; the designer then saves the field.</summary>
+        public void DeleteValue(PreValue value)
+        {
+            Field field;
+            if (Owners.TryGetValue(value, out field)) field.PreValues.Remove(value);
+        }
     }
 }

@@ -29,7 +29,9 @@ namespace Umbraco.Forms.Core.Providers.FieldTypes
         public override List<object> ProcessValue(HttpContextBase context)
         {
             var values = new List<object>();
-            var file = context != null && AssociatedField != null ? context.Request.Files[AssociatedField.Id.ToString()] : null;
+            // posted under the editor's name on the WebForms form, under the field id from the MVC form's view
+            var name = Rendered ? Editor.UniqueID : AssociatedField != null ? AssociatedField.Id.ToString() : null;
+            var file = context != null && name != null ? context.Request.Files[name] : null;
             if (file != null && file.ContentLength > 0)
             {
                 var relative = "/" + AssociatedField.Id + "/" + Guid.NewGuid() + "/" + Path.GetFileName(file.FileName);

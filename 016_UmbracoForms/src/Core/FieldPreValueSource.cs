@@ -21,10 +21,17 @@ namespace Umbraco.Forms.Core
         public Dictionary<string, string> Settings { get; set; } = new Dictionary<string, string>();
         public Guid FieldPreValueSourceTypeId { get; set; }
 
+        /// <summary>The provider of FieldPreValueSourceTypeId, with this source's settings loaded.</summary>
         [JsonIgnore]
         public FieldPreValueSourceType Type
         {
-            get { return _type != null && _type.Id == FieldPreValueSourceTypeId ? _type : (_type = FieldPreValueSourceTypeProviderCollection.Instance.GetProvider(FieldPreValueSourceTypeId)); }
+            get
+            {
+                if (_type != null && _type.Id == FieldPreValueSourceTypeId) return _type;
+                _type = FieldPreValueSourceTypeProviderCollection.Instance.GetProvider(FieldPreValueSourceTypeId);
+                if (_type != null) _type.LoadSettings(this);
+                return _type;
+            }
             set { _type = value; FieldPreValueSourceTypeId = value != null ? value.Id : Guid.Empty; }
         }
 

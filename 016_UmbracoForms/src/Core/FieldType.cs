@@ -60,7 +60,7 @@ namespace Umbraco.Forms.Core
 
         public virtual string RenderPreviewWithPrevalues(List<object> prevalues) { return RenderPreview(); }
 
-        /// <summary>The posted values: from the rendered editor, else the request field named by the field id.</summary>
+        /// <summary>The posted values: from the rendered editor, else each value posted under the field id.</summary>
         public virtual List<object> ProcessValue(HttpContextBase context)
         {
             var values = new List<object>();
@@ -73,8 +73,8 @@ namespace Umbraco.Forms.Core
             }
             else if (AssociatedField != null && context != null)
             {
-                var posted = context.Request[AssociatedField.Id.ToString()];
-                if (posted != null) values.AddRange(posted.Split(',').Select(v => (object)v));
+                var posted = context.Request.Params.GetValues(AssociatedField.Id.ToString());
+                if (posted != null) values.AddRange(posted);
             }
             Values = values;
             return values;

@@ -12,7 +12,7 @@ namespace Umbraco.Forms.Core
 
         public static PreValue Create()
         {
-            return new PreValue { Value = "" };
+            return new PreValue { Id = Guid.NewGuid().ToString(), Value = "" };
         }
     }
 }

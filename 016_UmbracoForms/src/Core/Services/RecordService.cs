@@ -74,7 +74,7 @@ namespace Umbraco.Forms.Core.Services
 
         public void Resume() { Resume(Math.Max(0, Pages.FindIndex(p => p.Id == Record.CurrentPage))); }
 
-        /// <summary>Back on the page, with the stored values in the fields.</summary>
+        /// <summary>Back on the page, with the stored values in the fields; in edit mode the entry is reopened there.</summary>
         public void Resume(int pageIndex)
         {
             CurrentPage = Pages.ElementAtOrDefault(pageIndex) ?? Pages.FirstOrDefault();
@@ -82,6 +82,12 @@ namespace Umbraco.Forms.Core.Services
             {
                 var rf = Record.GetRecordField(field.Id);
                 field.Values = rf != null ? rf.Values.ToList() : new List<object>();
+            }
+            if (EditMode)
+            {
+                Record.State = FormState.PartiallySubmitted;
+                Record.CurrentPage = CurrentPage != null ? CurrentPage.Id : Guid.Empty;
+                Store();
             }
             Raise(RecordResumed, Record.State);
         }

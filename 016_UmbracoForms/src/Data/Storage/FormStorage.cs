@@ -305,6 +305,11 @@ namespace Umbraco.Forms.Data.Storage
                 //always set field aliases - this is so if you're using a predevalue source it will remain the same even if the datasource id changes
                 SetFieldAlias(form);
 
+                // A value added again under its id (the designer adds every posted one) replaces the earlier one, in the later place.
+                foreach (var field in form.AllFields)
+                    field.PreValues = field.PreValues.Where((v, i) => string.IsNullOrEmpty(Convert.ToString(v.Id))
+                        || !field.PreValues.Skip(i + 1).Any(later => Convert.ToString(later.Id) == Convert.ToString(v.Id))).ToList();
+
                 string correctPath;
 
                 // The form is saved back into whatever subfolder it already lives in; the

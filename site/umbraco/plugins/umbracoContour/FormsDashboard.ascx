@@ -30,7 +30,7 @@
 <umb:Pane ID="pane_browse" runat="server" Text="Your forms">
   <umb:PropertyPanel ID="PropertyPanel6" runat="server">
   <asp:Repeater ID="Repeater1" runat="server"><ItemTemplate>
-    <p><a href="plugins/umbracoContour/editForm.aspx?guid=<%# Eval("Id") %>"><%# Server.HtmlEncode((string)Eval("Name")) %></a></p>
+    <p><a href="../plugins/umbracoContour/editForm.aspx?guid=<%# Eval("Id") %>"><%# Server.HtmlEncode((string)Eval("Name")) %></a></p>
   </ItemTemplate></asp:Repeater>
   </umb:PropertyPanel>
 </umb:Pane>
