@@ -31,7 +31,7 @@ namespace umbraco.presentation.templateControls
                     value = Context.Request[value.Substring(2, value.Length - 3)] ?? "";
                 parameters[key] = value;
             }
-            writer.Write(MacroEngines.DynamicNodeContext.Execute(script.StartsWith("~") ? script : "~/macroScripts/" + script,
+            writer.Write(MacroEngines.DynamicNodeContext.Execute(script.StartsWith("~") ? script : "~/MacroScripts/" + script,
                 UmbracoContext.Current.PageId, parameters));
         }
     }
@@ -39,7 +39,7 @@ namespace umbraco.presentation.templateControls
 
 namespace umbraco.MacroEngines
 {
-    /// <summary>Page base of the Razor macro scripts (~/macroScripts/*.cshtml).</summary>
+    /// <summary>Page base of the Razor macro scripts (~/MacroScripts/*.cshtml).</summary>
     public abstract class DynamicNodeContext : WebPage
     {
         /// <summary>The node of the page the macro renders on (null without one).</summary>

@@ -53,6 +53,7 @@ namespace Umbraco.Courier.RepositoryProviders.Tests
         }
 
         private const string Master = "<%@ Master Language=\"C#\" %><h1>E2E</h1>";
+        private const string Latest = "@* latest pages *@";
 
         private static ItemIdentifier Id(object id, Guid provider) { return new ItemIdentifier(id.ToString(), provider); }
 
@@ -107,7 +108,7 @@ namespace Umbraco.Courier.RepositoryProviders.Tests
                 s.Title = p.PersistItem(new DictionaryItem { Name = "E2E.Title", Translations = new List<Translation> { new Translation { CultureAlias = "en-US", Value = "Title" } } });
                 var macro = p.PersistItem(new Macro
                 {
-                    Name = "E2E latest", Alias = "e2eLatest", UniqueId = Guid.NewGuid(), CacheByPage = true, RefreshRate = 60,
+                    Name = "E2E latest", Alias = "e2eLatest", UniqueId = Guid.NewGuid(), CacheByPage = true, RefreshRate = 60, DLRScript = "latest.cshtml",
                     Properties = new List<MacroProperty> { new MacroProperty { UniqueId = Guid.NewGuid(), Alias = "count", Name = "Count", EditorAlias = "Umbraco.Integer", SortOrder = 1 } }
                 });
                 var relationType = p.PersistItem(new RelationType
@@ -125,6 +126,7 @@ namespace Umbraco.Courier.RepositoryProviders.Tests
             // the site renders WebForms (no defaultRenderingEngine in its host settings): templates travel as master pages
             SiteFile("~/masterpages/e2ePage.master", Master);
             SiteFile("/css/e2e.css", "h1{color:red}");
+            SiteFile("~/MacroScripts/latest.cshtml", Latest);
             return s;
         }
 
@@ -173,6 +175,7 @@ namespace Umbraco.Courier.RepositoryProviders.Tests
             // B's files come from the revision only
             File.Delete(Context.Current.MapPath("~/masterpages/e2ePage.master"));
             File.Delete(Context.Current.MapPath("/css/e2e.css"));
+            File.Delete(Context.Current.MapPath("~/MacroScripts/latest.cshtml"));
             Extract(alias);
             return s;
         }
@@ -207,6 +210,7 @@ namespace Umbraco.Courier.RepositoryProviders.Tests
             Assert.Equal(items.Count, Directory.GetFiles(Path.Combine(folder, "revision"), "*.courier", SearchOption.AllDirectories).Length);
             Assert.Equal(Master, File.ReadAllText(Path.Combine(folder, "resources", "masterpages", "e2ePage.master")));
             Assert.Equal("h1{color:red}", File.ReadAllText(Path.Combine(folder, "resources", "css", "e2e.css")));
+            Assert.Equal(Latest, File.ReadAllText(Path.Combine(folder, "resources", "MacroScripts", "latest.cshtml")));
         }
 
         [Fact]
@@ -223,6 +227,7 @@ namespace Umbraco.Courier.RepositoryProviders.Tests
             Assert.Empty(differ);
             Assert.Equal(Master, File.ReadAllText(Context.Current.MapPath("~/masterpages/e2ePage.master")));
             Assert.Equal("h1{color:red}", File.ReadAllText(Context.Current.MapPath("/css/e2e.css")));
+            Assert.Equal(Latest, File.ReadAllText(Context.Current.MapPath("~/MacroScripts/latest.cshtml")));
 
             // PublishDocument (queued for the transaction's end) wrote the page's content xml on B
             var homeOnB = B.Db.Fetch<int>("SELECT id FROM umbracoNode WHERE uniqueID = @0", _site.Home.UniqueId).Single();
