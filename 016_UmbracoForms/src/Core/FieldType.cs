@@ -46,7 +46,6 @@ namespace Umbraco.Forms.Core
         {
             var source = AssociatedField != null ? AssociatedField.PreValueSource : null;
             if (source == null || source.Type == null) return AssociatedField != null ? AssociatedField.PreValues : new List<PreValue>();
-            source.Type.LoadSettings(source);
             return source.Type.GetPreValues(AssociatedField);
         }
 
