@@ -38,14 +38,16 @@ public class DiscoveryTests
         field.PreValueSourceId = FieldPreValueSource.GetDefaultProvider().Id;
         field.PreValues.Add(new PreValue { Id = "r", Value = "Red" });
         field.PreValues.Add(new PreValue { Id = "b", Value = "Blue" });
-        field.Values = new System.Collections.Generic.List<object> { "b" };
+        field.Values = new System.Collections.Generic.List<object> { "Blue" };   // a stored answer, as RenderForm hands it on
         field.FieldType.AssociatedField = field;
         field.FieldType.Values = field.Values;
+        field.FieldType.Rendered = true;
 
         var list = (ListControl)field.FieldType.Editor;
 
         Assert.Equal(new[] { "Red", "Blue" }, list.Items.Cast<ListItem>().Select(i => i.Text));
-        Assert.Equal("b", list.SelectedValue);
+        Assert.Equal("Blue", list.SelectedValue);
+        Assert.Equal(new object[] { "Blue" }, field.FieldType.ProcessValue(null));   // the answer is the text, as on the MVC form
         Assert.Empty(new FieldPreValues().GetPreValues(null));
     }
 
@@ -84,10 +86,13 @@ public class DiscoveryTests
         upload.Editor.ID = upload.AssociatedField.Id.ToString().Replace("-", "_");   // as RenderForm names it, inside the form's control
         new System.Web.UI.UserControl { ID = "form" }.Controls.Add(upload.Editor);
 
+        Assert.Empty(upload.ProcessValue(new PostedContext("no file")));
         var value = (string)upload.ProcessValue(new PostedContext(upload.Editor.UniqueID)).Single();
 
         Assert.EndsWith("/notes.txt", value);
         Assert.Equal("hello", File.ReadAllText(Umbraco.Core.IO.IOHelper.MapPath(Configuration.GetSetting("UploadStorageDirectory") + value)));
+        upload.AssociatedField.Values = upload.Values;   // as RecordService.Resume gives the stored answer back
+        Assert.Equal(new object[] { value }, upload.ProcessValue(new PostedContext("no file")));   // posted again without a file
     }
 
     /// <summary>A request that posts the file notes.txt under one name.</summary>

@@ -8,7 +8,8 @@ using Umbraco.Core.IO;
 namespace Umbraco.Forms.Core.Providers.FieldTypes
 {
     /// <summary>A file upload (003 Mvc FormRenderController names it by Guid): the posted file is saved under the
-    /// UploadStorageDirectory setting and its path there (what 009 FileProxy serves) becomes the value.</summary>
+    /// UploadStorageDirectory setting and its path there (what 009 FileProxy serves) becomes the value; without a
+    /// posted file the field keeps the path it holds.</summary>
     public class FileUpload : FieldType
     {
         public FileUpload()
@@ -40,6 +41,7 @@ namespace Umbraco.Forms.Core.Providers.FieldTypes
                 file.SaveAs(target);
                 values.Add(relative);
             }
+            else if (AssociatedField != null) values.AddRange(AssociatedField.Values);   // posted without a file: the stored one stays
             Values = values;
             return values;
         }

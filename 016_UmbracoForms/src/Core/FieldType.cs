@@ -27,14 +27,14 @@ namespace Umbraco.Forms.Core
             set { _editor = value; }
         }
 
-        /// <summary>Default editor: a text box holding the first value; list fields list their prevalues.</summary>
+        /// <summary>Default editor: a text box holding the first value; list fields list their prevalues, each answered by its text.</summary>
         protected virtual WebControl CreateEditor()
         {
             var id = AssociatedField != null ? AssociatedField.Id.ToString() : Guid.NewGuid().ToString();
             if (SupportsPrevalues)
             {
                 var list = new DropDownList { ID = id };
-                foreach (var pv in GetPreValues()) list.Items.Add(new ListItem(pv.Value, pv.Id == null ? pv.Value : pv.Id.ToString()));
+                foreach (var pv in GetPreValues()) list.Items.Add(new ListItem(pv.Value));
                 var selected = Values.FirstOrDefault();
                 if (selected != null && list.Items.FindByValue(selected.ToString()) != null) list.SelectedValue = selected.ToString();
                 return list;
