@@ -132,8 +132,9 @@ namespace Umbraco.Forms.Mvc.BusinessLogic
                         else
                         {
                             currentRecord = (Record)context.HttpContext.Session["currentContourRecord"];
+                            if (currentRecord == null) recordId = null;
                         }
-                        service = new RecordService(form, currentRecord, false);
+                        service = string.IsNullOrEmpty(recordId) ? new RecordService(form, false) : new RecordService(form, currentRecord, false);
                     }
                     else
                         service = new RecordService(form, false);
