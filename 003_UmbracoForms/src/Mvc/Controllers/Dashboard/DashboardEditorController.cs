@@ -29,8 +29,15 @@ namespace Umbraco.Forms.MVC.Controllers.Dashboard {
                 throw new ArgumentException("Only http and https feed addresses are supported.", "url");
             }
 
+            foreach (var address in Dns.GetHostAddresses(feedUri.DnsSafeHost)) {
+                if (IsInternalAddress(address)) {
+                    throw new ArgumentException("Feed addresses on local or private networks are not supported.", "url");
+                }
+            }
+
             var request = HttpWebRequest.Create(feedUri);
             request.Method = "GET";
+            ((HttpWebRequest)request).AllowAutoRedirect = false;
 
             var response = (HttpWebResponse)request.GetResponse();
             var readStream = new StreamReader(response.GetResponseStream());
@@ -38,6 +45,32 @@ namespace Umbraco.Forms.MVC.Controllers.Dashboard {
             response.Close();
              
             return new ContentResult{ ContentType = "text/xml", Content = result, ContentEncoding = Encoding.UTF8};
+        }
+
+        private static bool IsInternalAddress(IPAddress address) {
+            if (IPAddress.IsLoopback(address) || address.IsIPv6LinkLocal || address.IsIPv6SiteLocal) {
+                return true;
+            }
+            var bytes = address.GetAddressBytes();
+            if (bytes.Length == 16) {
+                bool mapped = bytes[10] == 0xff && bytes[11] == 0xff;
+                for (int i = 0; i < 10 && mapped; i++) {
+                    mapped = bytes[i] == 0;
+                }
+                if (!mapped) {
+                    bool unspecified = true;
+                    foreach (var b in bytes) {
+                        unspecified = unspecified && b == 0;
+                    }
+                    return unspecified || (bytes[0] & 0xfe) == 0xfc;
+                }
+                bytes = new byte[] { bytes[12], bytes[13], bytes[14], bytes[15] };
+            }
+            return bytes[0] == 0 || bytes[0] == 10 || bytes[0] == 127
+                || (bytes[0] == 169 && bytes[1] == 254)
+                || (bytes[0] == 172 && (bytes[1] & 0xf0) == 16)
+                || (bytes[0] == 192 && bytes[1] == 168)
+                || (bytes[0] == 100 && (bytes[1] & 0xc0) == 64);
         }
     }
 }
