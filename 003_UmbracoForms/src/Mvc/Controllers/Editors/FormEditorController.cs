@@ -504,7 +504,7 @@ namespace Umbraco.Forms.MVC.Controllers.Editors
                 if (!savepath.Exists)
                     savepath.Create();
 
-                string savedfile = HttpContext.Server.MapPath("/App_Plugins/Packages/Contour/files/") + fileSessionKey + Path.GetFileName(file.FileName);
+                string savedfile = Path.Combine(savepath.FullName, fileSessionKey);
                 file.SaveAs(savedfile);
 
 
@@ -512,6 +512,8 @@ namespace Umbraco.Forms.MVC.Controllers.Editors
 
                 string xmlString = r.ReadToEnd();
                 r.Close();
+                System.IO.File.Delete(savedfile);
+                savepath.Delete(true);
 
                 XmlDocument xml = new XmlDocument();
                 xml.XmlResolver = null;
