@@ -84,7 +84,7 @@ namespace Umbraco.Forms.MVC.Controllers.Surface
                     TempData[FormSentKey] = true;
                     if (saveData.Form.GoToPageOnSubmit !=  string.Empty && saveData.Form.GoToPageOnSubmit != "string$_(null)" && saveData.Form.GoToPageOnSubmit != "0")
                     {
-                        ViewData["recordid"] = saveData.RecordId;
+                        TempData["recordid"] = saveData.RecordId;
                         return RedirectToUmbracoPage(new HiveId(saveData.Form.GoToPageOnSubmit));
                     }
                 }
