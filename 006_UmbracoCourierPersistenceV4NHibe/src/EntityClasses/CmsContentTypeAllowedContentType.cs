@@ -38,7 +38,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		
 		public override int GetHashCode()
 		{
-			int hash = base.GetHashCode();
+			int hash = 17;
 			hash ^= this.AllowedId.GetHashCode();
 			hash ^= this.Id.GetHashCode();
 			return hash;
