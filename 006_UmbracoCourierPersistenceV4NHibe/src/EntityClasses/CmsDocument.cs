@@ -47,8 +47,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		
 		public override int GetHashCode()
 		{
-			int hash = base.GetHashCode();
-			hash ^= this.VersionId.GetHashCode();
+			int hash = this.VersionId.GetHashCode();
 			return hash;
 		}
 		
