@@ -39,7 +39,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		
 		public override int GetHashCode()
 		{
-			int hash = base.GetHashCode();
+			int hash = 57;
 			hash ^= this.Pk.GetHashCode();
 			return hash;
 		}
