@@ -45,9 +45,8 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		
 		public override int GetHashCode()
 		{
-			int hash = base.GetHashCode();
-			hash ^= this.Id.GetHashCode();
-			return hash;
+			// Unsaved rows (Id 0) keep the object hash, so several new parameters fit in one set.
+			return this.Id == 0 ? base.GetHashCode() : this.Id.GetHashCode();
 		}
 		
 		#endregion
