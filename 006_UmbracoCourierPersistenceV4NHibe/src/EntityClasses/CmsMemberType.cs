@@ -43,8 +43,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		
 		public override int GetHashCode()
 		{
-			int hash = base.GetHashCode();
-			hash ^= this.Pk.GetHashCode();
+			int hash = this.Pk.GetHashCode();
 			return hash;
 		}
 		
