@@ -40,7 +40,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		
 		public override int GetHashCode()
 		{
-			int hash = base.GetHashCode();
+			int hash = 0;
 			hash ^= this.NodeId.GetHashCode();
 			hash ^= this.VersionId.GetHashCode();
 			return hash;
