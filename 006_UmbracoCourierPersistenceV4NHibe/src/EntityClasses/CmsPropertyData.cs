@@ -50,7 +50,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		
 		public override int GetHashCode()
 		{
-			int hash = base.GetHashCode();
+			int hash = 0;
 			hash ^= this.Id.GetHashCode();
 			return hash;
 		}
