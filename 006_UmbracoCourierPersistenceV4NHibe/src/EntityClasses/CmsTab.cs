@@ -45,8 +45,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		
 		public override int GetHashCode()
 		{
-			int hash = base.GetHashCode();
-			hash ^= this.Id.GetHashCode();
+			int hash = this.Id.GetHashCode();
 			return hash;
 		}
 		
