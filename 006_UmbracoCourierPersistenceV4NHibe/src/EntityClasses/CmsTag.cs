@@ -51,14 +51,14 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		}
 		
 		/// <summary>
-		/// Mixes the base object hash with Id, so two distinct instances with the same Id will
-		/// usually hash differently.
+		/// Hashes on Id alone, so two distinct instances with the same Id will
+		/// hash the same.
 		/// </summary>
 		public override Int32 GetHashCode()
 		{
 			Int32 hash;
 			
-			hash = base.GetHashCode();
+			hash = 0;
 			hash ^= Id.GetHashCode();
 			
 			return hash;
