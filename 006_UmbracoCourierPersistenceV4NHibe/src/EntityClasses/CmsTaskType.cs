@@ -53,7 +53,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		{
 			Int32 hash;
 			
-			hash = base.GetHashCode();
+			hash = 0;
 			hash ^= Id.GetHashCode();
 			
 			return hash;
