@@ -52,13 +52,13 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		}
 		
 		/// <summary>
-		/// Mixes the base object hash with Pk, so equal Pk values usually give different hashes.
+		/// Derived from Pk alone, so equal Pk values give equal hashes.
 		/// </summary>
 		public override Int32 GetHashCode()
 		{
 			Int32 hash;
 			
-			hash = base.GetHashCode();
+			hash = 0;
 			hash ^= Pk.GetHashCode();
 			
 			return hash;
