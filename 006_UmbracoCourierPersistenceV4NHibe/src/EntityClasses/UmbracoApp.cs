@@ -55,14 +55,17 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		}
 		
 		/// <summary>
-		/// Throws if AppAlias is null, since the hash calls GetHashCode on it directly.
+		/// Hashes AppAlias only, matching Equals; a null alias gives a hash of zero.
 		/// </summary>
 		public override Int32 GetHashCode()
 		{
 			Int32 hash;
 			
-			hash = base.GetHashCode();
-			hash ^= AppAlias.GetHashCode();
+			hash = 0;
+			if (AppAlias != null)
+			{
+				hash ^= AppAlias.GetHashCode();
+			}
 			
 			return hash;
 		}
