@@ -44,7 +44,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		private ISet<CmsMemberType> _cmsMemberTypes;
 		private ISet<CmsPropertyData> _cmsPropertyDatas;
 		/// <summary>
-		/// No initializer in the constructor, so this set stays null until assigned or loaded.
+		/// Created in the constructor; may be replaced when assigned or loaded.
 		/// </summary>
 		private ISet<CmsStylesheet> _cmsStylesheets;
 		private ISet<CmsTagRelationship> _cmsTagRelationships;
@@ -69,8 +69,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		#region Constructors
 
 		/// <summary>
-		/// Fills every dependent set except the stylesheets set, so CmsStylesheets can be null on a
-		/// new node.
+		/// Fills every dependent set.
 		/// </summary>
 		public UmbracoNode()
 		{
@@ -79,6 +78,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 			_cmsDataTypes = new HashedSet<CmsDataType>();
 			_cmsTemplates = new HashedSet<CmsTemplate>();
 			_cmsStylesheetPropertys = new HashedSet<CmsStylesheetProperty>();
+			_cmsStylesheets = new HashedSet<CmsStylesheet>();
 			_cmsMember2MemberGroups = new HashedSet<CmsMember2MemberGroup>();
 			_cmsMemberTypes = new HashedSet<CmsMemberType>();
 			_cmsPropertyDatas = new HashedSet<CmsPropertyData>();
@@ -116,13 +116,13 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		}
 		
 		/// <summary>
-		/// XORs the base object hash with Id, so equal Ids need not give equal hashes.
+		/// Hashes by Id alone, matching Equals.
 		/// </summary>
 		public override Int32 GetHashCode()
 		{
 			Int32 hash;
 			
-			hash = base.GetHashCode();
+			hash = 0;
 			hash ^= Id.GetHashCode();
 			
 			return hash;
@@ -246,7 +246,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		}
 		
 		/// <summary>
-		/// Can return null on a new node because the constructor never creates this set.
+		/// Can return null only if null has been assigned.
 		/// </summary>
 		public virtual ISet<CmsStylesheet> CmsStylesheets
 		{
