@@ -77,13 +77,13 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 		}
 		
 		/// <summary>
-		/// Mixes the base object hash with Id, so equal Ids need not give equal hashes.
+		/// Hashes Id alone, so equal Ids give equal hashes, matching Equals.
 		/// </summary>
 		public override Int32 GetHashCode()
 		{
 			Int32 hash;
 			
-			hash = base.GetHashCode();
+			hash = 0;
 			hash ^= Id.GetHashCode();
 			
 			return hash;
