@@ -9,7 +9,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 	/// </summary>
 	public class UmbracoUserType 
 	{
-		private ISet<UmbracoUser> _umbracoUsers;
+		private Iesi.Collections.Generic.ISet<UmbracoUser> _umbracoUsers;
 		private short _id;
 		private string _userTypeAlias;
 		private string _userTypeDefaultPermissions;
@@ -46,8 +46,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 	
 		public override int GetHashCode()
 		{
-	        int hash = base.GetHashCode();
-	        hash =  hash ^ Id.GetHashCode();
+	        int hash = Id.GetHashCode();
 	        return hash;
 		}
 		
@@ -99,7 +98,7 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.EntityClasses
 	        }
 	    }
 
-	    public virtual ISet<UmbracoUser> UmbracoUsers
+	    public virtual Iesi.Collections.Generic.ISet<UmbracoUser> UmbracoUsers
 	    {
 	        get
 	        {
