@@ -47,9 +47,8 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.Helpers
 
 				if (m != null)
 				{
-					// This stores the record's own Id, where the document type helper stores the
-					// node id.
-					ct.MasterContentType = m.Id;
+					// This stores the master's node id, as the document type helper does.
+					ct.MasterContentType = m.UmbracoNode.Id;
 				}
 			}
 
