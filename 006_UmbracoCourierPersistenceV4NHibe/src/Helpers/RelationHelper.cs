@@ -14,9 +14,10 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate.Helpers
 		public static List<UmbracoRelation> GetRelations(ItemIdentifier relationItemId, string[] allowedTypes, ISession session)
 		{
 
-			// allowedTypes is not applied here, so relations of every type come back.
+			// Only relations whose type alias is in allowedTypes come back.
 			var query = session.Query<UmbracoRelation>().Where(relation =>
-				relation.Parent.UniqueId == Guid.Parse(relationItemId.Id));
+				relation.Parent.UniqueId == Guid.Parse(relationItemId.Id)
+				&& allowedTypes.Contains(relation.UmbracoRelationType.Alias));
 				
 
 			return query.ToList();
