@@ -171,11 +171,13 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate
         /// </summary>
         public override void CommitTransaction()
         {
-            // Does nothing when no transaction was begun. The field is not cleared here, so it
-            // still holds the committed transaction until CloseSession runs.
+            // Does nothing when no transaction was begun. The field is cleared afterwards, so a
+            // later BeginTransaction starts a new transaction.
             if (m_transaction != null)
             {
                 m_transaction.Commit();
+                m_transaction.Dispose();
+                m_transaction = null;
             }
         }
 
@@ -212,6 +214,8 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate
                 if (m_transaction != null)
                 {
                     m_transaction.Rollback();
+                    m_transaction.Dispose();
+                    m_transaction = null;
                 }
             }
         }
@@ -351,9 +355,8 @@ namespace Umbraco.Courier.Persistence.V4.NHibernate
 
             foreach (Type itemType in TypeFinder.FindClassesOfType<ItemCrud>(false, false))
             {
-                object[] attrs = itemType.GetCustomAttributes(false);
-                // Only the first custom attribute is checked, so an ItemCrudAttribute that is not
-                // first is ignored.
+                // Only the ItemCrudAttribute is asked for, wherever it stands among the attributes.
+                object[] attrs = itemType.GetCustomAttributes(typeof(ItemCrudAttribute), false);
                 if (attrs.Length > 0 && attrs[0] is ItemCrudAttribute)
                 {
                     ItemCrudAttribute attr = (ItemCrudAttribute)attrs[0];
