@@ -176,10 +176,8 @@ namespace Umbraco.Forms.UI.Dialogs
 
         private void ddType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // The TextBox ID comes from removing "dd" from the DropDownList ID. Replace removes
-            // every "dd", so a key that itself contains "dd" will not be found and the text box
-            // stays hidden.
-            var tb = phTypeSelect.FindControl("default" + ((DropDownList)sender).ID.Replace("dd", ""));
+            // The TextBox ID comes from removing the leading "dd" prefix from the DropDownList ID.
+            var tb = phTypeSelect.FindControl("default" + ((DropDownList)sender).ID.Substring(2));
             if (tb != null)
             {
                 ((TextBox)tb).Visible = ((DropDownList)sender).SelectedValue == "default";
