@@ -58,11 +58,11 @@ namespace Umbraco.Forms.UI.MacroRenderings
                         if (m_value == f.Id.ToString()) selected = "checked";
                         writer.WriteLine("<input type=\"radio\" name=\"selectedform\" class=\"radio\" value=\"" + f.Id + "\" id=\"rb_" + f.Id + "\" " + selected + "/>");
                         writer.WriteLine("<label for=\"rb_" + f.Id + "\">");
-                        writer.WriteLine(f.Name);
+                        writer.WriteLine(HttpUtility.HtmlEncode(f.Name));
                         writer.WriteLine("</label>");
                         writer.WriteLine("<div class=\"form\">");
                         writer.WriteLine("<small>");
-                        writer.WriteLine(getFormFields(f));
+                        writer.WriteLine(HttpUtility.HtmlEncode(getFormFields(f)));
                         writer.WriteLine("</small>");
                         writer.WriteLine("</div>");
                     }
