@@ -46,10 +46,12 @@ namespace Umbraco.Forms.UI.Pages
                 ib.OnClientClick = "window.open('http://support.example/contour-bug-submission');return false;";
             }
 
-            WorkflowStorage ws = new WorkflowStorage();
-            // Workflows are loaded once and then split by state below. The FormStorage created
-            // here is not disposed.
-            List<Workflow> workflows = ws.GetAllWorkFlows((new FormStorage()).GetForm(new Guid(Request["guid"])));
+            List<Workflow> workflows;
+            // Workflows are loaded once and then split by state below. Both storage objects
+            // are disposed once the workflows are loaded.
+            using (WorkflowStorage ws = new WorkflowStorage())
+            using (FormStorage fs = new FormStorage())
+                workflows = ws.GetAllWorkFlows(fs.GetForm(new Guid(Request["guid"])));
 
             //put into a seperated pane
             List<FormState> advancedWorflows = new List<FormState>();
