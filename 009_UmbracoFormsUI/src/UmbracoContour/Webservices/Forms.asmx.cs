@@ -21,11 +21,12 @@ namespace UmbracoContour.Webservices
         [ScriptMethod]
         public string GetFormName(string guid)
         {
-            var service = new FormStorage();
+            using (var service = new FormStorage())
+            {
+                var form = service.GetForm(new Guid(guid));
 
-            var form = service.GetForm(new Guid(guid));
-
-            return form.Name;
+                return form.Name;
+            }
         }
     }
 }
