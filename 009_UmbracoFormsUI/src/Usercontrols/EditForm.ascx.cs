@@ -70,6 +70,7 @@ namespace Umbraco.Forms.UI.Usercontrols
                 var store = new FormStorage();
 
                 var form = store.GetForm(formGuid);
+                store.Dispose();
 
                 // Limited mode and read-only mode can both apply at once. Each script is
                 // registered under its own key, so each is included at most once per page.
