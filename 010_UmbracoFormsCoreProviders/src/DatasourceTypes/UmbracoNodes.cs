@@ -121,8 +121,8 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
                 {
                     if (m.DataFieldKey.ToString() != ConstName)
                     {
-                        // With no matching submitted value the property receives this bare object.
-                        object val = new object();
+                        // With no matching submitted value the property is left empty.
+                        object val = null;
                         // Only an empty default lets the submitted value through; a field with
                         // several values contributes only its first, and if several record fields
                         // match the key the last one with a value wins.
