@@ -44,10 +44,13 @@ namespace Umbraco.Courier.Core.Application.Caching
 
         private static void RemoveGarbageCollectedCaches()
         {
-            var referencesToRemove = GetReferencesToRemove();
-            foreach (var reference in referencesToRemove)
+            lock (cachesToCleanup)
             {
-                cachesToCleanup.Remove(reference);
+                var referencesToRemove = GetReferencesToRemove();
+                foreach (var reference in referencesToRemove)
+                {
+                    cachesToCleanup.Remove(reference);
+                }
             }
         }
 
@@ -69,9 +72,15 @@ namespace Umbraco.Courier.Core.Application.Caching
 
         private static void CleanupCaches()
         {
-            for (var i = 0; i < cachesToCleanup.Count; i++)
+            WeakReference[] references;
+            lock (cachesToCleanup)
             {
-                var reference = cachesToCleanup[i];
+                references = new WeakReference[cachesToCleanup.Count];
+                cachesToCleanup.CopyTo(references, 0);
+            }
+            for (var i = 0; i < references.Length; i++)
+            {
+                var reference = references[i];
                 var cache = GetCache(reference);
                 if (cache != null) cache.RemoveExpiredItems();
             }
@@ -87,8 +96,11 @@ namespace Umbraco.Courier.Core.Application.Caching
         public BaseCache()
         {
             // Registration happens in the base constructor, before any derived constructor body
-            // runs. The list itself is not locked here.
-            cachesToCleanup.Add(new WeakReference(this));
+            // runs. The list is locked while the reference is added.
+            lock (cachesToCleanup)
+            {
+                cachesToCleanup.Add(new WeakReference(this));
+            }
         }
     }
 }
