@@ -43,9 +43,13 @@ namespace Umbraco.Courier.Core.Application.Caching
         /// </summary>
         public TValue Get(TKey key)
         {
-            // This lookup runs outside contentLock, while Set, Remove and Flush change the
+            // This lookup runs under contentLock, as Set, Remove and Flush change the
             // dictionary under the lock.
-            var cacheItem = GetCacheItem(key);
+            CacheItem<TValue> cacheItem;
+            lock (contentLock)
+            {
+                cacheItem = GetCacheItem(key);
+            }
             if (cacheItem == null || cacheItem.IsExpired())
             {
                 Remove(key);
