@@ -81,6 +81,7 @@ namespace Umbraco.Courier.Core.Collections
             // Root element is compare, with resources and items children. Only the key attribute
             // identifies each entry.
             XmlNode root = Xml.addTextNode(x, "compare", "");
+            x.AppendChild(root);
             XmlNode resources = Xml.addTextNode(x, "resources", "");
             foreach (KeyValuePair<string, RevisionHashSetResource> r in Resources)
             {
