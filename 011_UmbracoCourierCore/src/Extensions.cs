@@ -8,7 +8,7 @@ namespace Umbraco.Courier.Core
         /// <summary>
         /// Case-aware replace of every occurrence of oldValue. When oldValue equals newValue the
         /// input is returned unchanged. An empty oldValue matches at every index, inserting
-        /// newValue between characters.
+        /// newValue before, between and after the characters.
         /// </summary>
         public static string Replace(this string original, string oldValue, string newValue, StringComparison comparisionType)
         {
@@ -23,13 +23,14 @@ namespace Umbraco.Courier.Core
                 int lastIndex = 0;
                 StringBuilder sb = new StringBuilder();
 
-                // The search resumes one past the last match start, so overlapping matches are
-                // found, e.g. "aa" in "aaa" matches at 0 and 1.
-                while ((startIndex = original.IndexOf(oldValue, startIndex + 1, comparisionType)) >= 0)
+                // The search resumes at the end of the last match, so matches do not overlap,
+                // e.g. "aa" in "aaa" matches only at 0.
+                while (startIndex < original.Length && (startIndex = original.IndexOf(oldValue, startIndex + 1, comparisionType)) >= 0)
                 {
                     sb.Append(original, lastIndex, startIndex - lastIndex);
                     sb.Append(newValue);
                     lastIndex = startIndex + oldValue.Length;
+                    startIndex = Math.Max(startIndex, lastIndex - 1);
                 }
                 sb.Append(original, lastIndex, original.Length - lastIndex);
 
