@@ -228,7 +228,7 @@ namespace Umbraco.Courier.Core
             {
                 // Only match keys containing an underscore are parsed as item identifiers. Keys
                 // that resolve to no loaded item are not compared.
-                foreach (KeyValuePair<string, ItemMatch> item in m_RevisionMatches)
+                foreach (KeyValuePair<string, ItemMatch> item in RevisionMatches)
                 {
                     if (!string.IsNullOrEmpty(item.Key) && item.Key.Contains("_"))
                     {
@@ -408,17 +408,17 @@ namespace Umbraco.Courier.Core
 
                     this.IsExtracting = false;
                     string stacktrace = String.Format("There was a problem with extracting database information for the item: Name:{0} | Id:{1} | Provider:{2}. Stacktrace: {3}",
-                        CurrentExtractionItem.Name,
-                        CurrentExtractionItem.ItemId.Id,
-                        CurrentExtractionItem.Provider.Name,
+                        CurrentExtractionItem != null ? (object)CurrentExtractionItem.Name : null,
+                        CurrentExtractionItem != null ? (object)CurrentExtractionItem.ItemId.Id : null,
+                        CurrentExtractionItem != null ? (object)CurrentExtractionItem.Provider.Name : null,
                         ex.ToString());
 
                     RevisionLog.CloseCurrentLog();
 
                     throw new ExtractionManagerException(String.Format("There was a problem with extracting database information for the item: Name:{0} | Id:{1} | Provider:{2}",
-                        CurrentExtractionItem.Name,
-                        CurrentExtractionItem.ItemId.Id,
-                        CurrentExtractionItem.Provider.Name),
+                        CurrentExtractionItem != null ? (object)CurrentExtractionItem.Name : null,
+                        CurrentExtractionItem != null ? (object)CurrentExtractionItem.ItemId.Id : null,
+                        CurrentExtractionItem != null ? (object)CurrentExtractionItem.Provider.Name : null),
                         ex);
                 }
 
