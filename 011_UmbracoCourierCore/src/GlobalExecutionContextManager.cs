@@ -23,12 +23,12 @@ namespace Umbraco.Courier.Core
 	internal class GlobalExecutionContextManager : IRegisteredObject
 	{
         /// <summary>
-        /// One timer is shared by every instance, so the ctor taking a context replaces the
+        /// Each instance owns its own timer, so the ctor taking a context does not touch the
         /// singleton's timer.
         /// </summary>
-        static Timer _timer = null;
-        private static readonly object Locker = new object();
-        private static volatile bool _timerElapsed = false;
+        private Timer _timer = null;
+        private readonly object Locker = new object();
+        private volatile bool _timerElapsed = false;
         private static readonly GlobalExecutionContextManager SingletonInstance = new GlobalExecutionContextManager();
         private string _currentId;
         private ReaderWriterLockSlim _idLocker = new ReaderWriterLockSlim(); 
@@ -71,35 +71,33 @@ namespace Umbraco.Courier.Core
             // returns.
             if (Monitor.TryEnter(Locker))
             {
-                //double check after a lock
-                if (_timerElapsed == false)
+                try
                 {
-                    var now = DateTime.Now;
-                    var delay = TimeSpan.FromTicks(now.Ticks);
-                    // Current wall-clock ticks minus the context stopwatch's elapsed time, as
-                    // milliseconds. For example a stopwatch at 5,000 ms gives a value 5,000 ms
-                    // below now.
-                    var timeBetweenStartAndNow = delay.Subtract(TimeSpan.FromMilliseconds(_context.StopWatch.ElapsedMilliseconds));
-                    var msDiff = timeBetweenStartAndNow.TotalMilliseconds;
-
-                    //we don't want negative numbers or numbers less than our timeout
-                    if (msDiff > _timeout)
+                    //double check after a lock
+                    if (_timerElapsed == false)
                     {
-                        // Set before EndContext so a concurrent callback reading the flag stops
-                        // early.
-                        _timerElapsed = true;
-                        try
+                        var now = DateTime.Now;
+                        var delay = TimeSpan.FromTicks(now.Ticks);
+                        // Current wall-clock ticks minus the context stopwatch's elapsed time, as
+                        // milliseconds. For example a stopwatch at 5,000 ms gives a value 5,000 ms
+                        // below now.
+                        var timeBetweenStartAndNow = delay.Subtract(TimeSpan.FromMilliseconds(_context.StopWatch.ElapsedMilliseconds));
+                        var msDiff = timeBetweenStartAndNow.TotalMilliseconds;
+
+                        //we don't want negative numbers or numbers less than our timeout
+                        if (msDiff > _timeout)
                         {
+                            // Set before EndContext so a concurrent callback reading the flag stops
+                            // early.
+                            _timerElapsed = true;
                             EndContext();
                         }
-                        finally
-                        {
-                            // The lock is released only on this path; when msDiff is not over the
-                            // timeout the monitor stays held by this thread.
-                            Monitor.Exit(Locker);
-                        }
-                        
                     }
+                }
+                finally
+                {
+                    // The lock is released on every path once it has been taken.
+                    Monitor.Exit(Locker);
                 }
 
                 
