@@ -187,6 +187,10 @@ namespace Umbraco.Courier.Core.Helpers
             {
                 AppendHashFromClass(writer, obj);
             }
+            else
+            {
+                AppendHashFromValue(writer, obj);
+            }
         }
 
         /// <summary>
