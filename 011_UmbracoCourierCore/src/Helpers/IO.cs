@@ -545,7 +545,14 @@ namespace Umbraco.Courier.Core.Helpers
             // Mend (S11): Substring(8) dropped the leading '/' of a Unix path.
             string strRoot = Path.GetDirectoryName(new Uri(codeBase).LocalPath);
 
-            m_rootDir = strRoot.Substring(0, strRoot.LastIndexOf("bin") - 1);
+            // Walk up to the nearest folder named "bin"; without one, the assembly folder is the root.
+            var binDir = strRoot;
+            while (binDir != null && !string.Equals(Path.GetFileName(binDir), "bin", StringComparison.OrdinalIgnoreCase))
+            {
+                binDir = Path.GetDirectoryName(binDir);
+            }
+
+            m_rootDir = binDir != null ? Path.GetDirectoryName(binDir) : strRoot;
             return m_rootDir;
         }
 
