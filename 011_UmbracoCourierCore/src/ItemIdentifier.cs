@@ -243,7 +243,7 @@ namespace Umbraco.Courier.Core
                     throw new InvalidOperationException("The Id has not been set, it cannot be compared");
                 }
             }
-            return (_hashedId.GetHashCode() * 397) ^ _providerId.GetHashCode();
+            return (StringComparer.OrdinalIgnoreCase.GetHashCode(_hashedId) * 397) ^ _providerId.GetHashCode();
         }
 
         public static bool operator ==(ItemIdentifier left, ItemIdentifier right)
@@ -290,7 +290,7 @@ namespace Umbraco.Courier.Core
 
             public int GetHashCode(ItemIdentifier obj)
             {
-                return (obj._hashedId.GetHashCode() * 397) ^ obj._providerId.GetHashCode();
+                return obj.GetHashCode();
             }
         }
     }
