@@ -145,8 +145,8 @@ namespace Umbraco.Courier.Core
 
         public Item Deserialize(ItemIdentifier id, Stream stream)
         {
-            // A null or zero-length stream returns null without raising any event.
-            if (stream == null || stream.Length == 0)
+            // A null stream, or a seekable zero-length one, returns null without raising any event.
+            if (stream == null || (stream.CanSeek && stream.Length == 0))
                 return null;
 
             //ensure the stream is rewound to it's start
