@@ -435,6 +435,8 @@ namespace Umbraco.Courier.Core
                 string filePath = Path.Combine(revisionFolder(), "checksums_temp.xml");
                 checksums.Save(filePath);
                 string newPath = Path.Combine(revisionFolder(), IO.CheckSum(filePath) + ".md5");
+                if (File.Exists(newPath))
+                    File.Delete(newPath);
                 File.Move(filePath, newPath);
 
                 //close the log file
@@ -590,6 +592,7 @@ namespace Umbraco.Courier.Core
 
                         // serialize the item    
                         Serializer.SerializeToFile(item, item.GetType(), itemFilePath);
+
 
                         //add item dependencies to the queue - we need to add them here as some may be returned as 
                         //a result of packaging the item.
