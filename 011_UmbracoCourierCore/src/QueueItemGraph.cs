@@ -323,11 +323,11 @@ namespace Umbraco.Courier.Core
         }
 
         /// <summary>
-        /// True only when every item needs post-processing, and for an empty graph.
+        /// True only when no item needs post-processing, and for an empty graph.
         /// </summary>
         public bool PostProcessingCompleted()
         {
-            string xpath = "//item [@needsPostProcessing != 1]";
+            string xpath = "//item [@needsPostProcessing = 1]";
             return (GraphXml.SelectNodes(xpath).Count == 0);
         }
 
