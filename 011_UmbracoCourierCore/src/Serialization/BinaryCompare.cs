@@ -29,9 +29,9 @@ namespace Umbraco.Courier.Core.Serialization
         {
             // FileMode.Open throws if either file is missing. Both streams are closed on every
             // path.
-            using (var stream1 = new FileStream(fileName1, FileMode.Open))
+            using (var stream1 = new FileStream(fileName1, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                using (var stream2 = new FileStream(fileName2, FileMode.Open))
+                using (var stream2 = new FileStream(fileName2, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     return StreamEquals(stream1, stream2);
                 }
