@@ -210,7 +210,7 @@ namespace Umbraco.Courier.Core
         }
 
         /// <summary>
-        /// Gets the url based on the given path and if available, BaseDirectory
+        /// Gets the url based on the given path and the application virtual root
         /// </summary>
         /// <param name="virtualPath">The path to evaluate</param>
         /// <returns>String representation of the full url</returns>
@@ -223,7 +223,7 @@ namespace Umbraco.Courier.Core
                 // and under the site root (empty) it becomes "/config/x".
                 return virtualPath.Replace("~", Root).Replace("//", "/");
             }
-            return VirtualPathUtility.ToAbsolute(virtualPath, BaseDirectory);
+            return VirtualPathUtility.ToAbsolute(virtualPath, string.IsNullOrEmpty(Root) ? "/" : Root);
         }
 
         public string Root
