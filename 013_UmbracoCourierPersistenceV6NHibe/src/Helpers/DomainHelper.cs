@@ -55,7 +55,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 
             // get the specified domains
             return GetAllDomains(session)
-                .Where(x => x.UmbracoNode.Id == nodeId && x.DomainDefaultLanguage == languageId)
+                .Where(x => x.UmbracoNode != null && x.UmbracoNode.Id == nodeId && x.DomainDefaultLanguage == languageId)
                 .ToList();
         }
 
@@ -66,7 +66,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 
             // Null when no domain matches all three of node, language and name.
             var domain = GetAllDomains(session)
-                .FirstOrDefault(x => x.UmbracoNode.Id == nodeId
+                .FirstOrDefault(x => x.UmbracoNode != null && x.UmbracoNode.Id == nodeId
                                     && x.DomainDefaultLanguage == languageId
                                     && x.DomainName == domainName
                             );
