@@ -128,6 +128,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 
         public CmsTemplate Update(Template template, CmsTemplate t, ISession session)
         {
+            var oldAlias = t.Alias;
             t.Alias = template.Alias;
 
             // Design is always overwritten with an empty string here, whatever it held before.
@@ -163,6 +164,10 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
                 // The alias cache entry is removed because the alias may have changed, and a stale
                 // entry would point at the wrong row.
                 AliasToPkCache.Remove(t.Alias);
+            }
+            if (oldAlias != null)
+            {
+                AliasToPkCache.Remove(oldAlias);
             }
 
             return t;
