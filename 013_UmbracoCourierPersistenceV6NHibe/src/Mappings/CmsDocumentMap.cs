@@ -12,9 +12,9 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Mappings
       OptimisticLock.None();
       LazyLoad();
       BatchSize(100);
-      // The version Guid is the key and is generated on the client when the row is new, before the
-      // insert.
-      Id(x => x.VersionId).Access.CamelCaseField(Prefix.Underscore).Column("versionId").GeneratedBy.Guid();
+      // The version Guid is the key and is assigned before the insert, so it matches its content
+      // version.
+      Id(x => x.VersionId).Access.CamelCaseField(Prefix.Underscore).Column("versionId").GeneratedBy.Assigned();
       Map(x => x.ExpireDate).Column("expireDate").Access.CamelCaseField(Prefix.Underscore);
       Map(x => x.Newest).Column("newest").Access.CamelCaseField(Prefix.Underscore);
       Map(x => x.Published).Column("published").Access.CamelCaseField(Prefix.Underscore);

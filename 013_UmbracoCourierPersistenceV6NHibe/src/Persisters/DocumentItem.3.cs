@@ -29,7 +29,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
                 doc = content == null ? DocumentHelper.Create(item, session) : DocumentHelper.Create(item, content, session);
                 if (content == null) session.Save(doc.ContentVersion.CmsContent);
                 session.Save(doc.ContentVersion);
-                // CmsDocument's id generator would replace the version id; keep the version's.
+                // CmsDocument's key is the version id, shared with its content version.
                 session.Save(doc, doc.VersionId);
             }
             else if (ShouldCreateNewVersion(published, newest, item))
