@@ -31,9 +31,9 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Mappings
             Map(x => x.RuleType).Length(255).Column("ruleType").Not.Nullable().Access.CamelCaseField(Prefix.Underscore);
             Map(x => x.RuleValue).Length(255).Column("ruleValue").Not.Nullable().Access.CamelCaseField(Prefix.Underscore);
             Map(x => x.UpdateDate).Column("updateDate").Not.Nullable().Access.CamelCaseField(Prefix.Underscore);
-            // Cascade.All means saving or deleting a rule also saves or deletes the referenced
-            // access record.
-            References(x => x.UmbracoAccess).Access.CamelCaseField(Prefix.Underscore).Cascade.All().Fetch.Select().Columns("accessId");
+            // Cascade.SaveUpdate means saving a rule also saves the referenced access record;
+            // deleting a rule leaves the access record in place.
+            References(x => x.UmbracoAccess).Access.CamelCaseField(Prefix.Underscore).Cascade.SaveUpdate().Fetch.Select().Columns("accessId");
         }
     }
 }
