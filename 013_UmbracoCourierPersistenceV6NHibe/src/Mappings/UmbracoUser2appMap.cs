@@ -31,10 +31,10 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Mappings
                                                                                                                                       }
             ).KeyProperty((System.Linq.Expressions.Expression<Func<UmbracoUser2app, object>>)(x => x.UserId), delegate(KeyPropertyPart x)
                                                                                                                   {
-                                                                                                                      // The column name "user" is kept exactly as written.
-                                                                                                                      // NHibernate passes it as given and does not quote
-                                                                                                                      // it unless configured to.
-                                                                                                                      x.Access.CamelCaseField(Prefix.Underscore).ColumnName("user");
+                                                                                                                      // The column name "user" is a reserved word, so it is
+                                                                                                                      // wrapped in backticks and NHibernate quotes it with
+                                                                                                                      // the dialect's own quote characters.
+                                                                                                                      x.Access.CamelCaseField(Prefix.Underscore).ColumnName("`user`");
                                                                                                                   }
             );
           }
