@@ -66,10 +66,16 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate
                 // _timeout.
                 var currTicks = TimeSpan.FromTicks(now.Ticks);
 
-                if ((currTicks.Subtract(TimeSpan.FromTicks(_lastActiveTicks))).TotalMilliseconds > _timeout)
+                var idleMs = (currTicks.Subtract(TimeSpan.FromTicks(_lastActiveTicks))).TotalMilliseconds;
+                if (idleMs > _timeout)
                 {
                     _timerElapsed = true;
                     CloseSession();
+                }
+                else
+                {
+                    //not idle long enough yet, check again once the remaining time has passed
+                    _timer.Change(Math.Max(1L, (long)(_timeout - idleMs) + 1), Timeout.Infinite);
                 }
             }
             finally
