@@ -301,11 +301,11 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
         {
             if (!UmbracoCompatibilityHelper.PropertyTypesHaveUniqueIds)
             {
-                return properties.FirstOrDefault(f => f.CmsPropertyType.Alias == cmsPropertyType.Alias);
+                return properties.FirstOrDefault(f => f.CmsPropertyType != null && f.CmsPropertyType.Alias == cmsPropertyType.Alias);
             }
             else
             {
-                return properties.FirstOrDefault(f => f.CmsPropertyType.UniqueId == cmsPropertyType.UniqueId);
+                return properties.FirstOrDefault(f => f.CmsPropertyType != null && f.CmsPropertyType.UniqueId == cmsPropertyType.UniqueId);
             }
         }
     }
