@@ -117,6 +117,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
                         session.Delete(validPrevalues[i]);
                         cmsDataType.PreValues.Remove(validPrevalues[i]);
                     }
+                    c = validPrevalues;
                 }
                 
 
