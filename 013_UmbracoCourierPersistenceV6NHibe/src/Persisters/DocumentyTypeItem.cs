@@ -159,15 +159,23 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
             foreach (var existing in existingAssocTemplates)
             {
                 if (transferedTemplates.Contains(existing.TemplateNodeId))
+                {
                     transferedTemplates.Remove(existing.TemplateNodeId);
+                    var existingIsDefault = docTemplateRefs.Any(x => x.UmbracoNode.Id == existing.TemplateNodeId && x.Alias == docTypeObject.DefaultTemplate);
+                    if (existing.IsDefault != existingIsDefault)
+                    {
+                        existing.IsDefault = existingIsDefault;
+                        session.Update(existing);
+                    }
+                }
                 else
                     session.Delete(existing);
             }
 
             foreach (var docTemplateRef in docTemplateRefs.Where(x => transferedTemplates.Contains(x.UmbracoNode.Id)))
             {
-                // The default flag is set only on newly added template links. For links that
-                // already exist, IsDefault is not changed here.
+                // The default flag is set here on newly added template links. For links that
+                // already exist, IsDefault is updated in the loop above.
                 var isDefault = docTemplateRef.Alias == docTypeObject.DefaultTemplate;
 
                 var newItem = new CmsDocumentType { IsDefault = isDefault, TemplateNodeId = docTemplateRef.UmbracoNode.Id, UmbracoNode = ct.UmbracoNode };
