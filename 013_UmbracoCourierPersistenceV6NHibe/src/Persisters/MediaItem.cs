@@ -46,10 +46,10 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
             var session = GetCurrentSession();
 
             Guid uniqueId;
-            // Returns null when the id is not a guid, even though the base save has already run.
+            // Ids that are not guids are treated as file names.
             if (!Guid.TryParse(item.ItemId.Id, out uniqueId))
             {
-                return null;
+                uniqueId = Guid.Empty;
             }
 
             // An empty guid falls back to a lookup by file name, using the id string.
