@@ -25,7 +25,8 @@ namespace Umbraco.Courier.Persistence.V7.NHibernate.Persisters
             var db = GetCurrentSession();
             if (itemId != null)
             {
-                accessEntries = new List<UmbracoAccess> { AccessHelper.Get(itemId.Id, db) };
+                var found = AccessHelper.Get(itemId.Id, db);
+                accessEntries = found == null ? new List<UmbracoAccess>() : new List<UmbracoAccess> { found };
             }
             else
             {
