@@ -27,7 +27,11 @@ namespace Umbraco.Courier.Persistence.V7.NHibernate.Persisters
             // listed.
             if (itemId != null)
             {
-                list.Add(RedirectUrlHelper.Get(itemId.Id, db));
+                var redirect = RedirectUrlHelper.Get(itemId.Id, db);
+                if (redirect != null)
+                {
+                    list.Add(redirect);
+                }
             }
             else
             {
@@ -52,7 +56,7 @@ namespace Umbraco.Courier.Persistence.V7.NHibernate.Persisters
                 return false;
             }
 
-            var url = db.Load<UmbracoRedirectUrl>(redirectId);
+            var url = db.Get<UmbracoRedirectUrl>(redirectId);
             if (url == null)
             {
                 return false;
