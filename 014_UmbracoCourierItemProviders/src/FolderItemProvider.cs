@@ -62,7 +62,7 @@ namespace Umbraco.Courier.ItemProviders
                     string rootDir = Context.Current.MapPath("~/");
                     // Cuts the full path at the site root's length and turns backslashes into
                     // forward slashes to build a "~/" virtual path for the child.
-                    string outString = "~/" + dir.Substring(rootDir.Length - 1).Trim('/').Replace('\\','/');
+                    string outString = "~/" + dir.Substring(rootDir.Length - 1).Replace('\\','/').Trim('/');
                
                     DirectoryInfo direct = new DirectoryInfo(dir);
                     avaible.Add(
@@ -80,7 +80,7 @@ namespace Umbraco.Courier.ItemProviders
                 foreach (string file in Directory.GetFiles(parentDirectory,"*.*",System.IO.SearchOption.TopDirectoryOnly))
                 {
                     string rootDir = Context.Current.MapPath("~/");
-                    string outString = "~/" + file.Substring(rootDir.Length - 1).Trim('/').Replace('\\', '/');
+                    string outString = "~/" + file.Substring(rootDir.Length - 1).Replace('\\', '/').Trim('/');
 
                     FileInfo fileInfo = new FileInfo(file);
                     avaible.Add(
@@ -116,7 +116,7 @@ namespace Umbraco.Courier.ItemProviders
                         new SystemItem
                         {
                             Description = value + " folder",
-                            HasChildren = false,
+                            HasChildren = true,
                             Icon = "icon-folder",
                             ItemId = ExecutionContext.CreateId(value, Id),
                             Name = value
