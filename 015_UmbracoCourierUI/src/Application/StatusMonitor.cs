@@ -30,12 +30,21 @@ namespace Umbraco.Courier.UI.Application
 
         private static List<StatusItem> _statusList;
         private static List<StatusItem> StatusList { get { return _statusList ?? (_statusList = new List<StatusItem>()); } }
+        private static readonly object _statusLock = new object();
+
+        private static StatusItem[] GetStatusSnapshot(string id)
+        {
+            lock (_statusLock)
+            {
+                return StatusList.Where(sl => sl.Id == id).ToArray();
+            }
+        }
 
         private readonly List<ItemProviderStatusMonitor> _itemProviderMonitors = new List<ItemProviderStatusMonitor>();
 
         public static string[] GetStatus(int maxLines, string id)
         {
-            var status = StatusList.Where(sl => sl.Id == id).ToArray();
+            var status = GetStatusSnapshot(id);
 
             if (status != null && status.Count() > 0)
             {
@@ -50,7 +59,7 @@ namespace Umbraco.Courier.UI.Application
 
         public static StatusItem[] GetStatusItems(int maxLines, string id)
         {
-            var status = StatusList.Where(sl => sl.Id == id).ToArray();
+            var status = GetStatusSnapshot(id);
 
             var emptyStatus = new StatusItem("", "No status found");
 
@@ -80,7 +89,8 @@ namespace Umbraco.Courier.UI.Application
 
         private void Initialize()
         {
-            StatusList.Clear();
+            lock (_statusLock)
+                StatusList.Clear();
             AddStatus("Please wait....");
 
             if (_packagingManager != null)
@@ -123,7 +133,8 @@ namespace Umbraco.Courier.UI.Application
         public void Dispose()
         {
             AddStatus("Packaging [END]");
-            StatusList.Add(new StatusItem(_id, "#0"));
+            lock (_statusLock)
+                StatusList.Add(new StatusItem(_id, "#0"));
             if (_packagingManager != null)
             {
                 _packagingManager.AddingItem -= PackagingManagerAddingItem;
@@ -163,7 +174,8 @@ namespace Umbraco.Courier.UI.Application
 
         internal void AddStatus(string message)
         {
-            StatusList.Add(new StatusItem(_id, DateTime.Now.ToString("HH:mm:ss.ff") + ": " + message));
+            lock (_statusLock)
+                StatusList.Add(new StatusItem(_id, DateTime.Now.ToString("HH:mm:ss.ff") + ": " + message));
         }
 
 
