@@ -149,7 +149,7 @@ namespace Umbraco.Courier.UI.Dialogs
                 var name = r.Name + '\\' + itemFolder + f;
 
                 rs.Add(alias, name);
-                AddFolders(rs, r, f);
+                AddFolders(rs, r, itemFolder + f);
             }
         }
 
