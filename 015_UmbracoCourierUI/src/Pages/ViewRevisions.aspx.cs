@@ -27,7 +27,7 @@ namespace Umbraco.Courier.UI.Pages
         {
             get
             {
-                return _actionRevisions ?? (_actionRevisions = Request["actionRevisions"].IfNotNull(ar => ar.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) ?? new string[0]);
+                return _actionRevisions ?? (_actionRevisions = (IsPostBack ? Request.Form["actionRevisions"] : Request.QueryString["actionRevisions"]).IfNotNull(ar => ar.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) ?? new string[0]);
             }
         }
 
@@ -57,7 +57,7 @@ namespace Umbraco.Courier.UI.Pages
                             break;
                     }
 
-                    ClientTools.ShowSpeechBubble(BasePage.speechBubbleIcon.info, "Successfully {0} {1} revisions".InvariantFormat(action, ActionRevisions.Length), string.Join("<br/>", ActionRevisions));
+                    ClientTools.ShowSpeechBubble(BasePage.speechBubbleIcon.info, "Successfully {0} {1} revisions".InvariantFormat(action, ActionRevisions.Length), string.Join("<br/>", ActionRevisions.Select(r => Server.HtmlEncode(r)).ToArray()));
                     ClientTools.SyncTree("-1,init", true); // Mend: the revisions root id is "init"
                 }
 
