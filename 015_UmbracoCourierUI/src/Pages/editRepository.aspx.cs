@@ -78,7 +78,7 @@ namespace Umbraco.Courier.UI.Pages {
 
             if (!string.IsNullOrEmpty(this.TransferedRepositories)) {
                 string[] repos = this.TransferedRepositories.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                this.ClientTools.ShowSpeechBubble(umbraco.BasePages.BasePage.speechBubbleIcon.success, "Successfully transfered {0} repositories".InvariantFormat(repos.Length), String.Join("<br/>", repos));
+                this.ClientTools.ShowSpeechBubble(umbraco.BasePages.BasePage.speechBubbleIcon.success, "Successfully transfered {0} repositories".InvariantFormat(repos.Length), String.Join("<br/>", repos.Select(r => Server.HtmlEncode(r)).ToArray()));
                 this.ClientTools.SetActiveTreeType("revisions").SyncTree("-1,init", true); // Update the revisions tree (root "init") to display changes made.
             }
             #endregion
