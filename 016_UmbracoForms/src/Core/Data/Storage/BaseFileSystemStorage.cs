@@ -42,30 +42,21 @@ namespace Umbraco.Forms.Core.Data.Storage
         protected virtual IFileSystem FileSystem { get; }
 
         /// <summary>
-        /// Walks folders depth-first. For each subfolder, its JSON files are added before recursing
-        /// into it. A folder's own JSON files are added only when it has no subfolders.
+        /// Walks folders depth-first: a folder's own JSON files, then each subfolder (GetDirectories
+        /// results are already relative to the file system root).
         /// </summary>
         private void GetAllInternal(string folder, List<string> files)
         {
             var subFolders = FileSystem.GetDirectories(folder).ToList();
 
-            foreach (var subFolder in subFolders)
+            lock (FileLock)
             {
-                lock (FileLock)
-                {
-                    // GetDirectories results are joined to the parent with "/" here, but the bare
-                    // subFolder value is what gets passed to the recursive call.
-                    files.AddRange(FileSystem.GetFiles(folder + "/" + subFolder, "*.json"));
-                }
-                GetAllInternal(subFolder, files);
+                files.AddRange(FileSystem.GetFiles(folder, "*.json"));
             }
 
-            if (!subFolders.Any())
+            foreach (var subFolder in subFolders)
             {
-                lock (FileLock)
-                {
-                    files.AddRange(FileSystem.GetFiles(folder, "*.json"));
-                }
+                GetAllInternal(subFolder, files);
             }
         }
 
