@@ -23,6 +23,10 @@ namespace Umbraco.Forms.Core.Migrations.V_8_X_X
             foreach (var w in workflows)
             {
                 var workflow = _workflowServices.Get(w.Id);
+                if (workflow == null)
+                {
+                    continue;
+                }
                 // A missing name becomes empty rather than null before the update.
                 if(w.Name == null)
                 {
