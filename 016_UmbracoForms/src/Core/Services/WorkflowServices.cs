@@ -236,6 +236,7 @@ namespace Umbraco.Forms.Core.Services
                 lock (this._workflowLock)
                 {
                     Record record = null;
+                    var recordFields = e.Record?.RecordFields;
 
                     foreach (var workflow in workflows)
                     {
@@ -247,13 +248,13 @@ namespace Umbraco.Forms.Core.Services
 
                             if (record != null)
                             {
+                                record.RecordFields = recordFields;
                                 var provider = this.GetWorkflowType(workflow.WorkflowTypeId);
 
                                 Form form = _formService.Get(record.Form);
 
-                                // Sensitive fields are removed from the record itself, so
-                                // workflows later in the list and the caller also see the trimmed
-                                // record.
+                                // Sensitive fields are removed for this workflow only; the full
+                                // field set is put back for later workflows and the caller.
                                 if (workflow.ExcludeSensitiveData())
                                 {
                                     var fieldsToExclude = form.AllFields.Where(p => p.ContainsSensitiveData).Select(q => q.Id);
@@ -315,6 +316,11 @@ namespace Umbraco.Forms.Core.Services
                                 scope.Events.Dispatch(WorkflowCancelled, this, new WorkflowEventArgs(workflow), "NoRecordWorkflowCancelled");
                             }
                         }
+                    }
+
+                    if (e.Record != null)
+                    {
+                        e.Record.RecordFields = recordFields;
                     }
 
                     // On the Deleted state the stored record is removed only after every workflow
