@@ -362,8 +362,8 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate
         }
 
         /// <summary>
-        /// Collects, without duplicates, the assemblies of ItemCrud classes whose first custom
-        /// attribute is an ItemCrudAttribute naming NHibernateProvider. Fluent mappings are loaded
+        /// Collects, without duplicates, the assemblies of ItemCrud classes whose ItemCrudAttribute
+        /// names NHibernateProvider. Fluent mappings are loaded
         /// only from these assemblies.
         /// </summary>
         private static IEnumerable<Assembly> GetProviderAssemblies()
@@ -372,9 +372,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate
 
             foreach (var itemCrud in TypeFinder.FindClassesOfType<ItemCrud>())
             {
-                object[] attributes = itemCrud.GetCustomAttributes(false);
-                // Only the first attribute is inspected. If the ItemCrudAttribute is not first,
-                // the class is skipped.
+                object[] attributes = itemCrud.GetCustomAttributes(typeof(ItemCrudAttribute), false);
                 if (attributes.Length > 0 && attributes[0] is ItemCrudAttribute)
                 {
                     ItemCrudAttribute att = (ItemCrudAttribute)attributes[0];
