@@ -24,9 +24,7 @@ namespace Umbraco.Courier.Core
                     var types = new List<Type>();
                     foreach (var t in allProviders)
                     {
-                        var attributes = t.GetCustomAttributes(false);
-                        // Only the first custom attribute is checked, so the ItemCrudAttribute
-                        // must come first on the class to be picked up.
+                        var attributes = t.GetCustomAttributes(typeof(ItemCrudAttribute), false);
                         if (attributes.Length > 0)
                         {
                             var crudAttribute = attributes[0] as ItemCrudAttribute;
@@ -40,9 +38,9 @@ namespace Umbraco.Courier.Core
             var returnValues = new Dictionary<Type, ItemCrud>();
             foreach (var foundType in foundTypes)
             {
-                var attributes = foundType.GetCustomAttributes(false);
+                var attributes = foundType.GetCustomAttributes(typeof(ItemCrudAttribute), false);
 
-                // Safe to cast here because only types whose first attribute passed that check
+                // Safe to cast here because only types carrying a matching ItemCrudAttribute
                 // were cached.
                 var itemCrudAttribute = (ItemCrudAttribute)attributes[0];
                 ItemCrud provider = null;
