@@ -66,7 +66,7 @@ namespace Umbraco.Forms.UI.Datatypes {
                     FormStorage fd = new FormStorage();
                     Core.Form f = fd.GetForm(new Guid(this.Value.Trim()));
                     fd.Dispose();
-                    formlabel = "<strong>" + f.Name + "</strong>";
+                    formlabel = "<strong>" + System.Web.HttpUtility.HtmlEncode(f.Name) + "</strong>";
                 }
 
             }
@@ -110,7 +110,7 @@ UmbracoContour.Webservices.Forms.GetFormName(treePicker, " + this.ClientID + @"_
 }
 }			
 function " + this.ClientID + @"_updateContentTitle(retVal) {
-document.getElementById(""" + this.ClientID + @"_title"").innerHTML = ""<strong>"" + retVal + ""</strong>" + deleteLink.Replace("\"", "\\\"") + @""";
+document.getElementById(""" + this.ClientID + @"_title"").innerHTML = ""<strong>"" + retVal.replace(/&/g, '&amp;').replace(/</g, '&lt;') + ""</strong>" + deleteLink.Replace("\"", "\\\"") + @""";
 }
 function " + this.ClientID + @"_clear() {
 document.getElementById(""" + this.ClientID + @"_title"").innerHTML = ""No form selected"";

@@ -35,7 +35,7 @@ namespace Umbraco.Forms.UI.Dialogs
                 fs.UpdateForm(form);
                 fs.Dispose();
 
-                nameConfirm.Text = form.Name;
+                nameConfirm.Text = System.Web.HttpUtility.HtmlEncode(form.Name);
 
                 archive.Visible = false;
                 done.Visible = true;

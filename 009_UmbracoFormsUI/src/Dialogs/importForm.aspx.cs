@@ -47,7 +47,7 @@ namespace Umbraco.Forms.UI.Dialogs
 
             var form = ImportExportHelper.ImportFormFromXml(xd, true, "");
 
-            nameConfirm.Text = form.Name;
+            nameConfirm.Text = HttpUtility.HtmlEncode(form.Name);
             Wizard.Visible = false;
             Confirm.Visible = false;
             done.Visible = true;
@@ -78,8 +78,8 @@ namespace Umbraco.Forms.UI.Dialogs
             //Try converting it to a form
             var form = ImportExportHelper.ImportFormFromXml(xd, false, "");
 
-            name.Text = form.Name;
-            fields.Text = getFormFields(form);
+            name.Text = HttpUtility.HtmlEncode(form.Name);
+            fields.Text = HttpUtility.HtmlEncode(getFormFields(form));
             Wizard.Visible = false;
             done.Visible = false;
             Confirm.Visible = true;
