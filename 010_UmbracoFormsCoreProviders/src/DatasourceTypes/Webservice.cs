@@ -75,7 +75,7 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
 
             foreach (var mapping in fieldMappings)
             {
-                var obj = new object();
+                object obj = null;
                 // A non-empty default value takes precedence over anything the form submitted for
                 // this mapping.
                 if (string.IsNullOrEmpty(mapping.DefaultValue))
@@ -83,7 +83,7 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
                     foreach (RecordField f in record.RecordFields.Values)
                     {
                         // Only the first value of a field is sent. If several fields match, the
-                        // last one with a value wins. With no match, a bare object is passed.
+                        // last one with a value wins. With no match, null is passed.
                         if (f.Field.DataSourceFieldKey.ToString() == mapping.DataFieldKey.ToString())
                         {
                             if(f.HasValue())
