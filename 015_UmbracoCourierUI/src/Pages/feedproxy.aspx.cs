@@ -12,7 +12,8 @@ namespace Umbraco.Courier.UI.Pages
             {
                 Uri feedUri;
                 if (!Uri.TryCreate(Request["url"], UriKind.Absolute, out feedUri)
-                    || (feedUri.Scheme != Uri.UriSchemeHttp && feedUri.Scheme != Uri.UriSchemeHttps))
+                    || (feedUri.Scheme != Uri.UriSchemeHttp && feedUri.Scheme != Uri.UriSchemeHttps)
+                    || Array.Exists(Dns.GetHostAddresses(feedUri.DnsSafeHost), IsInternalAddress))
                 {
                     Response.Clear();
                     Response.StatusCode = 400;
@@ -21,6 +22,7 @@ namespace Umbraco.Courier.UI.Pages
 
                 HttpWebRequest httpWReq = (HttpWebRequest)WebRequest.Create(feedUri);
                 httpWReq.Method = "GET";
+                httpWReq.AllowAutoRedirect = false;
 
                 HttpWebResponse response = (HttpWebResponse)httpWReq.GetResponse();
                 System.IO.StreamReader sr = new System.IO.StreamReader(response.GetResponseStream());
@@ -32,6 +34,21 @@ namespace Umbraco.Courier.UI.Pages
                 Response.Write(result);
             }
 
+        }
+
+        private static bool IsInternalAddress(IPAddress address)
+        {
+            if (address.IsIPv4MappedToIPv6)
+                address = address.MapToIPv4();
+            var bytes = address.GetAddressBytes();
+            if (bytes.Length == 16)
+                return IPAddress.IsLoopback(address) || address.IsIPv6LinkLocal || address.IsIPv6SiteLocal
+                    || address.Equals(IPAddress.IPv6Any) || (bytes[0] & 0xfe) == 0xfc;
+            return bytes[0] == 0 || bytes[0] == 10 || bytes[0] == 127
+                || (bytes[0] == 169 && bytes[1] == 254)
+                || (bytes[0] == 172 && (bytes[1] & 0xf0) == 16)
+                || (bytes[0] == 192 && bytes[1] == 168)
+                || (bytes[0] == 100 && (bytes[1] & 0xc0) == 64);
         }
     }
 }
