@@ -129,12 +129,15 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
         }
 
         /// <summary>
-        /// Load gives a proxy without a lookup; a missing row surfaces on delete or flush rather
-        /// than here, and the method still returns true.
+        /// Returns false when no entry has the id.
         /// </summary>
         public bool Delete(string id, ISession session)
         {
-            var record = session.Load<UmbracoAccess>(Guid.Parse(id));
+            var record = session.Get<UmbracoAccess>(Guid.Parse(id));
+            if (record == null)
+            {
+                return false;
+            }
             session.Delete(record);
             return true;
         }
