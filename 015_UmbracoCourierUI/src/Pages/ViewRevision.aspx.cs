@@ -41,12 +41,12 @@ namespace Umbraco.Courier.UI.Pages
 
                         if (Request.Params["from"] == "package")
                         {
-                            DisplayActionMessage("Packaging was successfull", revisions + " items packaged to directory: " + _revisionPath);
+                            DisplayActionMessage("Packaging was successfull", revisions + " items packaged to directory: " + Server.HtmlEncode(_revisionPath));
                         }
 
                         if (Request.Params["from"] == "uploadPackage")
                         {
-                            DisplayActionMessage("Package upload successfull", revisions + " items uploaded from page to directory: " + _revisionPath);
+                            DisplayActionMessage("Package upload successfull", revisions + " items uploaded from page to directory: " + Server.HtmlEncode(_revisionPath));
                         }
 
                         if (Request.Params["from"] == "deploy")

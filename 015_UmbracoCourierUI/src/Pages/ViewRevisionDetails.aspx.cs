@@ -40,12 +40,12 @@ namespace Umbraco.Courier.UI.Pages
 
                 if (Request.Params["from"] == "package")
                 {
-                    DisplayActionMessage("Packaging was successfull", "All items packaged to directory: " + _name);
+                    DisplayActionMessage("Packaging was successfull", "All items packaged to directory: " + Server.HtmlEncode(_name));
                 }
 
                 if (Request.Params["from"] == "uploadPackage")
                 {
-                    DisplayActionMessage("Package upload successfull", "All items uploaded from page to directory: " + _name);
+                    DisplayActionMessage("Package upload successfull", "All items uploaded from page to directory: " + Server.HtmlEncode(_name));
                 }
 
                 if (Request.Params["from"] == "deploy")
