@@ -145,6 +145,8 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Tests
             Assert.Equal("Hello", onB.Data.Single(x => x.Alias == "bodyText").Value);
 
             RoundTrip(new Media { Name = "Logo", UniqueId = Guid.NewGuid(), ContentTypeAlias = "Image", MediaPath = "/media/1001/logo.png" });
+            // Media named by its file, as the retrieve path reads it.
+            Assert.NotNull(_env.Run(_env.A, p => p.PersistItem(new Media { Name = "Banner", ContentTypeAlias = "Image", MediaPath = "/media/1002/banner.png", ItemId = Id("/media/1002/banner.png", ItemProviderIds.mediaItemProviderGuid) })));
 
             var members = RoundTrip(new MemberGroup { Name = "Readers", UniqueId = Guid.NewGuid() });
             var access = new PublicAccessEntry
@@ -197,6 +199,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Tests
             _env.Run(_env.A, p => p.PersistItem(new RedirectUrl { ItemId = id, Name = "/moved", Url = "/moved", ContentKey = page.UniqueId, CreateDateUtc = DateTime.UtcNow, UrlHash = "m" }));
             Assert.True(_env.Run(_env.A, p => p.DeleteItem<RedirectUrl>(id)));
             Assert.Null(_env.Run(_env.A, p => p.RetrieveItem<RedirectUrl>(id)));
+            Assert.False(_env.Run(_env.A, p => p.DeleteItem<RedirectUrl>(id)));
         }
     }
 }

@@ -65,6 +65,12 @@ public class NodeDataSourceTests
             "SELECT d.dataInt FROM cmsPropertyData d INNER JOIN cmsPropertyType t ON t.id = d.propertytypeid WHERE d.contentNodeId = @0 AND t.Alias = 'colour'", id));
         Assert.True(ProvidersFixture.Db.ExecuteScalar<bool>("SELECT published FROM cmsDocument WHERE nodeId = @0", id));
         Assert.Contains("nodeName=\"Ann\"", ProvidersFixture.Db.ExecuteScalar<string>("SELECT xml FROM cmsContentXml WHERE nodeId = @0", id));
+
+        // A mapped field left empty leaves its property empty.
+        ProvidersFixture.Submit(form, "Bea", "", "2");
+        id = ProvidersFixture.Db.ExecuteScalar<int>("SELECT id FROM umbracoNode WHERE parentID = @0 AND text = 'Bea'", parent.Id);
+        Assert.Null(ProvidersFixture.Db.ExecuteScalar<string>(
+            "SELECT d.dataNvarchar FROM cmsPropertyData d INNER JOIN cmsPropertyType t ON t.id = d.propertytypeid WHERE d.contentNodeId = @0 AND t.Alias = 'comment'", id));
     }
 
     [Fact]

@@ -127,6 +127,13 @@ public class FormRenderTests
         var inSession = (Record)http.Session["currentContourRecord"];
         Assert.Equal(saved.RecordId, inSession.Id);
         Assert.Equal("Bob", inSession.GetRecordField(unstored.AllFields[0].Id).ValuesAsString());
+
+        // A step posted after the session lost its record starts a new one.
+        http = MvcFixture.Request(new NameValueCollection { { unstored.AllFields[0].Id.ToString(), "Cy" } });
+        context = new ControllerContext(http, new RouteData(), new Umbraco.Forms.Mvc.Controllers.FormRenderController());
+        var again = FormRecordSaver.HandleContourFormSubmitWithoutRSStorage(unstored.Id, saved.RecordId.ToString(), 1, 1050, context, false, false);
+        Assert.NotEqual(saved.RecordId, again.RecordId);
+        Assert.Equal("Cy", ((Record)http.Session["currentContourRecord"]).GetRecordField(unstored.AllFields[0].Id).ValuesAsString());
     }
 
     [Fact]
