@@ -53,6 +53,8 @@ namespace Umbraco.Courier.Core.Tests
         {
             // chain: page -> template -> stylesheet
             Assert.Equal(new[] { "css", "tpl", "page" }, Process(Graph(new Note("page", "tpl"), new Note("tpl", "css"), new Note("css"))));
+            // ids match whatever their letter case
+            Assert.Equal(new[] { "tpl", "page" }, Process(Graph(new Note("page", "TPL"), new Note("tpl"))));
             // A <-> B, B -> D: D, then B, then A
             Assert.Equal(new[] { "D", "B", "A" }, Process(Graph(new Note("A", "B"), new Note("B", "A", "D"), new Note("D"))));
             // three-cycle, a self-dependency, a dependency outside the revision and a child are no deadlock

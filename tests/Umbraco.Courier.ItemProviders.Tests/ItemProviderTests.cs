@@ -148,6 +148,8 @@ namespace Umbraco.Courier.ItemProviders.Tests
             {
                 var folder = ctx.Provider<FolderItemProvider>().Package(new ItemIdentifier("~/css", ItemProviderIds.folderItemProviderGuid));
                 Assert.Equal("css", folder.Name);
+                // the configured root folders open to their contents
+                Assert.All(ctx.Provider<FolderItemProvider>().AvailableSystemItems(), root => Assert.True(root.HasChildren));
                 Assert.Single(folder.Resources);
                 Assert.EndsWith("site.css", folder.Resources[0].ExtractToPath);
                 Assert.Equal(P(ItemProviderIds.folderItemProviderGuid) + ":" + folder.Dependencies.Single().ItemId.Id, Deps(folder));
