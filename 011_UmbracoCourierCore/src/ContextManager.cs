@@ -48,7 +48,7 @@ namespace Umbraco.Courier.Core
             // one instance is stored and returned.
             return _activeContexts.GetOrAdd(key, s =>
             {
-                // Mend: a context kept across calls (the repository service's session, one request
+                // A context kept across calls (the repository service's session, one request
                 // per call) holds its database session in the global session, not in the request
                 // that opened it; was new ExecutionContext { UniqueId = key }, whose per-request
                 // session wrote each call's rows outside the deployment's transaction.

@@ -73,7 +73,7 @@ namespace Umbraco.Courier.Core
 		{
             // The enum value's name becomes the queue alias, so ExecuteLocalQueue must be given
             // that same string.
-            // Mend: events queued on several flags or on the item providers' names run at their
+            // Events queued on several flags or on the item providers' names run at their
             // stage (see StageOf).
             _queue.Add(sessionKey, eventAlias, itemId, parameters, queue.StageOf().ToString()); 
 		}

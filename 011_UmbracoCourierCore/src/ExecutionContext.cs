@@ -498,7 +498,7 @@ namespace Umbraco.Courier.Core
 
         #endregion
 
-        // Mend: this nested copy is written for the newer ObjectIdentifier API; the top-level
+        // This nested copy is written for the newer ObjectIdentifier API; the top-level
         // CachedItemIdentifierCollection.cs has the same Contains/indexer/Add and takes over.
 #if NEWER_OBJECTIDENTIFIER_API
         /// <summary>

@@ -88,7 +88,7 @@ namespace Umbraco.Courier.Core
             {
                 // Removes a context cache entry keyed "RetrieveItem_" plus the id. That is not
                 // where RetrieveItem caches, so the MemoryCache entry may stay.
-                // Mend (S17): items are cached in RetrieveItemCache under their unique key, and a
+                // Items are cached in RetrieveItemCache under their unique key, and a
                 // successful delete returns true.
                 RetrieveItemCache.Remove(itemId.UniqueKey());
                 return true;

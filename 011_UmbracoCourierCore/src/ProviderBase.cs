@@ -90,7 +90,7 @@ namespace Umbraco.Courier.Core
             var list = new Dictionary<string, Setting>();
             foreach (PropertyInfo prop in this.GetType().GetProperties())
             {
-                // Mend (S19): only Setting attributes count; other attributes ([XmlIgnore]) threw.
+                // Only Setting attributes count; other attributes ([XmlIgnore]) threw.
                 object[] attributes = prop.GetCustomAttributes(typeof(Setting), true);
                 if (attributes.Length > 0)
                 {

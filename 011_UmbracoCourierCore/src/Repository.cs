@@ -129,7 +129,7 @@ namespace Umbraco.Courier.Core
                 }
             }
 
-            // Mend (S13): an unknown type leaves no provider; RepositoryStorage.GetAll filters those.
+            // An unknown type leaves no provider; RepositoryStorage.GetAll filters those.
             if (Provider != null)
                 this.Provider.LoadSettings(this.SettingsXml);
 

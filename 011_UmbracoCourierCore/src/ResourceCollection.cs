@@ -6,7 +6,7 @@ using System.Linq;
 using Umbraco.Courier.Core.Enums;
 using Umbraco.Courier.Core.Helpers;
 
-// Mend: unused alias of a type that does not exist (it clashed with class Extensions).
+// Unused alias of a type that does not exist (it clashed with class Extensions).
 //using LinqExtensions = Umbraco.Courier.Core.Extensions.LinqExtensions;
 
 namespace Umbraco.Courier.Core
@@ -126,7 +126,7 @@ namespace Umbraco.Courier.Core
 			var conflicts = new List<ItemConflict>();
 
 			// Both lists are sorted in place, so the caller's order changes too.
-			// Mend (S18): Resource is not IComparable; sort by the storage path.
+			// Resource is not IComparable; sort by the storage path.
 			this.Sort((a, b) => string.CompareOrdinal(a.TemporaryStoragePath, b.TemporaryStoragePath));
 			other.Sort((a, b) => string.CompareOrdinal(a.TemporaryStoragePath, b.TemporaryStoragePath));
 

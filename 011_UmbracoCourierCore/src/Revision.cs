@@ -71,7 +71,7 @@ namespace Umbraco.Courier.Core
                     {
                         //try creating the revision based on its dir name if 
                         // the manifest file doesn't exist
-                        // Mend (S16): create it where it is loaded from (Directory-based path).
+                        // Create it where it is loaded from (Directory-based path).
                         RevisionManifest.GetOrCreateFromFile(manifestFileName, Guid.NewGuid());
                     }
 

@@ -80,7 +80,6 @@ namespace Umbraco.Courier.Core
             // lists the task names.
             if (exceptions.Count > 1)
             {
-                // Mend: the trailing ", " is at the end (and TrimStart takes chars, not a string).
                 throw new AggregateException(resultError.ToString().TrimEnd(',', ' ') + ". Check log for full details.", exceptions);
             }
             return mostRecentFirst;

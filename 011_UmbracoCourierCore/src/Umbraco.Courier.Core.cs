@@ -15,21 +15,21 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using Umbraco.Courier.Core.Configuration;
-// Mend: namespace of a newer generation, not part of this program.
+// Namespace of a newer generation, not part of this program.
 //using Umbraco.Courier.Core.Configuration.RestExtensions;
-// Mend: namespace of a newer generation, not part of this program.
+// Namespace of a newer generation, not part of this program.
 //using Umbraco.Courier.Core.Constants;
 using Umbraco.Courier.Core.Diagnostics;
 using Umbraco.Courier.Core.Enums;
 using Umbraco.Courier.Core.Exceptions;
 using Umbraco.Courier.Core.Helpers;
-// Mend: namespace of a newer generation, not part of this program.
+// Namespace of a newer generation, not part of this program.
 //using Umbraco.Courier.Core.LineageResources;
 using Umbraco.Courier.Core.Logging;
 using Umbraco.Courier.Core.ProviderModel;
-// Mend: namespace of a newer generation, not part of this program.
+// Namespace of a newer generation, not part of this program.
 //using Umbraco.Courier.Core.Rest;
-// Mend: namespace of a newer generation, not part of this program.
+// Namespace of a newer generation, not part of this program.
 //using Umbraco.Courier.Core.Settings;
 
 namespace Umbraco.Courier.Core

@@ -121,7 +121,7 @@ namespace Umbraco.Courier.Persistence
 					// The messenger's end-of-request handler is called directly, because a
 					// temporary context has no real request end to trigger it; without this call
 					// the queued notifications would never be sent.
-					// Mend (S21): the handler is an instance method of the messenger; passing the Type
+					// The handler is an instance method of the messenger; passing the Type
 					// looked it up on System.RuntimeType, so the batch was never flushed.
 					UmbracoReflectionHelper.CallMethod(_messenger, "UmbracoModule_EndRequest", new object[] { this, new EventArgs() });
 					_logInfo(_messenger.GetType() + " batch flushed");

@@ -34,8 +34,8 @@ namespace Umbraco.Core
     public class DatabaseContext
     {
         private readonly string _connectionString, _providerName;
-        // Mend: per context and thread (was one [ThreadStatic] static for all contexts, so a second
-        // context on another database, e.g. a second environment, handed out the first one's database).
+        // Per context and thread, so a second context on another database (e.g. a second
+        // environment) hands out its own database.
         private readonly System.Threading.ThreadLocal<UmbracoDatabase> _threadDatabase;
 
         public DatabaseContext(string connectionString, string providerName)

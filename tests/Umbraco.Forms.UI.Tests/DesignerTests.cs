@@ -49,7 +49,7 @@ public class DesignerTests
         Assert.Equal(name.Id, colour.Condition.Rules.Single().Field);
         Assert.Equal("Bob", colour.Condition.Rules.Single().Value);
 
-        // an XPath target replaces the page id (S1)
+        // an XPath target replaces the page id
         Assert.True(new UmbracoContour.Webservices.Designer().Save(form.Id.ToString(), "Designed", true, "Thanks", "//page", "", "", false, false, design, 1, "*", false, true));
         saved = FormTests.Stored(form.Id);
         Assert.Equal(0, saved.GoToPageOnSubmit);

@@ -89,7 +89,7 @@ namespace Umbraco.Forms.Core.Providers.V7.PropertyEditors
                 s += form.AllFields[3].Caption + " and ";
 
                 if (form.AllFields.Count > 14)
-                    s += "a lot more"; // mend: " and " is already added above; this gave "D and  and a lot more"
+                    s += "a lot more"; // " and " is already added above
                 else
                 {
                     // Six fields give index 1, which is "two", so the text reads "two additional

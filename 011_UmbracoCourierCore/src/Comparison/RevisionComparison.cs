@@ -20,7 +20,7 @@ namespace Umbraco.Courier.Core.Comparison
         {
             // One compare file per revision alias. For example, alias "site" gives
             // <revisionsPath>\site.couriercompare.
-            // Mend (S15): the compare file lives in the revision's folder, where packaging writes
+            // The compare file lives in the revision's folder, where packaging writes
             // it and CompareList.FromRevisionAlias reads it.
             var comparePath = CompareList.SuggestedFilepath(RevisionAlias);
             Comparison = new CompareList();

@@ -138,7 +138,7 @@ namespace Umbraco.Courier.Core.Extraction
                         ExtractReadyRevisionBatch();
                     }
                     Extracted.Raise(this, args);
-                    // Mend (S1): raise the static Extracted event, not Extracting again.
+                    // Raise the static Extracted event, not Extracting again.
                     ExtractionManagerEvents.NotifyExtract(this, args, true);
 
                     CourierLogHelper.Info<RevisionExtraction>("Completed extraction queue");
@@ -545,7 +545,7 @@ namespace Umbraco.Courier.Core.Extraction
                 if (ExtractIsNeeded(node, hashes) == false)
                 {
                     CourierLogHelper.Debug<RevisionExtraction>("Extraction skipped for node: " + node.ItemId);
-                    // Mend (S2): a node passed over is done, or it stays ready and the batches
+                    // A node passed over is done, or it stays ready and the batches
                     // recurse without end.
                     ExtractionGraph.MarkAsProcessed(node.ItemId);
                     continue;
@@ -561,7 +561,7 @@ namespace Umbraco.Courier.Core.Extraction
                 // next pass throws.
                 if (node.ReferenceItem == null)
                 {
-                    // Mend (S2): see above.
+                    // See above.
                     ExtractionGraph.MarkAsProcessed(node.ItemId);
                     continue;
                 }
@@ -579,7 +579,7 @@ namespace Umbraco.Courier.Core.Extraction
                 else
                 {
                     CourierLogHelper.Warn<RevisionExtraction>("Extraction cancelled by event handler for node: " + node.ItemId);
-                    // Mend (S2): a cancelled node is skipped.
+                    // A cancelled node is skipped.
                     ExtractionGraph.Skip(node.ItemId);
                 }
             }
@@ -711,7 +711,7 @@ namespace Umbraco.Courier.Core.Extraction
             if (batch.Count > 0)
             {
                 //Check the overwrite mode in the website before actually trying the transfer of resources
-                // Mend (S3): the mode set for this extraction (task, pages), not only the site default.
+                // The mode set for this extraction (task, pages), not only the site default.
                 var overWrite = ResourceOverwritemode;
                 for (var i = 0; i < batch.Count; i++)
                 {
@@ -808,7 +808,7 @@ namespace Umbraco.Courier.Core.Extraction
                 var itemstream = Source.Provider.GetResourceContents(node.ItemId, null, resource, RevisionAlias);
 
                 // Populate our cache item
-                // Mend (S4): the abstract Item cannot be deserialised; the node's item provider
+                // The abstract Item cannot be deserialised; the node's item provider
                 // reads its concrete type.
                 node.ReferenceItem = itemstream == null ? null : ItemProviderCollection.Instance.GetProvider(node.ItemId.ProviderId, Context).Deserialize(node.ItemId, new System.IO.MemoryStream(itemstream));
                 ExtractionGraph.SetReference(node);

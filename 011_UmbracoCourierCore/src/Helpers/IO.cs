@@ -513,13 +513,13 @@ namespace Umbraco.Courier.Core.Helpers
         {
             // A drive letter in the second character marks an absolute path. Anything IsFile
             // rejects, including null or empty, counts as relative.
-            // Mend (S10): a drive letter is "X:" (VolumeSeparatorChar is '/' on Mono/Linux).
+            // A drive letter is "X:" (VolumeSeparatorChar is '/' on Mono/Linux).
             if (IsFile(path) && path.Length >= 2 && path[1] == ':')
             {
                 return false;
             }
 
-            // Mend (S10): an absolute Unix path under the site's physical root is not relative.
+            // An absolute Unix path under the site's physical root is not relative.
             if (IsFile(path) && IsUnderPhysicalRoot(path, Context.Current.BaseDirectory))
             {
                 return false;
@@ -542,7 +542,7 @@ namespace Umbraco.Courier.Core.Helpers
 
             string codeBase = Assembly.GetExecutingAssembly().CodeBase;
 
-            // Mend (S11): Substring(8) dropped the leading '/' of a Unix path.
+            // LocalPath keeps the leading '/' of a Unix path.
             string strRoot = Path.GetDirectoryName(new Uri(codeBase).LocalPath);
 
             // Walk up to the nearest folder named "bin"; without one, the assembly folder is the root.
@@ -635,14 +635,14 @@ namespace Umbraco.Courier.Core.Helpers
         internal static string MapPath(string path, bool useHttpContext, string basedirectory)
         {
             //Check if the path is already mapped
-            // Mend (S9): a drive letter is "X:"; on Mono/Linux Path.VolumeSeparatorChar is '/', so
+            // A drive letter is "X:"; on Mono/Linux Path.VolumeSeparatorChar is '/', so
             // every "~/..." path counted as mapped.
             if ((path.Length >= 2 && path[1] == ':') || (path.StartsWith("\\")))
             {
                 return path;
             }
 
-            // Mend (S9): on Mono/Linux an absolute path has no drive letter; one under the site's
+            // On Mono/Linux an absolute path has no drive letter; one under the site's
             // physical root is already mapped and must not be mapped again.
             if (IsUnderPhysicalRoot(path, basedirectory))
             {

@@ -6,12 +6,12 @@ using System.Xml;
 using Umbraco.Courier.Core.Collections;
 using Umbraco.Courier.Core.Collections.Manifests;
 using Umbraco.Courier.Core.Enums;
-// Mend: nothing of this namespace is used and it does not exist.
+// Nothing of this namespace is used and it does not exist.
 //using Umbraco.Courier.ProviderModel;
 using System.Collections;
 using Umbraco.Courier.Core.Common.Extensions;
 using Umbraco.Courier.Core.ProviderModel;
-// Mend: nothing of this namespace is used and it does not exist.
+// Nothing of this namespace is used and it does not exist.
 //using Umbraco.Courier.Core.ResourceModel.Handlers;
 using Umbraco.Courier.Core.Notifier;
 using Umbraco.Courier.Core.Exceptions;
@@ -180,7 +180,7 @@ namespace Umbraco.Courier.Core.Packaging
                     {
                         var sourceHash = Source.Provider.Hash(provider.ItemId);
                         var destinationHash = _instantCompareTarget.Provider.Hash(provider.ItemId);
-                        // Mend (S12): data-integrity hashes are the raw counts ("0" = no problem), as
+                        // Data-integrity hashes are the raw counts ("0" = no problem), as
                         // the messages below print them.
                         var zeroHash = "0";
                         // && binds tighter than ||, so each side is tested on its own. A side

@@ -133,7 +133,7 @@ namespace Umbraco.Courier.Core.ProviderModel {
             lock (spinLock) {
                 string absPath = "", dirPath = "";
                 try {
-                    // Mend (S8): the folder is created from the path that is written, not from a
+                    // The folder is created from the path that is written, not from a
                     // second mapping of it.
                     absPath = path;
                     dirPath = new FileInfo(absPath).Directory.FullName;

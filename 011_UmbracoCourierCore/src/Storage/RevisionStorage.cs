@@ -266,7 +266,7 @@ namespace Umbraco.Courier.Core.Storage
 			// Save each item
 			foreach (var kvp in revision.RevisionCollection)
 			{
-				// Mend (S5): items live under <revision>/revision/, where GetFromDirectory and
+				// Items live under <revision>/revision/, where GetFromDirectory and
 				// SaveRevisionItem read and write them.
 				var itemMd5 = path.TrimEnd(IO.DirSepChar) + IO.DirSepChar + Settings.RevisionFolderName + IO.DirSepChar + kvp.Key.Trim(IO.DirSepChar);
 				EnsureWithinFolder(path, itemMd5);
@@ -281,7 +281,7 @@ namespace Umbraco.Courier.Core.Storage
 				{
 					if(fs == null)
 					{
-						// Mend (S6): a missing item stream skips that item only, not the rest.
+						// A missing item stream skips that item only, not the rest.
 						continue;
 					}
 					using(var destination = File.Create(itemMd5))
@@ -302,7 +302,7 @@ namespace Umbraco.Courier.Core.Storage
 			// Save virtual resources
 			foreach (var kvp in revision.VirtualResourceCollection)
 			{
-				// Mend (S7): virtual resources have their own folder, so they reload as virtual.
+				// Virtual resources have their own folder, so they reload as virtual.
 				var path2 = path.TrimEnd(IO.DirSepChar) + IO.DirSepChar + Settings.VirtualResourcesFolderName + IO.DirSepChar + kvp.Key.Trim(IO.DirSepChar);
 				EnsureWithinFolder(path, path2);
 				SaveFile(path2, kvp.Value.FileContent);
@@ -330,8 +330,8 @@ namespace Umbraco.Courier.Core.Storage
 
 		private static void SaveFile(string path, byte[] contents)
 		{
-			// Mend (S8): the path is already absolute; mapping it again doubled the site root on
-			// Linux, so the folder was created elsewhere than the file written below.
+			// The path is already absolute, so the folder is made where the file below is
+			// written.
 			var directory = path;
 
 			var fileInfo = new FileInfo(directory);

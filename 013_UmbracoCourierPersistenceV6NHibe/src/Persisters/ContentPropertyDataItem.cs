@@ -33,7 +33,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Persisters
         public override ContentPropertyData PersistItem(ContentPropertyData item)
         {
             var session = base.GetCurrentSession();
-            // Mend: write the session's pending rows first. The session flushes only at commit, so
+            // Write the session's pending rows first. The session flushes only at commit, so
             // the document version persisted before these values in the same session (a deployment
             // or a seed: its cmsDocument row has a guid key and waits for the flush) was not found
             // below and the values were dropped without a word.

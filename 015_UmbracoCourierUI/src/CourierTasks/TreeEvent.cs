@@ -68,7 +68,7 @@ namespace Umbraco.Courier.UI.CourierTasks
                             if (!string.IsNullOrWhiteSpace(contextString))
                             {
                                 var item = new MenuItem { Name = "Courier", Icon = UIConfiguration.RevisionExtractContextMenuIcon, SeperatorBefore = true, };
-                                // Mend: the identifier is passed URL-encoded as both itemid and itemname.
+                                // The identifier is passed URL-encoded as both itemid and itemname.
                                 item.LaunchDialogUrl(
                                     "plugins/courier/dialogs/transferItem.aspx?providerguid=" + itemProvider.ItemProviderId + "&itemid=" + System.Web.HttpUtility.UrlEncode(contextString) + "&itemname=" + System.Web.HttpUtility.UrlEncode(contextString),
                                     "Deploy");

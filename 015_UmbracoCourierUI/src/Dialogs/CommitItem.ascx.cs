@@ -282,7 +282,7 @@ namespace Umbraco.Courier.UI.Dialogs
         {
             paneSelectItems.Visible = true;
 
-            if (stepOneDDl.Items.Count > 1) // Mend: the selector shows with two locations or more
+            if (stepOneDDl.Items.Count > 1) // The selector shows with two locations or more
             {
                 phSelectDestination.Visible = true;
             }
@@ -365,7 +365,7 @@ namespace Umbraco.Courier.UI.Dialogs
             // Set default override flags
             task.OverwriteExistingResources = OverwriteMode.Queued;
 
-            // Mend: without the user's "replace" setting items and dependencies are compared, not left at Always.
+            // Without the user's "replace" setting items and dependencies are compared, not left at Always.
             task.OverwriteExistingitems = OverrideItems ? OverwriteMode.Force : OverwriteMode.Compare;
             task.OverwriteExistingDependencies = OverrideDependencies ? OverwriteMode.Force : OverwriteMode.Compare;
             if (OverrideFiles) task.OverwriteExistingResources = OverwriteMode.Force;

@@ -75,7 +75,7 @@ namespace Umbraco.Courier.UI.Dialogs
             if (systemItem.HasChildren)
             {
                 var rpChild = (Repeater)e.Item.FindControl("rpChildren");
-                // Mend: the children of this item, from the selected provider.
+                // The children of this item, from the selected provider.
                 rpChild.DataSource = ItemProviderCollection.Instance.GetProviderAvailableSystems(new Guid(ddProviders.SelectedValue), systemItem.ItemId);
                 rpChild.DataBind();
             }

@@ -36,7 +36,7 @@ namespace Umbraco.Courier.UI.Pages {
 
                 string itemAlias = (string)e.Item.DataItem;
 
-                lt_name.Text = itemAlias; // Mend: the alias until the location loads
+                lt_name.Text = itemAlias; // The alias until the location loads
 
                 try {
 

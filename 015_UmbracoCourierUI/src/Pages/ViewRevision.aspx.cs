@@ -115,7 +115,7 @@ namespace Umbraco.Courier.UI.Pages
                     {
                         var provider = new PackagedNetworkShareProvider();
                         var revision = provider.GetRevision(revisionFolder, UploadPackageField.FileContent);
-                        // Mend: the revision's mapped folder, so the old revision is cleared before the upload.
+                        // The revision's mapped folder, so the old revision is cleared before the upload.
                         var outputDirectory = _revisionPath;
                         if (Directory.Exists(outputDirectory))
                             Directory.Delete(outputDirectory, true);
@@ -146,7 +146,7 @@ namespace Umbraco.Courier.UI.Pages
                 var id = Guid.NewGuid().ToString();
                 var rev = revisionStorage.GetFromDirectory(id, path);
 
-                var provider = new PackagedNetworkShareProvider {Path = umbraco.IO.IOHelper.MapPath(Settings.rootPath + "/_temp")}; // Mend: mapped, not relative to the working folder
+                var provider = new PackagedNetworkShareProvider {Path = umbraco.IO.IOHelper.MapPath(Settings.rootPath + "/_temp")};
 
                 if (!Directory.Exists(provider.Path))
                     Directory.CreateDirectory(provider.Path);

@@ -58,7 +58,7 @@ namespace Umbraco.Courier.UI.Pages
                     }
 
                     ClientTools.ShowSpeechBubble(BasePage.speechBubbleIcon.info, "Successfully {0} {1} revisions".InvariantFormat(action, ActionRevisions.Length), string.Join("<br/>", ActionRevisions.Select(r => Server.HtmlEncode(r)).ToArray()));
-                    ClientTools.SyncTree("-1,init", true); // Mend: the revisions root id is "init"
+                    ClientTools.SyncTree("-1,init", true); // The revisions root id is "init"
                 }
 
                 using (var ctx = new ExecutionContext())

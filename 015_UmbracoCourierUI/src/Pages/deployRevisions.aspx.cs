@@ -100,7 +100,7 @@ namespace Umbraco.Courier.UI.Pages
 
             // In .NET Framework this redirect ends the response by default, so it must stay after
             // the loop that queues every task.
-            Response.Redirect(UIConfiguration.TaskManagerView); // Mend: the page's real casing
+            Response.Redirect(UIConfiguration.TaskManagerView);
         }       
     }
 }

@@ -19,7 +19,7 @@ namespace Umbraco.Courier.UI.Pages
 
                 if (!Page.IsPostBack)
                 {
-                    // Mend: bound on the first request only, so the posted ticks reach the Save click.
+                    // Bound on the first request only, so the posted ticks reach the Save click.
                     cbl_providers.DataSource = Core.ProviderModel.ItemProviderCollection.Instance.GetProviders(ctx);
                     cbl_providers.DataTextField = "Name";
                     cbl_providers.DataValueField = "Id";

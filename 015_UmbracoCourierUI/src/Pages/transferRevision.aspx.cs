@@ -22,7 +22,7 @@ namespace Umbraco.Courier.UI.Pages {
 
             if (!Page.IsPostBack) {
                 this.ClientTools
-                    .SetActiveTreeType("repositories") // Mend: the path is of the repositories tree
+                    .SetActiveTreeType("repositories") // The path is of the repositories tree
                     .SyncTree(LoadRepositories.CreateRemoteRevisionPath(Request["revision"], Request["folder"], Request["repo"]), false);
             }
 

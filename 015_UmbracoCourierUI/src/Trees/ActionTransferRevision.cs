@@ -34,7 +34,7 @@ namespace Umbraco.Courier.UI.Trees
 
         public string Icon
         {
-            get { return UIConfiguration.TransferRevisionContextMenuIcon; } // Mend: the icon class, as ActionTransferItem
+            get { return UIConfiguration.TransferRevisionContextMenuIcon; }
         }
 
         public string JsFunctionName

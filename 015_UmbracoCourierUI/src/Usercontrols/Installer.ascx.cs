@@ -128,7 +128,7 @@ namespace Umbraco.Courier.UI.Usercontrols
                     domain = "http://" + domain;
 
 
-                repoString = String.Format(repoString, domain, user.Id, tb_domain.Text.ToLower().Replace(" ", "").Replace(".","").Trim()); // Mend: alias from the domain before the http:// prefix
+                repoString = String.Format(repoString, domain, user.Id, tb_domain.Text.ToLower().Replace(" ", "").Replace(".","").Trim()); // Alias from the domain before the http:// prefix
 
                 var repoDoc = new System.Xml.XmlDocument();
                 repoDoc.LoadXml(repoString);

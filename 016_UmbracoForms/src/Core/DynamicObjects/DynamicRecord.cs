@@ -156,7 +156,7 @@ namespace Umbraco.Forms.Core.DynamicObjects
             {
                 // Returns the string "0" rather than null when there is no record.
                 if (this._record == null) { return "0"; }
-                return this._record.UmbracoPageId.ToString(); // mend: the record keeps the page id as int
+                return this._record.UmbracoPageId.ToString();
             }
         }
 

@@ -16,8 +16,8 @@ using Umbraco.Forms.Core.Enums;
 using Umbraco.Forms.Data.CloneHelper;
 using Umbraco.Core.Strings;
 using Umbraco.Web;
-using Umbraco.Forms.Core.Data.Storage; // mend: the base BaseFileSystemStorage<T> lives there
-using Umbraco.Forms.Core.Models; // mend: FormDirectory
+using Umbraco.Forms.Core.Data.Storage;
+using Umbraco.Forms.Core.Models;
 
 namespace Umbraco.Forms.Data.Storage
 {
@@ -48,7 +48,7 @@ namespace Umbraco.Forms.Data.Storage
             var fullPath = directory.IsNullOrWhiteSpace() ? Folder : Folder + "/" + directory;
             return FormsFileSystem.Instance.GetDirectories(fullPath).Select(x =>
             {
-                return new FormDirectory { Name = System.IO.Path.GetFileName(x), Path = x }; // mend: the base has a Path property
+                return new FormDirectory { Name = System.IO.Path.GetFileName(x), Path = x };
             }).ToList();
         }
 
@@ -79,7 +79,7 @@ namespace Umbraco.Forms.Data.Storage
         /// Gets a list of all forms, using umbraco cache
         /// </summary>
         /// <returns></returns>
-        public List<Form> GetAllForms() // mend: List<Form>, callers use FindAll / assign to List<Form>
+        public List<Form> GetAllForms()
         {
             // Built by GetAll on a miss and kept for ten minutes unless a write clears it sooner.
             var cached = ApplicationContext.Current.ApplicationCache.RuntimeCache.GetCacheItem<IEnumerable<Form>>("Forms.FormStorage.All", GetAll, TimeSpan.FromMinutes(10));
@@ -102,7 +102,7 @@ namespace Umbraco.Forms.Data.Storage
         public Form GetFormFromRecordId(Guid recordId)
         {
             var sql = new Umbraco.Core.Persistence.Sql();
-            sql.Select("Form AS FormId").From<Record>().Where<Record>(x => x.Id == recordId); // mend: the record key is Id
+            sql.Select("Form AS FormId").From<Record>().Where<Record>(x => x.Id == recordId);
             // If no record matches, ExecuteScalar yields Guid.Empty and GetForm then throws for
             // that empty id.
             Guid formID = _databaseContext.Database.ExecuteScalar<Guid>(sql);
@@ -315,7 +315,7 @@ namespace Umbraco.Forms.Data.Storage
                 // The form is saved back into whatever subfolder it already lives in; the
                 // directory argument is only used when no existing file is found.
                 TryFind(form.Id.ToString(), out correctPath);
-                if (!string.IsNullOrEmpty(correctPath)) // mend: TryFind gives string.Empty on a miss
+                if (!string.IsNullOrEmpty(correctPath)) // TryFind gives string.Empty on a miss
                 {
                     SaveToSpecificPath(form, form.Id.ToString(), correctPath);
                 }

@@ -9,7 +9,7 @@ namespace Umbraco.Forms.Data.Storage {
     using Umbraco.Forms.Core.Data.Storage;
     using Umbraco.Forms.Core.Enums;
     using Umbraco.Forms.Core.Interfaces;
-    using Umbraco.Core; // mend: was v8 Umbraco.Core.Composing
+    using Umbraco.Core;
 
     #endregion
 
@@ -17,12 +17,12 @@ namespace Umbraco.Forms.Data.Storage {
     /// Stores prevalue sources as files keyed by their Guid, raising paired before/after events
     /// around each write or delete.
     /// </summary>
-    public class PrevalueSourceStorage : BaseFileSystemStorage<FieldPreValueSource>, IDisposable { // mend: v7 shape, public, 1-arity base
+    public class PrevalueSourceStorage : BaseFileSystemStorage<FieldPreValueSource>, IDisposable {
         #region Constructors
 
-        public PrevalueSourceStorage() { } // mend: was the v8 DI constructor
+        public PrevalueSourceStorage() { }
         public void Dispose() { }
-        private static ApplicationContext Current => ApplicationContext.Current; // mend: the v7 context in place of v8 Current
+        private static ApplicationContext Current => ApplicationContext.Current;
 
         #endregion
 

@@ -44,7 +44,7 @@ namespace Umbraco.Forms.Data.Storage{
         }
         public List<Record> GetRecords(int maxNumber, int page, Form form)
         {
-            return GetRecords(maxNumber, page, form, Sorting.DESC, null); // mend: the paging arguments were ignored
+            return GetRecords(maxNumber, page, form, Sorting.DESC, null);
         }
 
         public List<Record> GetRecords(int maxNumber, int page, Form form, Sorting sortOrder)
@@ -297,7 +297,7 @@ namespace Umbraco.Forms.Data.Storage{
             // The external data source is only used when records are not also stored locally.
             // Otherwise the local table is read even if a data source is attached.
             if (form.DataSource != Guid.Empty && !form.StoreRecordsLocally)
-                returnNode = GetPagedXmlRecordsFromDataSource(lenght, lenght > 0 ? startIndex / lenght : 0, form, sortOrder, States, xd); // mend: page number, not start index
+                returnNode = GetPagedXmlRecordsFromDataSource(lenght, lenght > 0 ? startIndex / lenght : 0, form, sortOrder, States, xd); // Page number, not start index
             else
                 returnNode = GetPagedXmlRecordsFromStorage(startIndex, lenght, umbracoPageId, sortOrder, form, States, SinceDate, xd);
 

@@ -9,7 +9,7 @@ using Umbraco.Core.Events;
 using Umbraco.Core.Models;
 using Umbraco.Forms.Data.Storage;
 using Umbraco.Forms.Data.CloneHelper;
-using Umbraco.Forms.Core.Data.Storage; // mend: the base BaseFileSystemStorage<T> lives there
+using Umbraco.Forms.Core.Data.Storage;
 
 namespace Umbraco.Forms.Data.Storage
 {

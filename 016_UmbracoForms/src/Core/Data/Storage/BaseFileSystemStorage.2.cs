@@ -5,7 +5,7 @@ using System.Text;
 using Newtonsoft.Json;
 using Umbraco.Core;
 using Umbraco.Core.Events;
-using Umbraco.Forms.Data.Storage; // mend: was v8 Umbraco.Forms.Data.FileSystem
+using Umbraco.Forms.Data.Storage;
 
 namespace Umbraco.Forms.Core.Data.Storage
 {
@@ -31,7 +31,7 @@ namespace Umbraco.Forms.Core.Data.Storage
         /// </summary>
         private void GetAllInternal(string folder, List<string> files)
 		{
-			// mend: a folder's own files are always read, and child folders (already root-relative)
+			// A folder's own files are always read, and child folders (already root-relative)
 			// are recursed as listed
 			var childFolders = FileSystem.GetDirectories(folder).ToList();
 			lock (FileLock)
@@ -103,7 +103,7 @@ namespace Umbraco.Forms.Core.Data.Storage
 		}
 		public override T GetFromFile(string id)
 		{
-			// mend: a missing id gives default(T) (WorkflowStorage skips dangling ids) instead of
+			// A missing id gives default(T) (WorkflowStorage skips dangling ids) instead of
 			// Find's FileNotFoundException
 			string path;
 			if (TryFind(id, out path))
@@ -132,7 +132,7 @@ namespace Umbraco.Forms.Core.Data.Storage
 
 		public override void DeleteFile(string id)
 		{
-			using (var scope = ApplicationContext.Current.ScopeProvider /* mend: was v8 Current */.CreateScope())
+			using (var scope = ApplicationContext.Current.ScopeProvider.CreateScope())
 			{
 				// id is used as a search pattern, so a wildcard in it can match and delete several
 				// files; no match does nothing.
@@ -182,7 +182,7 @@ namespace Umbraco.Forms.Core.Data.Storage
 
 		public override void SaveToSpecificPath(T item, string id, string path)
 		{
-			using (var scope = ApplicationContext.Current.ScopeProvider /* mend: was v8 Current */.CreateScope())
+			using (var scope = ApplicationContext.Current.ScopeProvider.CreateScope())
 			{
 
 				var serializedValue = JsonConvert.SerializeObject(item, Formatting.Indented);
