@@ -26,13 +26,11 @@ namespace Umbraco.Forms.Core.Data.Storage
       
 
         /// <summary>
-        /// Files are only read at the top level when a folder has no subfolders, and child folders
-        /// are listed under folder but recursed by bare name.
+        /// A folder's own files are always read, and child folders (already root-relative) are
+        /// recursed as listed.
         /// </summary>
         private void GetAllInternal(string folder, List<string> files)
 		{
-			// A folder's own files are always read, and child folders (already root-relative)
-			// are recursed as listed
 			var childFolders = FileSystem.GetDirectories(folder).ToList();
 			lock (FileLock)
 			{
