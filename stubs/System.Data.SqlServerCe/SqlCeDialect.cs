@@ -10,11 +10,11 @@ namespace System.Data.SqlServerCe
 {
     internal static class SqlCeDialect
     {
-        private enum K { Space, Str, Quoted, Word, Number, Param, Sym }
+        private enum TokenKind { Space, Str, Quoted, Word, Number, Param, Sym }
 
-        private sealed class Tok
+        private sealed class Token
         {
-            public K Kind;
+            public TokenKind Kind;
             public string Text;
             public string Post = "";
         }
@@ -44,7 +44,7 @@ namespace System.Data.SqlServerCe
         }
 
         // One statement: tokens [s, e), e is its ';' or the end.
-        private static void Statement(List<Tok> t, int s, int e)
+        private static void Statement(List<Token> t, int s, int e)
         {
             int first = Next(t, s - 1, e);
             if (first < 0) return;
@@ -59,14 +59,14 @@ namespace System.Data.SqlServerCe
             General(t, s, e);
         }
 
-        private static void General(List<Tok> t, int s, int e)
+        private static void General(List<Token> t, int s, int e)
         {
             for (int i = s; i < e; i++)
             {
                 var tok = t[i];
-                if (tok.Kind == K.Param && tok.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase))
+                if (tok.Kind == TokenKind.Param && tok.Text.Equals("@@IDENTITY", StringComparison.OrdinalIgnoreCase))
                     tok.Text = "last_insert_rowid()";
-                if (tok.Kind != K.Word) continue;
+                if (tok.Kind != TokenKind.Word) continue;
                 string w = tok.Text.ToUpperInvariant();
                 int n = Next(t, i, e);
                 if (w == "CLUSTERED" || w == "NONCLUSTERED") Blank(t, i, i + 1);
@@ -76,7 +76,7 @@ namespace System.Data.SqlServerCe
             }
         }
 
-        private static void Function(List<Tok> t, int i, int open, string w, int e)
+        private static void Function(List<Token> t, int i, int open, string w, int e)
         {
             int close = Next(t, open, e);
             bool noArgs = IsSym(t, close, ")");
@@ -93,7 +93,7 @@ namespace System.Data.SqlServerCe
         }
 
         // SELECT [DISTINCT|ALL] TOP n | TOP (expr) ... -> SELECT ... LIMIT expr, at the end of this SELECT.
-        private static void Top(List<Tok> t, int select, int e)
+        private static void Top(List<Token> t, int select, int e)
         {
             int j = Next(t, select, e);
             if (Is(t, j, "DISTINCT") || Is(t, j, "ALL")) j = Next(t, j, e);
@@ -106,7 +106,7 @@ namespace System.Data.SqlServerCe
                 if (last < 0) return;
                 limit = Text(t, k + 1, last).Trim();
             }
-            else if (k >= 0 && (t[k].Kind == K.Number || t[k].Kind == K.Param))
+            else if (k >= 0 && (t[k].Kind == TokenKind.Number || t[k].Kind == TokenKind.Param))
             {
                 last = k;
                 limit = t[k].Text;
@@ -119,7 +119,7 @@ namespace System.Data.SqlServerCe
         }
 
         // OFFSET x ROWS [FETCH NEXT|FIRST y ROWS ONLY] -> LIMIT y|-1 OFFSET x
-        private static void Offset(List<Tok> t, int i, int e)
+        private static void Offset(List<Token> t, int i, int e)
         {
             int before = Prev(t, i, -1);
             if (before < 0 || IsSym(t, before, ",") || IsSym(t, before, "(") || IsSym(t, before, ".")) return; // a name, not the clause
@@ -139,13 +139,13 @@ namespace System.Data.SqlServerCe
                 }
             }
             Blank(t, i, last + 1);
-            t[i].Kind = K.Word;
+            t[i].Kind = TokenKind.Word;
             t[i].Text = "LIMIT " + fetch + " OFFSET " + offset;
         }
 
         // CREATE TABLE name ( items ): identity column -> INTEGER PRIMARY KEY AUTOINCREMENT (any other PRIMARY KEY of
         // the table becomes UNIQUE); text and guid columns compare case-insensitively, as SQL CE's default collation does.
-        private static void CreateTable(List<Tok> t, int table, int e)
+        private static void CreateTable(List<Token> t, int table, int e)
         {
             int open = table;
             while (open >= 0 && !IsSym(t, open, "(")) open = Next(t, open, e);
@@ -176,16 +176,16 @@ namespace System.Data.SqlServerCe
             }
         }
 
-        private static void Column(List<Tok> t, int name, int e, bool identity, bool tableHasIdentity)
+        private static void Column(List<Token> t, int name, int e, bool identity, bool tableHasIdentity)
         {
             int ty = Next(t, name, e);
             if (ty < 0) return;
-            if (t[ty].Kind == K.Quoted && t[ty].Text.StartsWith("["))
+            if (t[ty].Kind == TokenKind.Quoted && t[ty].Text.StartsWith("["))
             {
-                t[ty].Kind = K.Word; // [nvarchar](50) -> nvarchar(50), so the declared type reads plainly
+                t[ty].Kind = TokenKind.Word; // [nvarchar](50) -> nvarchar(50), so the declared type reads plainly
                 t[ty].Text = t[ty].Text.Substring(1, t[ty].Text.Length - 2);
             }
-            if (t[ty].Kind != K.Word) return;
+            if (t[ty].Kind != TokenKind.Word) return;
             string type = t[ty].Text.ToLowerInvariant();
             int tyEnd = ty, n = Next(t, ty, e);
             if (IsSym(t, n, "(") && Match(t, n, e) > 0) tyEnd = Match(t, n, e);
@@ -215,7 +215,7 @@ namespace System.Data.SqlServerCe
             }
         }
 
-        private static void PrimaryToUnique(List<Tok> t, int s, int e)
+        private static void PrimaryToUnique(List<Token> t, int s, int e)
         {
             for (int x = s; x >= 0 && x < e; x++)
                 if (Is(t, x, "PRIMARY") && Is(t, Next(t, x, e), "KEY"))
@@ -228,7 +228,7 @@ namespace System.Data.SqlServerCe
         // ALTER TABLE name [WITH CHECK|NOCHECK] ADD [CONSTRAINT c] PRIMARY KEY|UNIQUE (cols) -> CREATE UNIQUE INDEX c ON name (cols);
         // ... FOREIGN KEY|CHECK|DEFAULT and CHECK CONSTRAINT: dropped (SQLite cannot add constraints);
         // DROP CONSTRAINT c -> DROP INDEX IF EXISTS c. Returns false when the statement is left to the general rules.
-        private static bool AlterTable(List<Tok> t, int first, int e)
+        private static bool AlterTable(List<Token> t, int first, int e)
         {
             int nameStart = Next(t, Next(t, first, e), e), k = nameStart;
             while (k >= 0 && !(Is(t, k, "WITH") || Is(t, k, "ADD") || Is(t, k, "DROP") || Is(t, k, "ALTER") || Is(t, k, "CHECK") || Is(t, k, "NOCHECK")))
@@ -279,64 +279,64 @@ namespace System.Data.SqlServerCe
             return false;
         }
 
-        private static List<Tok> Tokenize(string s)
+        private static List<Token> Tokenize(string s)
         {
-            var list = new List<Tok>();
+            var list = new List<Token>();
             int i = 0;
             while (i < s.Length)
             {
                 char c = s[i], d = i + 1 < s.Length ? s[i + 1] : '\0';
                 int start = i;
-                K kind;
+                TokenKind kind;
                 if (char.IsWhiteSpace(c))
                 {
                     while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
-                    kind = K.Space;
+                    kind = TokenKind.Space;
                 }
                 else if (c == '-' && d == '-')
                 {
                     while (i < s.Length && s[i] != '\n') i++;
-                    kind = K.Space;
+                    kind = TokenKind.Space;
                 }
                 else if (c == '/' && d == '*')
                 {
                     int x = s.IndexOf("*/", i + 2, StringComparison.Ordinal);
                     i = x < 0 ? s.Length : x + 2;
-                    kind = K.Space;
+                    kind = TokenKind.Space;
                 }
                 else if (c == '\'' || (c == 'N' || c == 'n') && d == '\'')
                 {
                     if (c != '\'') start = ++i; // N'text' -> 'text'
                     i = Quote(s, i, '\'');
-                    kind = K.Str;
+                    kind = TokenKind.Str;
                 }
                 else if (c == '"' || c == '`' || c == '[')
                 {
                     i = Quote(s, i, c == '[' ? ']' : c);
-                    kind = K.Quoted;
+                    kind = TokenKind.Quoted;
                 }
                 else if (char.IsLetter(c) || c == '_' || c == '#')
                 {
                     while (i < s.Length && IsWordChar(s[i])) i++;
-                    kind = K.Word;
+                    kind = TokenKind.Word;
                 }
                 else if (char.IsDigit(c))
                 {
                     while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] == '.')) i++;
-                    kind = K.Number;
+                    kind = TokenKind.Number;
                 }
                 else if (c == '@')
                 {
                     i += d == '@' ? 2 : 1;
                     while (i < s.Length && IsWordChar(s[i])) i++;
-                    kind = K.Param;
+                    kind = TokenKind.Param;
                 }
                 else
                 {
                     i++;
-                    kind = K.Sym;
+                    kind = TokenKind.Sym;
                 }
-                list.Add(new Tok { Kind = kind, Text = s.Substring(start, i - start) });
+                list.Add(new Token { Kind = kind, Text = s.Substring(start, i - start) });
             }
             return list;
         }
@@ -359,29 +359,29 @@ namespace System.Data.SqlServerCe
             return s.Length;
         }
 
-        private static bool Is(List<Tok> t, int i, string word) =>
-            i >= 0 && i < t.Count && t[i].Kind == K.Word && t[i].Text.Equals(word, StringComparison.OrdinalIgnoreCase);
+        private static bool Is(List<Token> t, int i, string word) =>
+            i >= 0 && i < t.Count && t[i].Kind == TokenKind.Word && t[i].Text.Equals(word, StringComparison.OrdinalIgnoreCase);
 
-        private static bool IsSym(List<Tok> t, int i, string sym) => i >= 0 && i < t.Count && t[i].Kind == K.Sym && t[i].Text == sym;
+        private static bool IsSym(List<Token> t, int i, string sym) => i >= 0 && i < t.Count && t[i].Kind == TokenKind.Sym && t[i].Text == sym;
 
         // Next code token after i, before e; -1 if none.
-        private static int Next(List<Tok> t, int i, int e)
+        private static int Next(List<Token> t, int i, int e)
         {
             if (i < -1) return -1;
             for (int x = i + 1; x < e && x < t.Count; x++)
-                if (t[x].Kind != K.Space) return x;
+                if (t[x].Kind != TokenKind.Space) return x;
             return -1;
         }
 
         // Last code token before e and after floor; -1 if none.
-        private static int Prev(List<Tok> t, int e, int floor)
+        private static int Prev(List<Token> t, int e, int floor)
         {
             for (int x = e - 1; x > floor; x--)
-                if (t[x].Kind != K.Space) return x;
+                if (t[x].Kind != TokenKind.Space) return x;
             return -1;
         }
 
-        private static int Match(List<Tok> t, int open, int e)
+        private static int Match(List<Token> t, int open, int e)
         {
             int depth = 0;
             for (int x = open; x < e; x++)
@@ -393,7 +393,7 @@ namespace System.Data.SqlServerCe
         }
 
         // The token that ends the SELECT whose body starts at s: a ')' closing its enclosing parenthesis, or e.
-        private static int EndOfSelect(List<Tok> t, int s, int e)
+        private static int EndOfSelect(List<Token> t, int s, int e)
         {
             int depth = 0;
             for (int x = s; x < e; x++)
@@ -405,7 +405,7 @@ namespace System.Data.SqlServerCe
         }
 
         // One of the words, at this parenthesis depth, from s to e; -1 if none.
-        private static int FindWord(List<Tok> t, int s, int e, params string[] words)
+        private static int FindWord(List<Token> t, int s, int e, params string[] words)
         {
             int depth = 0;
             for (int x = s; x < e; x++)
@@ -417,29 +417,29 @@ namespace System.Data.SqlServerCe
             return -1;
         }
 
-        private static string Text(List<Tok> t, int s, int e)
+        private static string Text(List<Token> t, int s, int e)
         {
             var sb = new StringBuilder();
             for (int x = s; x < e; x++) sb.Append(t[x].Text).Append(t[x].Post);
             return sb.ToString();
         }
 
-        private static void Blank(List<Tok> t, int s, int e)
+        private static void Blank(List<Token> t, int s, int e)
         {
             for (int x = Math.Max(s, 0); x < e && x < t.Count; x++)
             {
-                t[x].Kind = K.Space;
+                t[x].Kind = TokenKind.Space;
                 t[x].Text = "";
             }
         }
 
         // Drops the statement [s, e) with its ';'.
-        private static void Drop(List<Tok> t, int s, int e) => Blank(t, s, e + 1);
+        private static void Drop(List<Token> t, int s, int e) => Blank(t, s, e + 1);
 
-        private static void Replace(List<Tok> t, int s, int e, string text)
+        private static void Replace(List<Token> t, int s, int e, string text)
         {
             Blank(t, s, e);
-            t[s].Kind = K.Word;
+            t[s].Kind = TokenKind.Word;
             t[s].Text = text;
         }
     }
