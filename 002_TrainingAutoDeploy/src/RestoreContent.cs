@@ -77,14 +77,12 @@ namespace Training.AutoDeploy
         [System.Web.Http.HttpGet]
         public SiteStatus IsReady(string email)
         {
-            var status = new SiteStatus
+            return new SiteStatus
             {
                 HasContent = Umbraco.TypedContentAtRoot().Count() > 0,
                 HasUser = Services.UserService.GetByEmail(email) != null,
                 HasInfrastructure = Services.ContentTypeService.GetAllContentTypeAliases().Count() > 3
             };
-
-            return status;
         }
 
         private bool IsLiveEnv()

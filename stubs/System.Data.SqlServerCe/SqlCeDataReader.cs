@@ -27,7 +27,7 @@ namespace System.Data.SqlServerCe
         public override object GetValue(int i)
         {
             var value = _reader.GetValue(i);
-            return value is long l && IsInt32(i) ? (object)checked((int)l) : value;
+            return value is long l && IsInt32(i) ? checked((int)l) : value;
         }
 
         public override Type GetFieldType(int i) => IsInt32(i) ? typeof(int) : _reader.GetFieldType(i);

@@ -49,8 +49,7 @@ namespace Umbraco.Core.IO
             if (string.IsNullOrEmpty(path)) return _root;
             path = path.Replace('\\', '/');
             var asIs = path.StartsWith(_root.Replace('\\', '/')) || (Path.IsPathRooted(path) && (File.Exists(path) || Directory.Exists(path)));
-            var full = Path.GetFullPath(asIs ? path : Path.Combine(_root, path.TrimStart('/')));
-            return full;
+            return Path.GetFullPath(asIs ? path : Path.Combine(_root, path.TrimStart('/')));
         }
 
         public string GetRelativePath(string fullPathOrUrl)

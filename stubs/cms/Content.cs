@@ -15,7 +15,7 @@ namespace umbraco.cms.businesslogic.web
     /// <summary>A content node of a document type (newest version).</summary>
     public partial class Document
     {
-        internal static readonly Guid ObjectType = new Guid("C66BA18E-EAF3-4CFF-8A22-41B16D66A972");
+        internal static readonly Guid ObjectType = Umbraco.Core.Models.NodeObjectTypes.Document;
 
         private static Database Db { get { return ApplicationContext.Current.DatabaseContext.Database; } }
 
