@@ -45,7 +45,7 @@ namespace Umbraco.Forms.Core.Providers.V7.PropertyEditors
         string GetFormFields(Umbraco.Forms.Core.Form form)
         {
             // Words for one to ten extra fields. Indexes 0..9 match field counts 5..14.
-            string[] texter =
+            string[] numberWords =
                 {
                     "one", "two", "three", "four", "five", "six", "seven", "eight", "nine",
                     "ten"
@@ -94,7 +94,7 @@ namespace Umbraco.Forms.Core.Providers.V7.PropertyEditors
                 {
                     // Six fields give index 1, which is "two", so the text reads "two additional
                     // fields".
-                    s += texter[form.AllFields.Count - 4 - 1] + " additional field";
+                    s += numberWords[form.AllFields.Count - 4 - 1] + " additional field";
 
                     if (form.AllFields.Count - 4 != 1)
                         s += "s";

@@ -187,7 +187,7 @@ namespace Umbraco.Forms.UI.Dialogs
         protected void Button1_Click(object sender, EventArgs e)
         {
 
-            bool donesomething = false;
+            bool showValueFieldStep = false;
 
             // see if there's anything exposed from the database that needs extra info
             foreach (ListItem li in cblFields.Items)
@@ -204,7 +204,7 @@ namespace Umbraco.Forms.UI.Dialogs
                         if (li.Selected)
                         {
                             p.Visible = true;
-                            donesomething = true;
+                            showValueFieldStep = true;
                         }
                         else
                         {
@@ -217,7 +217,7 @@ namespace Umbraco.Forms.UI.Dialogs
 
             // Step 2 is shown only when at least one selected foreign key offers value fields;
             // otherwise the wizard goes straight to the final step.
-            if (donesomething)
+            if (showValueFieldStep)
             {
                 pnlStep1.Visible = false;
                 pnlStep2.Visible = true;
@@ -274,7 +274,7 @@ namespace Umbraco.Forms.UI.Dialogs
                             dd.SelectedValue = Config.DefaultIntegerFieldType.ToLower();
                             break;
                         case FieldDataType.String:
-                            dd.SelectedValue = "3F92E01B-29E2-4a30-BF33-9DF5580ED52C".ToLower();
+                            dd.SelectedValue = Config.DefaultStringFieldType.ToLower();
                             break;
                     }
 
@@ -347,18 +347,18 @@ namespace Umbraco.Forms.UI.Dialogs
 
                     fi.Caption = DisPascalize(field.Name.ToString());
                     fi.SortOrder = sortOrder;
-                    var choosenFieldType = (DropDownList)phTypeSelect.FindControl("dd" + field.Key.ToString());
+                    var fieldTypeList = (DropDownList)phTypeSelect.FindControl("dd" + field.Key.ToString());
 
 
-                    if (choosenFieldType.SelectedValue != "" && choosenFieldType.SelectedValue != "default")
+                    if (fieldTypeList.SelectedValue != "" && fieldTypeList.SelectedValue != "default")
                     {
-                        fi.FieldType = FieldTypeProviderCollection.Instance.GetProvider(new Guid(choosenFieldType.SelectedValue));
+                        fi.FieldType = FieldTypeProviderCollection.Instance.GetProvider(new Guid(fieldTypeList.SelectedValue));
                     }
                     else
                     {
                         // Fallback provider used when no type was chosen or a default value was
                         // requested.
-                        fi.FieldType = FieldTypeProviderCollection.Instance.GetProvider(new Guid("3F92E01B-29E2-4a30-BF33-9DF5580ED52C"));
+                        fi.FieldType = FieldTypeProviderCollection.Instance.GetProvider(new Guid(Config.DefaultStringFieldType));
                     }
 
                     fi.RegEx = string.Empty;
@@ -366,7 +366,7 @@ namespace Umbraco.Forms.UI.Dialogs
                     fi.ToolTip = field.Name;
                     // A "default" field gets no form field at all; only its mapping carries the
                     // entered constant.
-                    if (choosenFieldType.SelectedValue != "default")
+                    if (fieldTypeList.SelectedValue != "default")
                     {
                         fset.Fields.Add(fi);
                     }

@@ -33,7 +33,7 @@ namespace Umbraco.Forms.UI.Dialogs
 
         Guid form;
 
-        Dictionary<string, FieldSettingType> wfSettings = new Dictionary<string, FieldSettingType>();
+        Dictionary<string, FieldSettingType> actionSettings = new Dictionary<string, FieldSettingType>();
         private bool recordSetAction = false;
     
         protected void Page_Load(object sender, System.EventArgs e)
@@ -70,7 +70,7 @@ namespace Umbraco.Forms.UI.Dialogs
             RecordActionStatus status;
             Dictionary<string, string> settings = new Dictionary<string, string>();
             //Compile setting and value into dictionary
-            foreach (KeyValuePair<string, FieldSettingType> setting in wfSettings)
+            foreach (KeyValuePair<string, FieldSettingType> setting in actionSettings)
             {
                 settings.Add(setting.Key, setting.Value.Value);
             }
@@ -130,7 +130,7 @@ namespace Umbraco.Forms.UI.Dialogs
             foreach(KeyValuePair<string, Setting> setting in rsat.Settings())
             {
                 FieldSettingType fieldType = setting.Value.GetFieldSettingType();
-                wfSettings.Add(setting.Key, fieldType);
+                actionSettings.Add(setting.Key, fieldType);
 
                 PropertyPanel p = new PropertyPanel();
                 p.Text = setting.Value.GetName();
@@ -165,7 +165,7 @@ namespace Umbraco.Forms.UI.Dialogs
             foreach (KeyValuePair<string, Setting> setting in rat.Settings())
             {
                 FieldSettingType fieldType = setting.Value.GetFieldSettingType();
-                wfSettings.Add(setting.Key, fieldType);
+                actionSettings.Add(setting.Key, fieldType);
 
                 PropertyPanel p = new PropertyPanel();
                 p.Text = setting.Value.GetName();

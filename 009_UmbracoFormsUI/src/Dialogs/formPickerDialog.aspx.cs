@@ -37,7 +37,7 @@ namespace Umbraco.Forms.UI.Dialogs
 
         public string getFormFields(Form f)
         {
-            string[] integers = { "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten" };
+            string[] numberWords = { "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten" };
 
             //We always show three, plus the amount of forms, or report back that there is plenty of fields
             string strFields = "";
@@ -70,7 +70,7 @@ namespace Umbraco.Forms.UI.Dialogs
                 //after the third we add the four, and a correct comma separator
                 strFields += f.AllFields[3].Caption + " and ";
 
-                //We only have 10 integers, so returning any more fields if the case might make us throw an exception.
+                //We only have 10 numberWords, so returning any more fields if the case might make us throw an exception.
                 if (f.AllFields.Count > 14)
                 {
                     strFields += "a lot more";
@@ -79,7 +79,7 @@ namespace Umbraco.Forms.UI.Dialogs
                 {
 
                     //create a "and six additional field", "and x additional fields" text phrase
-                    strFields += integers[f.AllFields.Count - 5] + " additional field";
+                    strFields += numberWords[f.AllFields.Count - 5] + " additional field";
                     if (f.AllFields.Count - 4 != 1)
                         strFields += "s";
                 }

@@ -45,14 +45,14 @@ namespace Umbraco.Forms.UI.MacroRenderings
 
                 if (Security.HasAccessToForm(f.Id))
                 {
-                    bool AddMethodTest = true;                   
+                    bool canAdd = true;                   
                     if (HttpContext.Current.Request["editor"] != null)
                     {                        
-                        AddMethodTest = Security.CanCurrentUserAddInEditor(f.Id);                        
+                        canAdd = Security.CanCurrentUserAddInEditor(f.Id);                        
                     }   
 
                     
-                    if (AddMethodTest)
+                    if (canAdd)
                     {
                         string selected = string.Empty;
                         if (m_value == f.Id.ToString()) selected = "checked";
@@ -91,7 +91,7 @@ namespace Umbraco.Forms.UI.MacroRenderings
 
 		public string getFormFields(Form f)
 		{
-			string[] num = new string[] { "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten" }; 
+			string[] numberWords = new string[] { "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten" }; 
 			string s = string.Empty;
 			if (f.AllFields.Count <= 4)
 			{
@@ -123,7 +123,7 @@ namespace Umbraco.Forms.UI.MacroRenderings
 				}
 				else
 				{
-					s = s + num[(f.AllFields.Count - 5)] + " additional field";
+					s = s + numberWords[(f.AllFields.Count - 5)] + " additional field";
 					if (f.AllFields.Count != 5) s += "s";
 				}
 			}

@@ -18,14 +18,14 @@ namespace Umbraco.Forms.UI.Pages
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            string afString = "Provider=SQLNCLI;Server=.\\SQLEXPRESS;Database=test;Uid=web;password=<password>;";
+            string connectionString = "Provider=SQLNCLI;Server=.\\SQLEXPRESS;Database=test;Uid=web;password=<password>;";
             
             
             
             
-            MsSqlAnalyzer a = new MsSqlAnalyzer(afString);
+            MsSqlAnalyzer analyzer = new MsSqlAnalyzer(connectionString);
 
-            grid.DataSource = a.GetOleDbColumns("umbracoLog");
+            grid.DataSource = analyzer.GetOleDbColumns("umbracoLog");
             grid.DataBind();
 
         }

@@ -76,23 +76,23 @@ namespace Umbraco.Forms.UI.Usercontrols
 				{
                     //Doesn't already exist, so add it
 
-                    Guid formFieldTypeId = new Guid("60A73E32-C48D-11DE-B452-FC9F55D89593");
+                    Guid formPickerDataTypeId = new Guid("60A73E32-C48D-11DE-B452-FC9F55D89593");
                     const string dtName = "Form picker";
 
-                    bool exists = true;
+                    bool missing = true;
                     foreach (DataTypeDefinition dtDef in DataTypeDefinition.GetAll())
                     {
-                        if (dtDef.DataType.Id == formFieldTypeId)
+                        if (dtDef.DataType.Id == formPickerDataTypeId)
                         {
-                            exists = false;
+                            missing = false;
                             break;
                         }
                     }
-                    if (exists)
+                    if (missing)
                     {
                         DataTypeDefinition dt = DataTypeDefinition.MakeNew(new User(0), dtName);
-                        Factory tabfac = new Factory();
-                        dt.DataType = tabfac.DataType(formFieldTypeId);
+                        Factory dataTypeFactory = new Factory();
+                        dt.DataType = dataTypeFactory.DataType(formPickerDataTypeId);
                         dt.Save();
                     }
 					

@@ -168,9 +168,9 @@ namespace Umbraco.Forms.UI.Usercontrols
                 if (!string.IsNullOrEmpty(field.RegEx))
                     cssClass.Text += " hasvalidator";
 
-                bool altItem = e.Item.ItemIndex % 2 == 0;
+                bool evenItem = e.Item.ItemIndex % 2 == 0;
 
-                if (!altItem)
+                if (!evenItem)
                     cssClass.Text += " alternating";
             }
         }
@@ -269,9 +269,9 @@ namespace Umbraco.Forms.UI.Usercontrols
         void RecordService_RecordApproved(object sender, RecordEventArgs e)
         {
             //remove saved record from db if record is approved
-            RecordService formPersonApprovedClear = new RecordService(e.Record, true);
-            formPersonApprovedClear.Delete();
-            formPersonApprovedClear.Dispose();
+            RecordService recordService = new RecordService(e.Record, true);
+            recordService.Delete();
+            recordService.Dispose();
         }
 
         private void RenderUi()

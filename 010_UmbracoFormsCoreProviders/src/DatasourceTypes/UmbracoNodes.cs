@@ -22,7 +22,7 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
         /// Key of the pseudo-field that supplies the page name; it never names a real property of
         /// the page type, so the property loop skips it.
         /// </summary>
-        private const string ConstName = "_nodeName";
+        private const string NodeNameKey = "_nodeName";
 
         public UmbracoNodes()
         {
@@ -105,12 +105,12 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
                 string name = string.Empty;
                 // A fixed default value on the name mapping wins over the submitted value; with no
                 // name mapping the page is created with an empty name.
-                if (mappings.Where(obj => obj.DataFieldKey.ToString() == ConstName).ToList().Count > 0)
+                if (mappings.Where(obj => obj.DataFieldKey.ToString() == NodeNameKey).ToList().Count > 0)
                 {
-                    if (mappings.Where(obj => obj.DataFieldKey.ToString() == ConstName).First().DefaultValue != string.Empty)
-                        name = mappings.Where(obj => obj.DataFieldKey.ToString() == ConstName).First().DefaultValue;
+                    if (mappings.Where(obj => obj.DataFieldKey.ToString() == NodeNameKey).First().DefaultValue != string.Empty)
+                        name = mappings.Where(obj => obj.DataFieldKey.ToString() == NodeNameKey).First().DefaultValue;
                     else
-                        name = record.RecordFields.Values.Where(obj => obj.Field.DataSourceFieldKey.ToString() == ConstName).First().ValuesAsString(true);
+                        name = record.RecordFields.Values.Where(obj => obj.Field.DataSourceFieldKey.ToString() == NodeNameKey).First().ValuesAsString(true);
                 }
                 
                 DocumentType doctypeDef = new DocumentType(int.Parse(DocType));
@@ -119,7 +119,7 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
 
                 foreach (FormDataSourceMapping m in mappings)
                 {
-                    if (m.DataFieldKey.ToString() != ConstName)
+                    if (m.DataFieldKey.ToString() != NodeNameKey)
                     {
                         // With no matching submitted value the property is left empty.
                         object val = null;
@@ -173,7 +173,7 @@ namespace Umbraco.Forms.Core.Providers.DatasourceTypes
             {
                 FormDataSourceField nodeName = new FormDataSourceField();
                 nodeName.Name = "Node name";
-                nodeName.Key = ConstName; 
+                nodeName.Key = NodeNameKey; 
                 // The page name is always required, since a page cannot be created without one.
                 nodeName.IsMandatory = true;
                 nodeName.AllowNulls = false;

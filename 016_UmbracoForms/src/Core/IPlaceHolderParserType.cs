@@ -7,6 +7,6 @@ namespace Umbraco.Forms.Core
     /// </summary>
     public interface IPlaceHolderParserType
     {
-        string Parse(HttpContext Context, Record record, string valueue);
+        string Parse(HttpContext Context, Record record, string value);
     }
 }

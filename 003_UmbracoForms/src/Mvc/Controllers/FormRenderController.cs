@@ -229,27 +229,27 @@ namespace Umbraco.Forms.Mvc.Controllers
                 if (ModelState.IsValid && string.IsNullOrEmpty(Request[model.FormId.ToString()]))
                 {
                     dynamic currentPage = ViewData["UmbracoNode"];
-                    var record = FormRecordSaver.HandleContourFormSubmitWithoutRSStorage(model.FormId, model.RecordId, model.FormStep, currentPage.Id, ControllerContext, !string.IsNullOrEmpty(model.PreviousClicked), storeRecords);
+                    var saveData = FormRecordSaver.HandleContourFormSubmitWithoutRSStorage(model.FormId, model.RecordId, model.FormStep, currentPage.Id, ControllerContext, !string.IsNullOrEmpty(model.PreviousClicked), storeRecords);
 
-                    if (record.Form.Pages.Count == model.FormStep && string.IsNullOrEmpty(model.PreviousClicked))
+                    if (saveData.Form.Pages.Count == model.FormStep && string.IsNullOrEmpty(model.PreviousClicked))
                     {
                         //Last step submitted
                         TempData[FormSentKey + model.FormId.ToString()] = true;
                         model.FormStep++;
                         model.SubmitHandled = true;
-                        model.RecordId = record.RecordId.ToString();
+                        model.RecordId = saveData.RecordId.ToString();
 
-                        if (record.Form.GoToPageOnSubmit > 0)
+                        if (saveData.Form.GoToPageOnSubmit > 0)
                         {
                             //Is set to go to node by id
-                            ViewData["recordid"] = record.RecordId.ToString();
-                            return Redirect(umbraco.library.NiceUrl(record.Form.GoToPageOnSubmit) + "?recordid=" + record.RecordId.ToString());
+                            ViewData["recordid"] = saveData.RecordId.ToString();
+                            return Redirect(umbraco.library.NiceUrl(saveData.Form.GoToPageOnSubmit) + "?recordid=" + saveData.RecordId.ToString());
                         }
-                        else if (!string.IsNullOrEmpty(record.Form.XPathOnSubmit) && umbraco.presentation.UmbracoContext.Current.PageId.HasValue)
+                        else if (!string.IsNullOrEmpty(saveData.Form.XPathOnSubmit) && umbraco.presentation.UmbracoContext.Current.PageId.HasValue)
                         {
                             //Is set to do xpath query
-                            ViewData["recordid"] = record.RecordId.ToString();
-                            return Redirect(umbraco.library.NiceUrl(Convert.ToInt32(Umbraco.Forms.Data.XpathExecutionHelper.GetResult(record.Form.XPathOnSubmit.ParsePlaceHolders()))) + "?recordid=" + record.RecordId.ToString());
+                            ViewData["recordid"] = saveData.RecordId.ToString();
+                            return Redirect(umbraco.library.NiceUrl(Convert.ToInt32(Umbraco.Forms.Data.XpathExecutionHelper.GetResult(saveData.Form.XPathOnSubmit.ParsePlaceHolders()))) + "?recordid=" + saveData.RecordId.ToString());
                         }
                     }
                     else if (string.IsNullOrEmpty(model.PreviousClicked))
@@ -257,21 +257,21 @@ namespace Umbraco.Forms.Mvc.Controllers
                         model.FormStep++;
                         if (!string.IsNullOrEmpty(Request["NextStep"]))
                             model.FormStep = Int32.Parse(Request["NextStep"]);
-                        model.RecordId = record.RecordId.ToString();
+                        model.RecordId = saveData.RecordId.ToString();
                         TempData[FormStepKey] = model.FormStep;
-                        TempData[FormRecordIdKey] = record.RecordId;
+                        TempData[FormRecordIdKey] = saveData.RecordId;
                     }
                     else
                     {
                         #region Previous button clicked
 
-                        //Previous button clicked, move to previous step and keep the record
+                        //Previous button clicked, move to previous step and keep the saveData
                         model.FormStep--;
                         if (!string.IsNullOrEmpty(Request["PrevStep"]))
                             model.FormStep = Int32.Parse(Request["PrevStep"]);
-                        model.RecordId = record.RecordId.ToString();
+                        model.RecordId = saveData.RecordId.ToString();
                         TempData[FormStepKey] = model.FormStep;
-                        TempData[FormRecordIdKey] = record.RecordId;
+                        TempData[FormRecordIdKey] = saveData.RecordId;
 
                         #endregion
                     }

@@ -282,23 +282,23 @@ namespace Umbraco.Forms.Mvc.DynamicObjects
         {
             object result = null;
 
-            System.Reflection.MethodInfo xsltExtension = umbraco.MacroEngines.ExtensionMethodFinder.FindExtensionMethod(typeof(IEnumerable<DynamicRecord>), args.ToArray(), name, false);
-            if (xsltExtension == null)
+            System.Reflection.MethodInfo method = umbraco.MacroEngines.ExtensionMethodFinder.FindExtensionMethod(typeof(IEnumerable<DynamicRecord>), args.ToArray(), name, false);
+            if (method == null)
             {
-                xsltExtension = umbraco.MacroEngines.ExtensionMethodFinder.FindExtensionMethod(typeof(DynamicRecordList), args.ToArray(), name, false);
+                method = umbraco.MacroEngines.ExtensionMethodFinder.FindExtensionMethod(typeof(DynamicRecordList), args.ToArray(), name, false);
             }
 
-            if (xsltExtension != null)
+            if (method != null)
             {
-                if (xsltExtension.GetParameters().First().ParameterType == typeof(DynamicRecordList))
+                if (method.GetParameters().First().ParameterType == typeof(DynamicRecordList))
                 {
                     var getArgs = (new[] { this }).Concat(args);
-                    result = xsltExtension.Invoke(null, getArgs.ToArray());
+                    result = method.Invoke(null, getArgs.ToArray());
                 }
                 else
                 {
                     var getArgs = (new[] { this.Items }).Concat(args);
-                    result = xsltExtension.Invoke(null, getArgs.ToArray());
+                    result = method.Invoke(null, getArgs.ToArray());
                 }
             }
             else

@@ -149,9 +149,9 @@ namespace Umbraco.Forms.MVC.Helpers
 					}
 
 					var pagename = string.Empty;
-					if (MakeSave(page.QuerySelector(".pagename").InnerText) != "Click to edit")
+					if (StripLineBreaks(page.QuerySelector(".pagename").InnerText) != "Click to edit")
 					{
-						pagename = MakeSave(page.QuerySelector(".pagename").InnerText);
+						pagename = StripLineBreaks(page.QuerySelector(".pagename").InnerText);
 					}
 
 					p.Caption = pagename;
@@ -176,9 +176,9 @@ namespace Umbraco.Forms.MVC.Helpers
 							fs1 = FieldSet.Create();
 						}
 						var fieldsetname = string.Empty;
-						if (MakeSave(fieldset.QuerySelector(".fieldsetname").InnerText) != "Click to edit")
+						if (StripLineBreaks(fieldset.QuerySelector(".fieldsetname").InnerText) != "Click to edit")
 						{
-							fieldsetname = MakeSave(fieldset.QuerySelector(".fieldsetname").InnerText);
+							fieldsetname = StripLineBreaks(fieldset.QuerySelector(".fieldsetname").InnerText);
 						}
 						fs1.Caption = fieldsetname;
 						fs1.SortOrder = fieldsetsequence;
@@ -200,7 +200,7 @@ namespace Umbraco.Forms.MVC.Helpers
 								f1 = Field.Create();
 							}
 							
-							f1.Caption = MakeSave(field.Attributes["fieldcaption"].Value);
+							f1.Caption = StripLineBreaks(field.Attributes["fieldcaption"].Value);
 							f1.SortOrder = fieldsequence;
 								
 							
@@ -289,7 +289,7 @@ namespace Umbraco.Forms.MVC.Helpers
 										string val = HttpUtility.HtmlDecode(prevalue.InnerText);
 
 										var v = PreValue.Create();
-										v.Value = MakeSave(val);
+										v.Value = StripLineBreaks(val);
 										v.SortOrder = sequence;
 										if (rel != null && !string.IsNullOrEmpty(rel.Value))
 										{
@@ -364,7 +364,7 @@ namespace Umbraco.Forms.MVC.Helpers
 			}
 		}
 
-		private static string MakeSave(string value)
+		private static string StripLineBreaks(string value)
 		{
 			return value.Replace("\n", "").Trim();
 		}

@@ -157,8 +157,8 @@ namespace UmbracoContour.Webservices
                 }
 
                 var pageName = string.Empty;
-                if (MakeSave(node.QuerySelector(".pagename").InnerText) != "Click to edit")
-                    pageName = MakeSave(node.QuerySelector(".pagename").InnerText);
+                if (StripLineBreaks(node.QuerySelector(".pagename").InnerText) != "Click to edit")
+                    pageName = StripLineBreaks(node.QuerySelector(".pagename").InnerText);
                                                 
                 page.Caption = pageName.Replace("</form>", "");
                 page.SortOrder = pageCount;
@@ -185,8 +185,8 @@ namespace UmbracoContour.Webservices
 
                         var fieldsetName = string.Empty;
 
-                        if (MakeSave(fieldsetDiv.QuerySelector(".fieldsetname").InnerText) != "Click to edit")
-                            fieldsetName = MakeSave(fieldsetDiv.QuerySelector(".fieldsetname").InnerText);
+                        if (StripLineBreaks(fieldsetDiv.QuerySelector(".fieldsetname").InnerText) != "Click to edit")
+                            fieldsetName = StripLineBreaks(fieldsetDiv.QuerySelector(".fieldsetname").InnerText);
 
                         fieldset.Caption = fieldsetName.Replace("</form>", "");
 
@@ -214,7 +214,7 @@ namespace UmbracoContour.Webservices
                                 field = Field.Create();
                             }
 
-                            field.Caption = MakeSave(fieldDiv.Attributes["fieldcaption"].Value);
+                            field.Caption = StripLineBreaks(fieldDiv.Attributes["fieldcaption"].Value);
 
                             field.SortOrder = fieldCount;
 
@@ -315,7 +315,7 @@ namespace UmbracoContour.Webservices
 
                                         var prevalue = Umbraco.Forms.Core.PreValue.Create();
 
-                                        prevalue.Value = MakeSave(strValue);
+                                        prevalue.Value = StripLineBreaks(strValue);
 
                                         prevalue.SortOrder = preValueSortOrder;
 
@@ -515,7 +515,7 @@ namespace UmbracoContour.Webservices
                 preValueSource.Type.LoadSettings(preValueSource);
             }                     
 
-            return preValueSource.Type.GetPreValues((Field)null);
+            return preValueSource.Type.GetPreValues(null);
             
         }
 
@@ -537,7 +537,7 @@ namespace UmbracoContour.Webservices
             }.Save();
         }
 
-        private string MakeSave(string value)
+        private string StripLineBreaks(string value)
         {
             return value.Replace("\n", "").Trim();
         }

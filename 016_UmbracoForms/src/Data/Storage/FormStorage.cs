@@ -130,12 +130,12 @@ namespace Umbraco.Forms.Data.Storage
             var forms = ApplicationContext.Current.ApplicationCache.RuntimeCache.GetCacheItem<IEnumerable<Form>>("Forms.FormStorage.All", GetAll, TimeSpan.FromMinutes(10));
             // Name match ignores case and skips forms without a name; two forms whose names differ
             // only by case make SingleOrDefault throw.
-            var clonedForm = forms.SingleOrDefault(x => x.Name != null && x.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
-            if (clonedForm != null)
+            var cachedForm = forms.SingleOrDefault(x => x.Name != null && x.Name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
+            if (cachedForm != null)
             {
                 // The cached list is shared, so a clone is returned to keep callers' edits from
                 // changing what other requests see.
-                return clonedForm.Clone();
+                return cachedForm.Clone();
             }
             return null;
         }
@@ -145,10 +145,10 @@ namespace Umbraco.Forms.Data.Storage
             var forms = ApplicationContext.Current.ApplicationCache.RuntimeCache.GetCacheItem<IEnumerable<Form>>("Forms.FormStorage.All", GetAll, TimeSpan.FromMinutes(10));
             // SingleOrDefault throws if two cached forms share an id, so ids must stay unique
             // across all files in the folder tree.
-            var clonedForm = forms.SingleOrDefault(x => x.Id == id);
-            if (clonedForm != null)
+            var cachedForm = forms.SingleOrDefault(x => x.Id == id);
+            if (cachedForm != null)
             {
-                return clonedForm.Clone();
+                return cachedForm.Clone();
             }
             return null;
         }
