@@ -94,8 +94,7 @@ namespace Umbraco.Forms.UI
             FileInfo[] templates = new DirectoryInfo(HttpContext.Current.Server.MapPath(umbraco.GlobalSettings.Path + "/" + TemplatesDirectory)).GetFiles("*.ucf");
             XmlDocument doc = new XmlDocument();
             doc.Load(templates[index].FullName);
-            Form form = Umbraco.Forms.Data.ImportExportHelper.ImportFormFromXml(doc, false, "");
-            return form;
+            return Umbraco.Forms.Data.ImportExportHelper.ImportFormFromXml(doc, false, "");
         }
 
         public static Form GetFormTemplateAndInsert(int index, string name)

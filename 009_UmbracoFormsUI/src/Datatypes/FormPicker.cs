@@ -239,7 +239,7 @@ document.getElementById(""" + this.ClientID + @""").value = """";
 
         public void Save()
         {
-            _datatype.DBType = (umbraco.cms.businesslogic.datatype.DBTypes)System.Enum.Parse(typeof(DBTypes), umbraco.cms.businesslogic.datatype.DBTypes.Nvarchar.ToString(), true);
+            _datatype.DBType = umbraco.cms.businesslogic.datatype.DBTypes.Nvarchar;
 
             string configValue = _cbDisableCreate.Checked.ToString();
 

@@ -123,7 +123,7 @@ namespace Umbraco.Forms.UI.Pages
                         jsAction = "ShowRecordSetActionSettingsDialog('{0}')";
 
                     if (!String.IsNullOrEmpty(rsa.JsAction))
-                        jsAction = (string)rsa.JsAction;
+                        jsAction = rsa.JsAction;
                     // string.Format throws if a provider's JsAction has braces that are not valid
                     // format items.
                     jsAction = string.Format(jsAction, rsa.Id);
@@ -139,7 +139,7 @@ namespace Umbraco.Forms.UI.Pages
                         jsAction = "ShowRecordActionSettingsDialog('{0}')";
 
                     if (!String.IsNullOrEmpty(ra.JsAction))
-                        jsAction = (string)ra.JsAction;
+                        jsAction = ra.JsAction;
 
                     jsAction = string.Format(jsAction, ra.Id);
 
@@ -228,7 +228,7 @@ namespace Umbraco.Forms.UI.Pages
         /// Submits three records to one fixed form, each through a new RecordService that is
         /// opened, submitted and then disposed.
         /// </summary>
-        protected void boom(object sender, EventArgs e)
+        protected void SubmitTestRecords(object sender, EventArgs e)
         {
             FormStorage cs = new FormStorage();
             Form f = cs.GetForm(new Guid("66b193f8-1060-4344-8a53-3aaa7f45422b"));

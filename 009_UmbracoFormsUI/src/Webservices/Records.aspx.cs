@@ -175,8 +175,7 @@ namespace Umbraco.Forms.UI.Webservices {
             else
             {
                 recordStorage.Dispose();
-                var service = new RecordService(form, rec, true);
-                return service;
+                return new RecordService(form, rec, true);
             }
         }    
     }

@@ -70,9 +70,9 @@ namespace Umbraco.Forms.Core.Providers.PlaceHolderParserTypes
                 recordFields.Add(XmlHelper.XmlName("record.ip"), record.IP.ToString());
             }
 
-            if ((object)record.MemberKey != null)
+            if (record.MemberKey != null)
             {
-                recordFields.Add(XmlHelper.XmlName("record.memberkey"), ((object)record.MemberKey).ToString());
+                recordFields.Add(XmlHelper.XmlName("record.memberkey"), record.MemberKey.ToString());
             }
 
             return Parse(value, recordFields);

@@ -1,5 +1,5 @@
 using System;
-using Umbraco.Forms.Data.Storage; // was the v8 Core.Data.Storage: RecordStorage/WorkflowStorage live here
+using Umbraco.Forms.Data.Storage;
 using Umbraco.Forms.Core.Enums;
 using Umbraco.Forms.Core.Models;
 using Umbraco.Forms.Core.Services;
@@ -29,7 +29,7 @@ namespace Umbraco.Forms.Core.Providers.RecordActions
         {
             // The same per-call chain as the approve action; record storage feeds both the
             // workflow service and the record service.
-            var recordStorage = new RecordStorage(); // was the v8 ctor (scope provider, field service)
+            var recordStorage = new RecordStorage();
             var workflowStorage = new WorkflowStorage();
             var workflowService = new WorkflowService(recordStorage, workflowStorage);
             var recordService = new RecordService(recordStorage, workflowService);
@@ -37,7 +37,7 @@ namespace Umbraco.Forms.Core.Providers.RecordActions
             // involved.
             recordService.Delete(record, form);
 
-            return RecordActionStatus.Completed; // was Failed after a successful action (the entries screen then shows an error)
+            return RecordActionStatus.Completed;
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Umbraco.Forms.Core.Providers.RecordActions
             }
             catch (Exception exception)
             {
-                LogHelper.Error<SendToEmail>("Error sending mail.", exception); // was the v8 Current.Logger
+                LogHelper.Error<SendToEmail>("Error sending mail.", exception);
             }
         }
     }

@@ -22,9 +22,7 @@ namespace Umbraco.Forms.Mvc.BusinessLogic
         {
             if (!string.IsNullOrEmpty(caption))
             {
-                string alias = caption;
-                alias = Regex.Replace(alias, @"\W*", "").ToLower();
-                return alias;
+                return Regex.Replace(caption, @"\W*", "").ToLower();
             }
             return string.Empty;
         }

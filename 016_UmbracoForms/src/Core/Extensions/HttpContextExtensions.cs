@@ -27,9 +27,7 @@ namespace Umbraco.Forms.Core.Extensions
             if (username == null)
                 return null;
 
-            var user = Membership.GetUser(username);
-
-            return user;
+            return Membership.GetUser(username);
         }
     }
 }

@@ -5,7 +5,7 @@ using Umbraco.Forms.Core.Enums;
 using Umbraco.Forms.Core.Interfaces;
 using Umbraco.Forms.Core.Providers;
 
-namespace Umbraco.Forms.Core // was .Models: 009 imports only Umbraco.Forms.Core(.Providers)
+namespace Umbraco.Forms.Core
 {
     [DataContract(Name = "recordActionType")]
     public abstract class RecordActionType : ProviderBase, IRecordActionType

@@ -1,8 +1,8 @@
 using System.Runtime.Serialization;
-using Umbraco.Core.Persistence; // was NPoco (v8)
+using Umbraco.Core.Persistence;
 using Umbraco.Core.Persistence.DatabaseAnnotations;
 
-namespace Umbraco.Forms.Core // was .Models: 009 Security.cs writes Core.UserSecurity
+namespace Umbraco.Forms.Core
 {
     [DataContract(Name = "userSecurity")]
     [TableName("UFUserSecurity")]
@@ -11,8 +11,7 @@ namespace Umbraco.Forms.Core // was .Models: 009 Security.cs writes Core.UserSec
     {
         public static UserSecurity Create()
         {
-            var item = new UserSecurity();
-            return item;
+            return new UserSecurity();
         }
 
         /// <summary>

@@ -58,9 +58,7 @@ namespace Umbraco.Forms.Data.Storage{
 
             string sql = this.XmlRecordsSQL(form, -1, page, maxNumber, States, "", "", "");           
 
-            List<Record> returnSet = XmlHelper.XmlToRecords(this.XmlRecordReader(sql, form, DateTime.Now.Subtract(new TimeSpan(10000, 0, 0, 0, 0)), myXmlDocument));
-          
-            return returnSet;			
+            return XmlHelper.XmlToRecords(this.XmlRecordReader(sql, form, DateTime.Now.Subtract(new TimeSpan(10000, 0, 0, 0, 0)), myXmlDocument));
         }
 
         private List<Record> GetRecordsFromDataSource(int maxNumber, int page, Form form, Sorting sortOrder, List<FormState> States)
@@ -137,15 +135,15 @@ namespace Umbraco.Forms.Data.Storage{
         {
             int maxRecords = startIndex + lenght;
             string sql = "";
-            // o is the requested order. y is its reverse and is only used for the inner slice on
-            // SQL Server.
-            string o = "DESC";
-            string y = "ASC";
+            // order is the requested order. reverseOrder is its reverse and is only used for the
+            // inner slice on SQL Server.
+            string order = "DESC";
+            string reverseOrder = "ASC";
 
             if (sortOrder == Sorting.ascending)
             {
-                o = "ASC";
-                y = "DESC";
+                order = "ASC";
+                reverseOrder = "DESC";
             }
 
             // The single-space order clause is non-empty, so it replaces the default ORDER BY, and
@@ -159,18 +157,18 @@ namespace Umbraco.Forms.Data.Storage{
             { //either MYSQL
                 // MySQL pages with LIMIT offset,count, so lenght is passed as the count, not
                 // startIndex+lenght.
-                sql = this.XmlRecordsSQL(form, umbracoPageId, startIndex, lenght, States, string.Empty, string.Empty, o);        
+                sql = this.XmlRecordsSQL(form, umbracoPageId, startIndex, lenght, States, string.Empty, string.Empty, order);        
             }
             else //or SQL server
             {
-                string baseSQL = this.XmlRecordsSQL(form, umbracoPageId, startIndex, maxRecords, States, string.Empty, string.Empty, o);
+                string baseSQL = this.XmlRecordsSQL(form, umbracoPageId, startIndex, maxRecords, States, string.Empty, string.Empty, order);
                 if (startIndex > 0)
                 {
                     // SQL Server paging: baseSQL takes the first startIndex+lenght rows in the
                     // requested order. The middle query keeps the last lenght of those by
                     // reversing the order, and the outer query restores the requested order. For
                     // example, startIndex 20 and lenght 10 give TOP(30) and then rows 21 to 30.
-                    sql = string.Format("SELECT created,id,form,xml,page FROM (\r\n                            SELECT TOP {0} created, id, Form, xml, page FROM (\r\n                            {1} ) AS newtbl ORDER BY created {2}) AS derivedtbl_1 \r\n                            ORDER BY created {3};", lenght.ToString(), baseSQL, y, o);
+                    sql = string.Format("SELECT created,id,form,xml,page FROM (\r\n                            SELECT TOP {0} created, id, Form, xml, page FROM (\r\n                            {1} ) AS newtbl ORDER BY created {2}) AS derivedtbl_1 \r\n                            ORDER BY created {3};", lenght.ToString(), baseSQL, reverseOrder, order);
                 }
                 else
                 {

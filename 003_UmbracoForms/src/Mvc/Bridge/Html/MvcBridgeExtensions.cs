@@ -84,8 +84,7 @@ namespace Umbraco.Forms.Mvc.Bridge.Html
                     }
 
                     // Retrieve rendered action from the TextWriter object
-                    string output = capture.GetOutput();
-                    return helper.Raw(output);
+                    return helper.Raw(capture.GetOutput());
                 }
             }
             return helper.Raw("");
