@@ -79,11 +79,11 @@ namespace Umbraco.Courier.DataResolvers
         public override void PostProcessing(Item item)
         {
             CourierLogHelper.Debug<UltimatePicker>(() => "postprocessing ultimate picker");
-            var b = item as DataType;
-            if (IsPicker(b))
+            var dataType = item as DataType;
+            if (IsPicker(dataType))
             {
                 var dirty = false;
-                foreach (var p in b.Prevalues)
+                foreach (var p in dataType.Prevalues)
                 {
                     var pieces = p.Value.Split('|');
                     if (pieces.Length > 2)
@@ -112,7 +112,7 @@ namespace Umbraco.Courier.DataResolvers
                 // The data type is only saved again when at least one prevalue was rewritten.
                 if (dirty)
                 {
-                    ExecutionContext.DatabasePersistence.PersistItem(b);
+                    ExecutionContext.DatabasePersistence.PersistItem(dataType);
                 }
             }
         }
@@ -123,14 +123,14 @@ namespace Umbraco.Courier.DataResolvers
         /// <param name="item"></param>
         public override void Packaging(Item item)
         {
-            var b = item as DataType;
+            var dataType = item as DataType;
 
-            if (IsPicker(b))
+            if (IsPicker(dataType))
             {
 
                 //do a lookup of the prevalue. if it exists, change it to the uniqueID
 
-                foreach (var p in b.Prevalues)
+                foreach (var p in dataType.Prevalues)
                 {
                     // Prevalues are pipe-separated and the node reference sits in the second
                     // field; values with fewer than three fields are left as they are.

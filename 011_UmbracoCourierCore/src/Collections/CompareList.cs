@@ -62,10 +62,10 @@ namespace Umbraco.Courier.Core.Collections
             // Compare elements.
             XmlNode root = Xml.addTextNode(x, "providers", "");
             // Values are copied to an array, so the XML is built from a snapshot.
-            Compare[] asdf = new Compare[Values.Count];
-            Values.CopyTo(asdf, 0);
+            Compare[] snapshot = new Compare[Values.Count];
+            Values.CopyTo(snapshot, 0);
 
-            foreach (Compare c in asdf)
+            foreach (Compare c in snapshot)
             {
 
                 if (c != null)
@@ -83,7 +83,6 @@ namespace Umbraco.Courier.Core.Collections
                     provider.AppendChild(c.ToXml(x));
                 }
             }
-            asdf = null;
             return root;
         }
 

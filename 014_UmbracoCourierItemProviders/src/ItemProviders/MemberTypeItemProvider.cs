@@ -39,12 +39,12 @@ namespace Umbraco.Courier.ItemProviders.ItemProviders
         {
             // The optional "ignoredDataTypes" setting is a semicolon-separated list of data type
             // ids; it is lowercased so the comparison below ignores case.
-            var ignoredDataTypeKeysString = base.ExecutionContext.SettingsManager.GetItemProviderConfigurationKeys(this);
+            var settings = base.ExecutionContext.SettingsManager.GetItemProviderConfigurationKeys(this);
             var ignoredDataTypeGuids = new string[] { };
 
-            if (ignoredDataTypeKeysString.Keys.Contains("ignoredDataTypes"))
+            if (settings.Keys.Contains("ignoredDataTypes"))
             {
-                ignoredDataTypeGuids = ignoredDataTypeKeysString["ignoredDataTypes"].ToLower().Split(new [] { ';' });
+                ignoredDataTypeGuids = settings["ignoredDataTypes"].ToLower().Split(new [] { ';' });
             }
 
             var item = base.DatabasePersistence.RetrieveItem<MemberType>(id);
@@ -82,7 +82,7 @@ namespace Umbraco.Courier.ItemProviders.ItemProviders
 
             // An icon or thumbnail starting with "." is not added as a file resource; any other
             // value is shipped as an image file under the Umbraco path.
-            // Mended: a member type without icon or thumbnail threw NullReferenceException here.
+            // A member type may have no icon or thumbnail.
             if (!string.IsNullOrEmpty(item.Icon) && !item.Icon.StartsWith("."))
                 item.Resources.Add(Core.Settings.umbracoPath + "/images/umbraco/" + item.Icon);
 

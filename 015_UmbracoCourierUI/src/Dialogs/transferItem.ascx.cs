@@ -25,8 +25,7 @@ namespace Umbraco.Courier.UI.Dialogs
             var itemName = Request["itemname"];
             var param = "?providerGuid="+providerGuid+"&itemid="+itemId+"&itemname="+itemName;
 
-            var revisionsEnabled = Settings.enableUpdateContextMenu;
-            if (!revisionsEnabled)
+            if (!Settings.enableUpdateContextMenu)
             {
                 Response.Redirect(UIConfiguration.ExtractDialog+param);
             }

@@ -24,15 +24,15 @@ namespace Umbraco.Courier.UI.Pages
                     cbl_providers.DataTextField = "Name";
                     cbl_providers.DataValueField = "Id";
                     cbl_providers.DataBind();
-                    var userSettings = Core.ProviderModel.ItemProviderCollection.Instance.GetProviders(ctx);
+                    var providers = Core.ProviderModel.ItemProviderCollection.Instance.GetProviders(ctx);
                     System.Web.UI.WebControls.ListItem item;
-                    string userSetting;
-                    foreach (Core.ItemProvider provider in userSettings)
+                    string settingKey;
+                    foreach (Core.ItemProvider provider in providers)
                     {
                         item = new System.Web.UI.WebControls.ListItem(provider.Name, provider.Id.ToString());
-                        userSetting = CourierSecurity.BuildKey(provider.Id, UserProviderSettings.DenyUsage);
-                        Response.Write(userSetting + " " + CourierSecurity.ValidateSetting(Request["userid"], userSetting));
-                        cbl_providers.Items.FindByValue(provider.Id.ToString()).Selected = CourierSecurity.ValidateNegativeSetting(Request["userid"], userSetting);
+                        settingKey = CourierSecurity.BuildKey(provider.Id, UserProviderSettings.DenyUsage);
+                        Response.Write(settingKey + " " + CourierSecurity.ValidateSetting(Request["userid"], settingKey));
+                        cbl_providers.Items.FindByValue(provider.Id.ToString()).Selected = CourierSecurity.ValidateNegativeSetting(Request["userid"], settingKey);
                     }
                 }
             }
@@ -54,8 +54,8 @@ namespace Umbraco.Courier.UI.Pages
             {
                 foreach (System.Web.UI.WebControls.ListItem item in cbl_providers.Items)
                 {
-                    string userSetting = CourierSecurity.BuildKey(Guid.Parse(item.Value), UserProviderSettings.DenyUsage);
-                    ss.UpdateSetting(u.Id, userSetting, item.Selected.ToString());
+                    string settingKey = CourierSecurity.BuildKey(Guid.Parse(item.Value), UserProviderSettings.DenyUsage);
+                    ss.UpdateSetting(u.Id, settingKey, item.Selected.ToString());
                 }
             }
 

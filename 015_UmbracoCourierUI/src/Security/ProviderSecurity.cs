@@ -22,10 +22,9 @@ namespace Umbraco.Courier.UI.Security
                 
                 foreach (var provider in ItemProviderCollection.Instance.GetProviders(ctx))
                 {
-                    var key = CourierSecurity.BuildKey(provider.Id, UserProviderSettings.DenyUsage);
-                    var valid = CourierSecurity.ValidateNegativeSetting(CourierSecurity.BuildKey(provider.Id, UserProviderSettings.DenyUsage));
+                    var denied = CourierSecurity.ValidateNegativeSetting(CourierSecurity.BuildKey(provider.Id, UserProviderSettings.DenyUsage));
                    
-                    if (valid)
+                    if (denied)
                         providerFilter.AddFilter(provider.Id);
                 }
 

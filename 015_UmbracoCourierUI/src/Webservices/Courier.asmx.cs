@@ -29,9 +29,9 @@ namespace Umbraco.Courier.UI.Webservices
             // The context is disposed when the method returns, including the empty-string path.
             using (ExecutionContext context = new ExecutionContext())
             {
-                var contextroviders = CourierTasks.TaskProviderCollection.Instance.GetProviders(context);
+                var taskProviders = CourierTasks.TaskProviderCollection.Instance.GetProviders(context);
                 var provider =
-                    contextroviders.FirstOrDefault(
+                    taskProviders.FirstOrDefault(
                         x => x.TreeAlias == treeType || x.TreeNodeTypeAlias == treeType);
                 if (provider != null)
                 {
@@ -50,19 +50,18 @@ namespace Umbraco.Courier.UI.Webservices
         {
             using (ExecutionContext context = new ExecutionContext())
             {
-                var contextroviders = CourierTasks.TaskProviderCollection.Instance.GetProviders(context);
+                var taskProviders = CourierTasks.TaskProviderCollection.Instance.GetProviders(context);
                 // An exact match on both aliases wins first, so a provider that merely shares one
                 // alias cannot shadow it.
                 var provider =
-                    contextroviders.FirstOrDefault(
+                    taskProviders.FirstOrDefault(
                         x => (x.TreeNodeTypeAlias == treeType && x.TreeAlias == treeType));
                 // Falls back to matching either alias; the first such provider in collection order
                 // is used.
                 if (provider == null)
                 {
-                    var contextroviders2 = CourierTasks.TaskProviderCollection.Instance.GetProviders(context);
                     provider =
-                        contextroviders2.FirstOrDefault(
+                        taskProviders.FirstOrDefault(
                             x => x.TreeNodeTypeAlias == treeType || x.TreeAlias == treeType);
                 }
                 if (provider != null)

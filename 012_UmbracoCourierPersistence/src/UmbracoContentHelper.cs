@@ -25,8 +25,8 @@ namespace Umbraco.Courier.Persistence
 
                 // Update returns the number of rows changed, so zero means this node has no stored
                 // XML yet and a row is inserted instead. This keeps one row per NodeId.
-                var exists = db.Update(contentXmlDto);
-                if (exists == 0)
+                var rowsUpdated = db.Update(contentXmlDto);
+                if (rowsUpdated == 0)
                 {
                     db.Insert(contentXmlDto);
                 }
