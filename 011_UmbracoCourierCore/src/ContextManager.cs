@@ -50,11 +50,8 @@ namespace Umbraco.Courier.Core
             {
                 // A context kept across calls (the repository service's session, one request
                 // per call) holds its database session in the global session, not in the request
-                // that opened it; was new ExecutionContext { UniqueId = key }, whose per-request
-                // session wrote each call's rows outside the deployment's transaction.
-                var ctx = new ExecutionContext(key);
-
-                return ctx;
+                // that opened it, so each call's rows go inside the deployment's transaction.
+                return new ExecutionContext(key);
             });
         }
 

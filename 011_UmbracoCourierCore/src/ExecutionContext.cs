@@ -415,8 +415,7 @@ namespace Umbraco.Courier.Core
         public string MapPath(string relativePath)
         {
             this.OnContextActivity();
-            string path = Helpers.IO.MapPath(relativePath, false, this.CurrentFullPath);
-            return path;
+            return Helpers.IO.MapPath(relativePath, false, this.CurrentFullPath);
         }
 
 

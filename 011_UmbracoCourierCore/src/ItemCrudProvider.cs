@@ -123,8 +123,7 @@ namespace Umbraco.Courier.Core
                 return null;
             }
 
-            var provider = ItemCrudProviders[type];
-            return provider;
+            return ItemCrudProviders[type];
         }
 
         public virtual void Initialize(string key)

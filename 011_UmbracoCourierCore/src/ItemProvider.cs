@@ -723,7 +723,6 @@ namespace Umbraco.Courier.Core
         public virtual ItemConflictCollection HandleCompare(Item item)
         {
             var originalItem = item;
-            var itemType = item.GetType();
             // The baseline is this environment's own copy, built by packaging the same id here.
             // This raises the Packaging and Packaged events and calls ResolutionManager just as a
             // real package would.

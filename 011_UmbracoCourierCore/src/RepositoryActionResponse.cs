@@ -64,8 +64,7 @@ namespace Umbraco.Courier.Core
         [EditorBrowsable(EditorBrowsableState.Never)]
         public byte[] GetResource()
         {
-            var res = Convert.FromBase64String(Base64Data);           
-            return res;
+            return Convert.FromBase64String(Base64Data);
         }
 
         /// <summary>

@@ -285,14 +285,12 @@ namespace Umbraco.Courier.Core
 
         private IEnumerable<ItemDataResolverProvider> GetProviders(ExecutionContext ctx)
         {
-            var providers = ItemDataResolverProviderCollection.Instance.GetProviders(ctx);
-            return providers;
+            return ItemDataResolverProviderCollection.Instance.GetProviders(ctx);
         }
 
         private IEnumerable<ResourceDataResolverProvider> GetResourceProviders(ExecutionContext ctx)
         {
-            var providers = ResourceDataResolverProviderCollection.Instance.GetProviders(ctx);
-            return providers;
+            return ResourceDataResolverProviderCollection.Instance.GetProviders(ctx);
         }
 
         #endregion

@@ -144,9 +144,6 @@ namespace Umbraco.Courier.Core
 				return conflicts;
 			}
 
-			var ourEnumerator = GetEnumerator();
-			var theirEnumerator = other.GetEnumerator();
-
 			return conflicts;
 		}
 

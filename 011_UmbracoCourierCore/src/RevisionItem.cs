@@ -140,8 +140,7 @@ namespace Umbraco.Courier.Core
             // reading it before returning.
             using (fs)
             {
-                var item = provider.Deserialize(ItemId, fs);
-                return item;
+                return provider.Deserialize(ItemId, fs);
             }
         }
 

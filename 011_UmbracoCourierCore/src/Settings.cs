@@ -225,14 +225,14 @@ namespace Umbraco.Courier.Core
             dbConn = Context.Current.Settings.GetCoreConfiguration("databaseConnectionString", ConfigurationManager.AppSettings["UmbracoDBDSN"]);
             // Passing a null default selects the string overload. Any null result from ParseInt
             // falls back to 100.
-            BatchSize = Context.Current.Settings.GetCoreConfiguration("batchSize", (string)null).ParseInt(NumberStyles.Any) ?? 100;
-            DebugMode = Context.Current.Settings.GetCoreConfiguration("debugMode", (string)null).ParseBool() ?? false;
-            MapGraph = Context.Current.Settings.GetCoreConfiguration("mapGraph", (string)null).ParseBool() ?? false;
+            BatchSize = Context.Current.Settings.GetCoreConfiguration("batchSize", null).ParseInt(NumberStyles.Any) ?? 100;
+            DebugMode = Context.Current.Settings.GetCoreConfiguration("debugMode", null).ParseBool() ?? false;
+            MapGraph = Context.Current.Settings.GetCoreConfiguration("mapGraph", null).ParseBool() ?? false;
 
             // This should almost always be enabled for data integrity reasons
-            EnableExtractionTracking = Context.Current.Settings.GetCoreConfiguration("enableExtractionTracking", (string)null).ParseBool() ?? true;
-            IgnoreMissingPersistance = Context.Current.Settings.GetCoreConfiguration("ignoreMissingPersistance", (string)null).ParseBool() ?? false;
-            InstantCompareEnabled = Context.Current.Settings.GetCoreConfiguration("instantCompare", (string)null).ParseBool() ?? true;
+            EnableExtractionTracking = Context.Current.Settings.GetCoreConfiguration("enableExtractionTracking", null).ParseBool() ?? true;
+            IgnoreMissingPersistance = Context.Current.Settings.GetCoreConfiguration("ignoreMissingPersistance", null).ParseBool() ?? false;
+            InstantCompareEnabled = Context.Current.Settings.GetCoreConfiguration("instantCompare", null).ParseBool() ?? true;
             // Unlike ParseBool with a fallback, bool.Parse throws on anything other than true or
             // false, and that breaks type initialization.
             LiveEditEnabled = bool.Parse(Context.Current.Settings.GetCoreConfiguration("liveEditEnabled", "true"));
@@ -261,7 +261,7 @@ namespace Umbraco.Courier.Core
 
             // Load the provider settings
             // Caching
-            EnableCaching = Context.Current.Settings.GetCoreConfiguration("cache/enable", (string)null).ParseBool() ?? false;
+            EnableCaching = Context.Current.Settings.GetCoreConfiguration("cache/enable", null).ParseBool() ?? false;
             CacheProviderSettings = Context.Current.Settings.GetConfigurationNode("/configuration/cache/locations");
 
             // Folders

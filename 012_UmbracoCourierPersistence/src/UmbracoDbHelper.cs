@@ -54,7 +54,7 @@ namespace Umbraco.Courier.Persistence
 
             // Before 7.3.0 the public two-argument constructor and CreateDatabaseSchema are used
             // directly, and syntaxProvider is ignored.
-            if (umbracoVersion < new Version(7, 3, 0))
+            if (umbracoVersion < UmbracoCompatibilityHelper.VersionSevenThreeZero)
             {
                 var oldDb = new UmbracoDatabase(connectionString, providerName);
                 oldDb.CreateDatabaseSchema(false);

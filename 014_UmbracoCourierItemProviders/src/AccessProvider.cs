@@ -53,8 +53,7 @@ namespace Umbraco.Courier.ItemProviders
             // access.config travels as a single item with the id "access.config".
             if (UmbracoCompatibilityHelper.UsesAccessRulesInDatabase)
             {
-                var items = this.DatabasePersistence.AvailableItems<PublicAccessEntry>();
-                return items;
+                return this.DatabasePersistence.AvailableItems<PublicAccessEntry>();
             }
             return new List<SystemItem> { new SystemItem { ItemId = this.ExecutionContext.CreateId("access.config", ItemProviderIds.accessItemProviderGuid) } };
         }

@@ -110,7 +110,7 @@ namespace Umbraco.Courier.ItemProviders
                 docTypeId = containerDocType.ItemId.Id;
             }
 
-            // Mended: the type's own provider (was always the document-type provider, which packed a media type as a document type).
+            // The type's own provider, so a media type is packed as a media type.
             documentTypeDependency.ItemId = ExecutionContext.CreateId(docTypeId, ContentTypeItemProviderId);
             documentTypeDependency.Name = ContentTypeDependencyNamePrefix + item.ContentTypeAlias;
             documentTypeDependency.ForceHashCheck = true;

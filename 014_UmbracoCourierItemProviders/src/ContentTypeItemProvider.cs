@@ -130,7 +130,7 @@ namespace Umbraco.Courier.ItemProviders
                     if (UmbracoCompatibilityHelper.TransferContentTypesByUniqueIds)
                     {
                         // Check/add by unique id
-                        // Mended: RetrieveItem<T> (was DocumentType for every T, so media-type compositions were read as document types).
+                        // RetrieveItem<T>, so media-type compositions are read as media types.
                         var masterDocType = DatabasePersistence.RetrieveItem<T>(this.ExecutionContext.CreateId(mct, this.Id));
                         // A composition that cannot be found locally is dropped instead of
                         // producing a dangling dependency.

@@ -45,14 +45,11 @@ namespace Umbraco.Courier.ItemProviders
                                     "IN (SELECT Id FROM umbracoNode WHERE nodeObjectType = '{0}' " +
                                     "OR nodeObjectType = '{1}') " +
                                     "GROUP BY contentNodeId, versionId, propertyTypeId HAVING COUNT(*) > 1 ", UmbracoNodeObjectTypeIds.Document, UmbracoNodeObjectTypeIds.Media);
-            // Mended: the first id was ContentItem (10E2B09F-...), which no document row carries, so documents were never counted.
             var invalidData =  DatabasePersistence.Query<int>(query);
             // A null result is treated as no duplicates.
             var count = invalidData == null ? 0 : invalidData.Count;
 
-            var dataIntegrity = new DataIntegrityItem("InvalidDataCount", count);
-
-            return dataIntegrity;
+            return new DataIntegrityItem("InvalidDataCount", count);
 
         }
 

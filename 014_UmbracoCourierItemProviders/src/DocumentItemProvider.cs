@@ -29,7 +29,7 @@ namespace Umbraco.Courier.ItemProviders
             // the two cache clears above run for every item.
             if (!item.Draft)
             {
-                // Mended: blueprints are never published or unpublished.
+                // Blueprints are never published or unpublished.
                 if (item is Blueprint) { }
                 else if (item.Published)
                 {

@@ -17,7 +17,7 @@ namespace Umbraco.Courier.ItemProviders
             if (dto == null)
                 return null;
 
-            // Mended: Relation overrides both collections as plain properties the persister leaves null (NullReferenceException here and in resource packaging).
+            // Relation overrides both collections as plain properties the persister leaves null.
             dto.Dependencies = dto.Dependencies ?? new DependencyCollection(dto.ItemId);
             dto.Resources = dto.Resources ?? new ResourceCollection(dto.ItemId);
             dto.Dependencies.Add(dto.ChildId.ToString(), ItemProviderIds.documentItemProviderGuid);

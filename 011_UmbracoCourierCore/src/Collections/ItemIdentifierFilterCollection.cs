@@ -19,8 +19,7 @@ namespace Umbraco.Courier.Core.Collections
         public static ItemIdentifierFilterCollection Load(string file)
         {
             byte[] data = File.ReadAllBytes(file);
-            var output = Serializer.Deserialize<ItemIdentifierFilterCollection>(data);
-            return output;
+            return Serializer.Deserialize<ItemIdentifierFilterCollection>(data);
         }
 
         public void Save(string file)
@@ -36,10 +35,10 @@ namespace Umbraco.Courier.Core.Collections
         public static ItemIdentifierFilterCollection DeveloperDataOnly()
         {
             var output = new ItemIdentifierFilterCollection();
-            output.AddFilter(new Guid("d8e6ad83-e73a-11df-9492-0800200c9a66"));
-            output.AddFilter(new Guid("e0472594-e73b-11df-9492-0800200c9a66"));
-            output.AddFilter(new Guid("e047259a-e73b-11df-9492-0800200c9a66"));
-            output.AddFilter(new Guid("d8e6ad87-e73a-11df-9492-0800200c9a66"));
+            output.AddFilter(ItemProviderIds.documentItemProviderGuid);
+            output.AddFilter(ItemProviderIds.propertyDataItemProviderGuid);
+            output.AddFilter(ItemProviderIds.mediapropertyDataItemProviderGuid);
+            output.AddFilter(ItemProviderIds.mediaItemProviderGuid);
             return output;
         }
         #endregion

@@ -220,8 +220,7 @@ namespace Umbraco.Courier.Core.Configuration
 
             }
 
-            var result = node.GetNodeValue();
-            return result;
+            return node.GetNodeValue();
         }
 
         public virtual bool GetConfigurationNodeValue(string xpath, bool defaultValue)
@@ -284,8 +283,7 @@ namespace Umbraco.Courier.Core.Configuration
         {
             // providerType is joined into the XPath unescaped, so it must be a valid element name.
             string xpath = "/configuration/itemProviders/" + providerType;
-            XmlNode node = this.GetConfigurationNode(xpath);
-            return node;
+            return this.GetConfigurationNode(xpath);
         }
 
         public virtual XmlNode GetItemProviderConfiguration(ItemProvider providerType)

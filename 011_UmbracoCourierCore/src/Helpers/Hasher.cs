@@ -209,8 +209,7 @@ namespace Umbraco.Courier.Core.Helpers
                     if (type != typeof(HashIgnoreAttribute)) return false;
 
                     var attribute = ((HashIgnoreAttribute)x);
-                    var shouldIgnore = attribute.ShouldIgnoreHash(p);
-                    return shouldIgnore;
+                    return attribute.ShouldIgnoreHash(p);
                 });
 
             return !ignoreAttributes.Any();

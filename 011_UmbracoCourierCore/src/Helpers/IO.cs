@@ -121,8 +121,7 @@ namespace Umbraco.Courier.Core.Helpers
 
             using (var stream = new FileStream(absolutePath, FileMode.Open, FileAccess.Read))
             {
-                var hash = CheckSum(stream, normalizeLineEndings);
-                return hash;
+                return CheckSum(stream, normalizeLineEndings);
             }
         }
 
@@ -174,9 +173,7 @@ namespace Umbraco.Courier.Core.Helpers
         {
             // BaseDirectory is used with any trailing separator removed, so callers can append the
             // separator themselves.
-            var rootDir = !string.IsNullOrEmpty(Context.Current.BaseDirectory) ? Context.Current.BaseDirectory.TrimEnd(DirSepChar) : GetRootDirectorySafe();
-
-            return rootDir;
+            return !string.IsNullOrEmpty(Context.Current.BaseDirectory) ? Context.Current.BaseDirectory.TrimEnd(DirSepChar) : GetRootDirectorySafe();
         }
 
         public static bool HasHttpContextAvailable()
@@ -672,8 +669,7 @@ namespace Umbraco.Courier.Core.Helpers
             string cleanPath = path.TrimStart('~', '/').Replace('/', DirSepChar);
 
             // Combine and return
-            var finalRelativePath = rootDir + DirSepChar + cleanPath;
-            return finalRelativePath;
+            return rootDir + DirSepChar + cleanPath;
         }
 
 

@@ -43,8 +43,7 @@ namespace Umbraco.Courier.Core.ProviderModel
 		{
 			// Always goes through the singleton Instance, so a collection built from a supplied
 			// map still resolves the default from the discovered providers.
-			var defaultProvider = Instance.GetProvider(new Guid("{E0472598-E73B-11DF-9492-0800200C9A67}"), executionContext);
-			return defaultProvider;
+			return Instance.GetProvider(new Guid("{E0472598-E73B-11DF-9492-0800200C9A67}"), executionContext);
 		}
 
         /// <summary>

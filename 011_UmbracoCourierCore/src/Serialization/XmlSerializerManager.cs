@@ -44,8 +44,7 @@ namespace Umbraco.Courier.Core.Serialization
             var serializer = TypeSerializers.GetOrAdd(typeof(T), type => new XmlSerializer(type));
             using (var ms = new MemoryStream(serializedObject))
             {
-                var item = (T)serializer.Deserialize(ms);
-                return item;
+                return (T)serializer.Deserialize(ms);
 
             }
 
@@ -58,8 +57,7 @@ namespace Umbraco.Courier.Core.Serialization
             // directly.
             if (inputStream.CanSeek)
                 inputStream.Position = 0;
-            T item = (T)serializer.Deserialize(inputStream);
-            return item;
+            return (T)serializer.Deserialize(inputStream);
         }
 
         public void GetIdentifier(ExecutionContext ctx, Stream courierFileContent, ref ItemIdentifier itemid, ref string name)

@@ -63,8 +63,7 @@ namespace Umbraco.Courier.Core.Services
         {
             using (var repo = _repoStorage.GetByAlias(repository))
             {
-                var revisions = repo.Provider.GetAvailableRevisions();
-                return revisions;
+                return repo.Provider.GetAvailableRevisions();
             }
         }
 
@@ -75,8 +74,7 @@ namespace Umbraco.Courier.Core.Services
         {
             using (var storage = new RevisionStorage(_ctx))
             {
-                var localRevisions = storage.GetAllLocalRevisions();
-                return localRevisions;
+                return storage.GetAllLocalRevisions();
             }
         }
 

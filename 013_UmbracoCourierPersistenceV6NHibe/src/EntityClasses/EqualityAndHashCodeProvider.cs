@@ -23,7 +23,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.EntityClasses
             // A null or differently typed argument falls through to false below, so entities of
             // two mapped types never compare equal.
             var compareTo = obj as T;
-            if ((T)compareTo == (T)null)
+            if (compareTo == null)
             {
                 return false;
             }

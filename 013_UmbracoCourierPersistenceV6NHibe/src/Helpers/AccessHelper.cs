@@ -98,8 +98,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 
         public IList<UmbracoAccess> All(ISession session)
         {
-            var record = session.CreateCriteria<UmbracoAccess>().List<UmbracoAccess>();
-            return record;
+            return session.CreateCriteria<UmbracoAccess>().List<UmbracoAccess>();
         }
 
         /// <summary>

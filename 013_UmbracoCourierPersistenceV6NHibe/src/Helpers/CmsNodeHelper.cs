@@ -172,8 +172,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 
             if (id != 0)
             {
-                var node = session.Get<UmbracoNode>(id);
-                return node;
+                return session.Get<UmbracoNode>(id);
             }
             return null;
         }
@@ -247,8 +246,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
         {
             if (id == 0) { return null; }
 
-            var node = session.Get<UmbracoNode>(id);
-            return node;
+            return session.Get<UmbracoNode>(id);
         }
 
         public UmbracoNode GetNode(ItemIdentifier itemId, ISession session)

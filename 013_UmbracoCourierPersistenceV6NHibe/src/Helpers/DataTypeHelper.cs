@@ -30,8 +30,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
             _nodeHelper = new CmsNodeHelper(executionContext);
             _systemDataTypes = new Lazy<IEnumerable<Type>>(() =>
             {
-                var types = TypeFinder.FindClassesOfType<IDataType>();
-                return types;
+                return TypeFinder.FindClassesOfType<IDataType>();
             });
         }
 
@@ -86,8 +85,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
                     .CreateCriteria("UmbracoNode", "un", global::NHibernate.SqlCommand.JoinType.InnerJoin)
                     .Add(Restrictions.Eq("un.NodeObjectType", UmbracoNodeObjectTypeIds.DataType));
 
-            var ret = dataTypeCriteria.List<CmsDataType>();
-            return ret;
+            return dataTypeCriteria.List<CmsDataType>();
         }
 
         /// <summary>
@@ -258,8 +256,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
         {
             try
             {
-                var obj = Activator.CreateInstance(t) as IDataType;
-                return obj;
+                return Activator.CreateInstance(t) as IDataType;
             }
             catch (Exception ex)
             {

@@ -183,8 +183,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 				critera = critera.Add(Restrictions.Eq("Parent", id));
 			else
 				critera = critera.Add(Restrictions.IsNull("Parent"));
-			var items = critera.List<CmsDictionary>();
-			return items;
+			return critera.List<CmsDictionary>();
 		}
 
 		public bool HasChildren(Guid id, ISession session)
@@ -327,8 +326,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 		public IList<UmbracoLanguage> GetAllLanguages(ISession session)
 		{
 			if (session == null) throw new ArgumentNullException("session");
-			var languages = session.CreateCriteria<UmbracoLanguage>().List<UmbracoLanguage>();
-			return languages;
+			return session.CreateCriteria<UmbracoLanguage>().List<UmbracoLanguage>();
 		}
 
 		/// <summary>

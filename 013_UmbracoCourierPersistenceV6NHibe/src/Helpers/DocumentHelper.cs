@@ -282,9 +282,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
                 .Add(Restrictions.Eq("un.UniqueId", id)).Add(Restrictions.Eq("cd.Published", true))
                 .AddOrder(Order.Desc("c.id")).SetMaxResults(1);
 
-            CmsDocument cmsDocument = cmsQuery.UniqueResult<CmsDocument>();
-
-            return cmsDocument;
+            return cmsQuery.UniqueResult<CmsDocument>();
         }
 
         public CmsDocument GetNewestVersion(Guid id, ISession session)
@@ -306,8 +304,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
                 .AddOrder(Order.Desc("c.id")).SetMaxResults(1);
             // Ordering by descending version id with a single result picks the latest row if more
             // than one is flagged as newest.
-            CmsDocument cmsDocument = cmsQuery.UniqueResult<CmsDocument>();
-            return cmsDocument;
+            return cmsQuery.UniqueResult<CmsDocument>();
         }
 
         [Obsolete("This is no longer used")]

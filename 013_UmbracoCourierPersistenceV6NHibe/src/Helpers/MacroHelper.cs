@@ -127,8 +127,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
             var criteria = session.CreateCriteria<CmsMacro>("un")
                                     .AddOrder(Order.Asc("MacroName"));
 
-            IList<CmsMacro> existing = criteria.List<CmsMacro>();
-            return existing;
+            return criteria.List<CmsMacro>();
 
         }
 
@@ -198,7 +197,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
             destination.MacroCacheByPage = source.CacheByPage;
             destination.MacroCachePersonalized = source.CachePersonalized;
             destination.MacroDontRender = !source.RenderContent;
-            destination.MacroName = ((Item)source).Name;
+            destination.MacroName = source.Name;
             destination.MacroPython = source.DLRScript;
             destination.MacroRefreshRate = source.RefreshRate;
             destination.MacroScriptAssembly = source.Assembly;

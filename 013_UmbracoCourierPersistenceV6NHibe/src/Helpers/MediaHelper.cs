@@ -71,7 +71,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
 
         public CmsContentVersion Create(Media media, ISession session)
         {
-            var version = base.Create((ContentBase)media, session);
+            var version = base.Create(media, session);
             var node = version.CmsContent.UmbracoNode;
             if (UmbracoCompatibilityHelper.HasCmsMediaOptimizations)
             {

@@ -44,32 +44,26 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
                                   .CreateCriteria("UmbracoNode", "un", JoinType.InnerJoin)
                                   .Add(Restrictions.Eq("un.Id", ct.UmbracoNode.Id));
 
-            var results = criteria.List<CmsMemberType>();
-
-            return results;
+            return criteria.List<CmsMemberType>();
         }
 
         public CmsContentType GetMemberTypeByAlias(string alias, ISession session)
         {
             // The alias is matched on every content type, not just member types, and the first row
             // is returned; the result is null when nothing matches.
-            var propertys = session.CreateCriteria<CmsContentType>("ct")
+            return session.CreateCriteria<CmsContentType>("ct")
                                    .Add(Restrictions.Eq("ct.Alias", alias))
                                    .SetMaxResults(1).UniqueResult<CmsContentType>();
-
-            return propertys;
         }
 
         public IList<CmsContentType> GetAllMemberTypes(ISession session)
         {
             // The inner join on the node limits results to member types, since every kind of
             // content type shares the same table.
-            var propertys = session.CreateCriteria<CmsContentType>("ct")
+            return session.CreateCriteria<CmsContentType>("ct")
                                               .CreateCriteria("UmbracoNode", "un", JoinType.InnerJoin)
                                               .Add(Restrictions.Eq("un.NodeObjectType", UmbracoNodeObjectTypeIds.MemberType))
                                               .List<CmsContentType>();
-
-            return propertys;
         }
 
         /// <summary>

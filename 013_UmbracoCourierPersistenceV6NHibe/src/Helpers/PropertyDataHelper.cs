@@ -134,9 +134,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
             }
 
             
-            var results = criteria.List<CmsPropertyData>();
-
-            return results;
+            return criteria.List<CmsPropertyData>();
         }
 
 

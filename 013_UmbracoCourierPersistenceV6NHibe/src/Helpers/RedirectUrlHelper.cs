@@ -22,8 +22,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
         /// </summary>
         public UmbracoRedirectUrl Create(RedirectUrl item, ISession session)
         {
-            var urlValue = Map(item);
-            return urlValue;
+            return Map(item);
         }
 
         public UmbracoRedirectUrl Get(string id, ISession session)

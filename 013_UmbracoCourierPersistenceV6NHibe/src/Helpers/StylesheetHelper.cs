@@ -47,13 +47,11 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
                     .UniqueResult<CmsStylesheet>();
             }
 
-            var sts = session.CreateCriteria<CmsStylesheet>("ss")
+            return session.CreateCriteria<CmsStylesheet>("ss")
                 .CreateCriteria("UmbracoNode", "un")
                 .Add(Restrictions.Eq("un.Text", alias))
                 .SetMaxResults(1)
                 .UniqueResult<CmsStylesheet>();
-
-            return sts;
 
         }
 
@@ -61,9 +59,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
         {
             // Properties are found through their node's parent, so the id must be the stylesheet's
             // node id.
-            var sts = session.Query<CmsStylesheetProperty>().Where(x => x.UmbracoNode.ParentUmbracoNode.Id == id).ToList();
-
-            return sts;
+            return session.Query<CmsStylesheetProperty>().Where(x => x.UmbracoNode.ParentUmbracoNode.Id == id).ToList();
         }
 
         public CmsStylesheet Update(Stylesheet css, CmsStylesheet stylesheet, ISession session)

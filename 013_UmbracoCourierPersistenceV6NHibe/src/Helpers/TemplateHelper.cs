@@ -122,8 +122,7 @@ namespace Umbraco.Courier.Persistence.V6.NHibernate.Helpers
         {
             // Spaces are removed from the alias, so "My Page" maps to "/My.master" under the
             // master pages path.
-            var path = Settings.masterpagesPath + "/" + template.Alias.Replace(" ", "") + ".master";
-            return path;
+            return Settings.masterpagesPath + "/" + template.Alias.Replace(" ", "") + ".master";
         }
 
         public CmsTemplate Update(Template template, CmsTemplate t, ISession session)

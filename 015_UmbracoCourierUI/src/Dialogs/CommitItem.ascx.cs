@@ -596,8 +596,7 @@ namespace Umbraco.Courier.UI.Dialogs
                 if (repo == null)
                     return null;
 
-                var provider = repo.Provider;
-                return provider;
+                return repo.Provider;
             }
         }
 
@@ -611,8 +610,7 @@ namespace Umbraco.Courier.UI.Dialogs
             {
                 using (var storage = new RevisionStorage(context))
                 {
-                    var revision = storage.GetFromDirectory(id, id);
-                    return revision;
+                    return storage.GetFromDirectory(id, id);
                 }
             }
         }

@@ -83,7 +83,7 @@ namespace Umbraco.Courier.UI.Pages
             {
                 var defaultRepo = RepositoryProviderCollection.Instance.GetDefault(ctx);
                 IExtractionTarget target = null;
-                using (target = string.IsNullOrEmpty(destination) ? (IExtractionTarget)defaultRepo : __getHashTarget(destination, ctx))
+                using (target = string.IsNullOrEmpty(destination) ? defaultRepo : __getHashTarget(destination, ctx))
                 {
                     if (id.StartsWith("/"))
                     {
@@ -144,9 +144,7 @@ namespace Umbraco.Courier.UI.Pages
             var rs = new RepositoryStorage(ctx);
             var repo = rs.GetByAlias(source);
 
-            var provider = repo.Provider;
-
-            return (IExtractionTarget)provider;
+            return repo.Provider;
         }
         #endregion
 

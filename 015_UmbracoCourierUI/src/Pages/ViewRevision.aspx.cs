@@ -116,9 +116,8 @@ namespace Umbraco.Courier.UI.Pages
                         var provider = new PackagedNetworkShareProvider();
                         var revision = provider.GetRevision(revisionFolder, UploadPackageField.FileContent);
                         // The revision's mapped folder, so the old revision is cleared before the upload.
-                        var outputDirectory = _revisionPath;
-                        if (Directory.Exists(outputDirectory))
-                            Directory.Delete(outputDirectory, true);
+                        if (Directory.Exists(_revisionPath))
+                            Directory.Delete(_revisionPath, true);
                         
                         storage.Save(revision, revisionFolder);
                     }
@@ -173,9 +172,6 @@ namespace Umbraco.Courier.UI.Pages
             using (var ctx = new ExecutionContext())
             using (var manager = new Core.Extraction.RevisionExtraction(ctx, new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), Request.QueryString["revision"]))
             {
-                var revisionFolder = Request.QueryString["revision"];
-                
-
                 var directoryToOutput = Path.Combine(_revisionPath, Settings.ResourcesFolderName);
                 var filePath = Path.Combine(directoryToOutput, "graph.xml");
                 if (!Directory.Exists(directoryToOutput))
@@ -200,8 +196,6 @@ namespace Umbraco.Courier.UI.Pages
             using (var ctx = new ExecutionContext())
             using (var manager = new Core.Extraction.RevisionExtraction(ctx, new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), new Repository(RepositoryProviderCollection.Instance.GetDefault(ctx)), Request.QueryString["revision"]))
             {
-                var revisionFolder = Request.QueryString["revision"];
-
                 var directoryToOutput = Path.Combine(_revisionPath, Settings.ResourcesFolderName);
                 var filePath = Path.Combine(directoryToOutput, "mindmap.bmd");
                 if(!Directory.Exists(directoryToOutput))
@@ -225,8 +219,7 @@ namespace Umbraco.Courier.UI.Pages
             try
             {
                 var fs = new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                long lLength = fs.Length;
-                var bBuffer = new byte[(int)lLength];
+                var bBuffer = new byte[(int)fs.Length];
 
                 fs.Read(bBuffer, 0, (int)fs.Length);					
                 fs.Close();

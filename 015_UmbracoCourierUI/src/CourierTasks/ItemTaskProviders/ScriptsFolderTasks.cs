@@ -21,8 +21,7 @@ namespace Umbraco.Courier.UI.CourierTasks.ItemTaskProviders
         /// </summary>
         public override string GetItemIdentifier(object treeNodeId)
         {
-            string id = "~/scripts/" + treeNodeId.ToString();
-            return id;
+            return "~/scripts/" + treeNodeId.ToString();
         }
     }
 }

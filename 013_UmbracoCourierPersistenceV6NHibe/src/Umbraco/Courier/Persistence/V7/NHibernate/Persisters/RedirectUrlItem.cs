@@ -104,8 +104,7 @@ namespace Umbraco.Courier.Persistence.V7.NHibernate.Persisters
             {
                 return null;
             }
-            var url = RedirectUrlHelper.Map(redirect, itemId);
-            return url;
+            return RedirectUrlHelper.Map(redirect, itemId);
         }
     }
 }
