@@ -15,9 +15,7 @@ namespace Umbraco.Forms.Data
         /// </summary>
         public static string TransformXML(XmlNode xml, string xsltFile, Dictionary<string,object> settings)
         {
-            string xsltsLocation = xsltFile;
-           
-            using (var stream = FileSystemProviderManager.Current.GetFileSystemProvider<MediaFileSystem>().OpenFile(xsltsLocation))
+            using (var stream = FileSystemProviderManager.Current.GetFileSystemProvider<MediaFileSystem>().OpenFile(xsltFile))
             {
                
 
@@ -28,11 +26,11 @@ namespace Umbraco.Forms.Data
                     XslCompiledTransform template = new XslCompiledTransform(true);
        
                     //trust settings
-                    XsltSettings settings2 = new XsltSettings()
+                    XsltSettings xsltSettings = new XsltSettings()
                     {
                         EnableScript = false
                     };
-                    template.Load(reader, settings2, null);
+                    template.Load(reader, xsltSettings, null);
 
                     // "records" is added first, so a settings key named "records" makes Add throw;
                     // null settings pass only the records.

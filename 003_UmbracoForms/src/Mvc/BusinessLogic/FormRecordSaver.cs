@@ -17,7 +17,7 @@ namespace Umbraco.Forms.Mvc.BusinessLogic
     {
         public static FormSaveData HandleContourFormSubmit(Guid FormId, string recordId, int formStep, int currentPageId, ControllerContext context, bool previousClicked)
         {
-            FormSaveData aux = new FormSaveData();
+            FormSaveData saveData = new FormSaveData();
             Form form;
             Dictionary<Guid, List<object>> values = new Dictionary<Guid, List<object>>();
             using (RecordStorage storage = new RecordStorage())
@@ -101,17 +101,17 @@ namespace Umbraco.Forms.Mvc.BusinessLogic
                         {
                             service.PreviousPage();
                         }
-                        aux.RecordId = record.Id;
+                        saveData.RecordId = record.Id;
                     }
                 }
             }
-            aux.Form = form;
-            return aux;
+            saveData.Form = form;
+            return saveData;
         }
 
         public static FormSaveData HandleContourFormSubmitWithoutRSStorage(Guid FormId, string recordId, int formStep, int currentPageId, ControllerContext context, bool previousClicked, bool storeRecord)
         {
-            FormSaveData aux = new FormSaveData();
+            FormSaveData saveData = new FormSaveData();
             Form form;
             Dictionary<Guid, List<object>> values = new Dictionary<Guid, List<object>>();
             using (RecordStorage storage = new RecordStorage())
@@ -222,12 +222,12 @@ namespace Umbraco.Forms.Mvc.BusinessLogic
                         {
                             service.PreviousPage();
                         }
-                        aux.RecordId = record.Id;
+                        saveData.RecordId = record.Id;
                     }
                 }
             }
-            aux.Form = form;
-            return aux;
+            saveData.Form = form;
+            return saveData;
         }
     }
 }
