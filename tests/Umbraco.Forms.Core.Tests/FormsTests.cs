@@ -242,9 +242,11 @@ public class RecordsViewerTests
             var page = viewer.GetPagedXmlRecords(1, 1, -1, Sorting.ascending, form, null, since, new XmlDocument());
             Assert.Equal("3", page.Attributes["totalRecords"].Value);
             Assert.Equal(new[] { ids[1] }, XmlHelper.XmlToRecords(page).Select(r => r.Id));
+            Assert.Equal(new[] { ids[2] }, XmlHelper.XmlToRecords(viewer.GetPagedXmlRecords(2, 2, -1, Sorting.ascending, form, null, since, new XmlDocument())).Select(r => r.Id));
 
             Assert.Empty(XmlHelper.XmlToRecords(viewer.GetXmlRecords(form, -1, new System.Collections.Generic.List<FormState> { FormState.WaitingForApproval }, new XmlDocument())));
             Assert.Equal(2, viewer.GetRecords(2, 0, form).Count);
+            Assert.Equal(new[] { ids[0] }, viewer.GetRecords(2, 1, form).Select(r => r.Id));
 
             var xslt = Path.Combine(_host.Folder, "count.xslt");
             File.WriteAllText(xslt, "<xsl:stylesheet version=\"1.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\"><xsl:output method=\"text\"/>" +

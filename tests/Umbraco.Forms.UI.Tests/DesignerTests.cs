@@ -65,5 +65,11 @@ public class DesignerTests
         Assert.Equal(new[] { "Blue", "Green" }, values.Select(v => v.Value));
         Assert.Equal(blue.Id, values[0].Id);
         Assert.False(string.IsNullOrEmpty((string)values[1].Id));
+
+        // a dropdown without a prevalue source (imported from another site) is drawn as one with none
+        var editor = new Umbraco.Forms.UI.Usercontrols.EditForm();
+        var imported = new Field { FieldTypeId = TestForms.DropDown };
+        Assert.Equal(editor.GetPrevalueAttributes(colour), editor.GetPrevalueAttributes(imported));
+        Assert.Equal(editor.PreValueEdit(colour), editor.PreValueEdit(imported));
     }
 }

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace Umbraco.Forms.UI.Pages
 {
-    public partial class FeedProxy : System.Web.UI.Page
+    public partial class FeedProxy : umbraco.BasePages.UmbracoEnsuredPage
     {
         protected void Page_Load(object sender, EventArgs e)
         {

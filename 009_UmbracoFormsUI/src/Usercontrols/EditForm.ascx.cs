@@ -222,16 +222,14 @@ namespace Umbraco.Forms.UI.Usercontrols
                 lbl.Text = "*";
             }
             
-            // The prevalue list is bound only when the field type supports prevalues and a source
-            // is assigned.
+            // The prevalue list is bound only when the field type supports prevalues. A field
+            // without a source shows its own values, as one with no prevalues source, so that a
+            // save keeps them.
             if (field.FieldType.SupportsPrevalues)
             {
-                if (field.PreValueSource != null)
-                {
-                    var prevalues = (Repeater)e.Item.FindControl("rptPrevalues");
-                    prevalues.DataSource = field.PreValueSource.Type.GetPreValues(field);
-                    prevalues.DataBind();
-                }
+                var prevalues = (Repeater)e.Item.FindControl("rptPrevalues");
+                prevalues.DataSource = (field.PreValueSource ?? FieldPreValueSource.GetDefaultProvider()).Type.GetPreValues(field);
+                prevalues.DataBind();
             }
 
             var additionalSetttings = (Repeater)e.Item.FindControl("rptAdditionalSettings");
@@ -268,19 +266,21 @@ namespace Umbraco.Forms.UI.Usercontrols
 
         /// <summary>
         /// Builds an attribute fragment for the markup, for example ` type="&lt;source id&gt;"
-        /// crud="1" `. The no-prevalues source gives type="" and crud is always 0 or 1.
+        /// crud="1" `. The no-prevalues source, and a field without a source, give type="" and
+        /// crud is always 0 or 1.
         /// </summary>
         public string GetPrevalueAttributes(Field f)
         {
             if (f.FieldType.SupportsPrevalues)
             {
+                var preValueSource = f.PreValueSource ?? FieldPreValueSource.GetDefaultProvider();
                 var typeId = string.Empty;
-                if (f.PreValueSource.Id != new Guid("9FFD217D-C8DF-4A59-9C9A-690A6F389DC4")) //No prevalues
+                if (preValueSource.Id != new Guid("9FFD217D-C8DF-4A59-9C9A-690A6F389DC4")) //No prevalues
                 {
-                    typeId = f.PreValueSource.Id.ToString();
+                    typeId = preValueSource.Id.ToString();
                 }
 
-                var supportsCrud = typeof(IFieldPreValueCrudSupport).IsAssignableFrom(f.PreValueSource.Type.GetType());
+                var supportsCrud = typeof(IFieldPreValueCrudSupport).IsAssignableFrom(preValueSource.Type.GetType());
 
                 return string.Concat(" type=\"", typeId, "\" crud=\"", Convert.ToInt32(supportsCrud), "\" ");
             }
@@ -299,13 +299,13 @@ namespace Umbraco.Forms.UI.Usercontrols
 
         /// <summary>
         /// Returns an empty string to show the prevalue editor. Otherwise it returns an inline
-        /// style that hides it.
+        /// style that hides it. A field without a source is edited as one with no prevalues.
         /// </summary>
         public string PreValueEdit(Field fld)
         {
             if (fld.FieldType.SupportsPrevalues)
             {
-                if (typeof(IFieldPreValueCrudSupport).IsAssignableFrom(fld.PreValueSource.Type.GetType()))
+                if (typeof(IFieldPreValueCrudSupport).IsAssignableFrom((fld.PreValueSource ?? FieldPreValueSource.GetDefaultProvider()).Type.GetType()))
                 {
                     //supports prevalue creation and editing
                     return string.Empty;

@@ -13,7 +13,8 @@ namespace Umbraco.Forms.Mvc.Attributes
         {
             if (filterContext.HttpContext.Request.Form[CHALLENGE_FIELD_KEY] == null)
             {
-                filterContext.ActionParameters["CaptchaIsValid"] = true;
+                // No answer was posted: only a form with a captcha field reads this, and fails it.
+                filterContext.ActionParameters["CaptchaIsValid"] = false;
                 return;
             }
             string challenge = filterContext.HttpContext.Request.Form[CHALLENGE_FIELD_KEY];

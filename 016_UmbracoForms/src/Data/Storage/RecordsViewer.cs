@@ -56,9 +56,8 @@ namespace Umbraco.Forms.Data.Storage{
         {
             XmlDocument myXmlDocument = new XmlDocument();
 
-            string sql = this.XmlRecordsSQL(form, -1, page, maxNumber, States, "", "", "");           
-
-            return XmlHelper.XmlToRecords(this.XmlRecordReader(sql, form, DateTime.Now.Subtract(new TimeSpan(10000, 0, 0, 0, 0)), myXmlDocument));
+            // page counts from 0, as for a data source; the paged read takes its start index.
+            return XmlHelper.XmlToRecords(GetPagedXmlRecordsFromStorage(page * maxNumber, maxNumber, -1, sortOrder, form, States, DateTime.Now.Subtract(new TimeSpan(10000, 0, 0, 0, 0)), myXmlDocument));
         }
 
         private List<Record> GetRecordsFromDataSource(int maxNumber, int page, Form form, Sorting sortOrder, List<FormState> States)
@@ -165,10 +164,11 @@ namespace Umbraco.Forms.Data.Storage{
                 if (startIndex > 0)
                 {
                     // SQL Server paging: baseSQL takes the first startIndex+lenght rows in the
-                    // requested order. The middle query keeps the last lenght of those by
-                    // reversing the order, and the outer query restores the requested order. For
-                    // example, startIndex 20 and lenght 10 give TOP(30) and then rows 21 to 30.
-                    sql = string.Format("SELECT created,id,form,xml,page FROM (\r\n                            SELECT TOP {0} created, id, Form, xml, page FROM (\r\n                            {1} ) AS newtbl ORDER BY created {2}) AS derivedtbl_1 \r\n                            ORDER BY created {3};", lenght.ToString(), baseSQL, reverseOrder, order);
+                    // requested order. The middle query keeps the rows of those after startIndex
+                    // by reversing the order, and the outer query restores the requested order. For
+                    // example, startIndex 20 and lenght 10 give TOP(30) and then rows 21 to 30; with
+                    // 25 rows in all, the middle query keeps only rows 21 to 25.
+                    sql = string.Format("SELECT created,id,form,xml,page FROM (\r\n                            SELECT TOP {0} created, id, Form, xml, page FROM (\r\n                            {1} ) AS newtbl ORDER BY created {2}) AS derivedtbl_1 \r\n                            ORDER BY created {3};", Math.Max(0, Math.Min(lenght, totalRecords - startIndex)).ToString(), baseSQL, reverseOrder, order);
                 }
                 else
                 {

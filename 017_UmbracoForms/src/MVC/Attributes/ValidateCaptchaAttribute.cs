@@ -12,8 +12,8 @@ namespace Umbraco.Forms.Mvc.Attributes
         {
             if(filterContext.HttpContext.Request.Form[CHALLENGE_FIELD_KEY]==null)
             {
-                //No captcha so just allow form to be submitted
-                filterContext.ActionParameters["CaptchaIsValid"] = true;
+                //No answer posted: only a form with a captcha field reads this, and fails it
+                filterContext.ActionParameters["CaptchaIsValid"] = false;
                 return;
             }
 
