@@ -188,8 +188,8 @@ namespace Umbraco.Courier.Core
             // One context per manager. processQueue hands it to every provider, and Load sets its
             // RevisionName.
             m_context = new ExecutionContext();
-            // Holds the settings manager read at construction. init later replaces m_Settings, but
-            // it does not update this reference.
+            // Holds the settings manager read at construction. init replaces it when the revision's
+            // settings folder holds its own settings.config.
             m_context.SettingsManager = m_Settings;
         }
 
@@ -474,8 +474,11 @@ namespace Umbraco.Courier.Core
             Directory.CreateDirectory(revisionFolder());
             Directory.CreateDirectory(settingsFolder());
 
-            // there may be new settings.config, so make sure we copy it and reload settings manager
+            // there may be new settings.config, so reload settings manager from it and hand it to
+            // the context
             m_Settings = new Umbraco.Courier.Core.Configuration.SettingsManager(Path.Combine(settingsFolder(), "settings.config"));
+            if (File.Exists(m_Settings.PrimarySettingsFile))
+                m_context.SettingsManager = m_Settings;
 
             // The log is started inside the output folder, so it must come after the folders are
             // created.

@@ -150,6 +150,10 @@ namespace Umbraco.Courier.Persistence
 			// does nothing.
 			if (_umbracoContext != null)
 			{
+				// need to flush the batched server messenger if it's enabled, while the
+				// temporary context that holds the batch is still in place
+				FlushBatchedWebMessenger();
+
 				//reset the http context back to null
 				HttpContext.Current = null;
 
@@ -162,10 +166,6 @@ namespace Umbraco.Courier.Persistence
 				{
 					_logError("An error occurred disposing UmbracoContext", ex);
 				}
-				
-				// need to flush the batched server messenger if it's enabled
-
-				FlushBatchedWebMessenger();
 			}
 		}
 	}

@@ -556,12 +556,10 @@ namespace Umbraco.Courier.Core.Extraction
                 {
                     PopulateGraphNodeReference(node);
                 }
-                // A node whose item cannot be loaded is passed over silently. It is not marked
-                // processed, so unless it is marked elsewhere the graph cannot complete and the
-                // next pass throws.
+                // A node whose item cannot be loaded is passed over silently, and marked
+                // processed as above.
                 if (node.ReferenceItem == null)
                 {
-                    // See above.
                     ExtractionGraph.MarkAsProcessed(node.ItemId);
                     continue;
                 }

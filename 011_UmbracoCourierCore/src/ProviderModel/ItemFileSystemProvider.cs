@@ -145,9 +145,9 @@ namespace Umbraco.Courier.Core.ProviderModel {
                     else
                         File.WriteAllBytes(path, contents);
                 } catch (Exception ex) {
-                    // Any failure is logged and swallowed; callers get no exception and cannot
-                    // tell whether the file was written.
+                    // Any failure is logged and thrown on, so callers know the file was not written.
                     Umbraco.Courier.Core.Helpers.Logging._Error("Tried saving " + path + " to: " + Environment.NewLine + absPath + Environment.NewLine + "Folder: " + dirPath + Environment.NewLine + ex.ToString());
+                    throw;
                 }
             }
         }
