@@ -228,7 +228,7 @@ namespace Umbraco.Forms.UI.Usercontrols
             if (field.FieldType.SupportsPrevalues)
             {
                 var prevalues = (Repeater)e.Item.FindControl("rptPrevalues");
-                prevalues.DataSource = (field.PreValueSource ?? FieldPreValueSource.GetDefaultProvider()).Type.GetPreValues(field);
+                prevalues.DataSource = PreValueSourceOf(field).Type.GetPreValues(field);
                 prevalues.DataBind();
             }
 
@@ -273,7 +273,7 @@ namespace Umbraco.Forms.UI.Usercontrols
         {
             if (f.FieldType.SupportsPrevalues)
             {
-                var preValueSource = f.PreValueSource ?? FieldPreValueSource.GetDefaultProvider();
+                var preValueSource = PreValueSourceOf(f);
                 var typeId = string.Empty;
                 if (preValueSource.Id != new Guid("9FFD217D-C8DF-4A59-9C9A-690A6F389DC4")) //No prevalues
                 {
@@ -285,6 +285,14 @@ namespace Umbraco.Forms.UI.Usercontrols
                 return string.Concat(" type=\"", typeId, "\" crud=\"", Convert.ToInt32(supportsCrud), "\" ");
             }
             return string.Empty;
+        }
+
+        /// <summary>
+        /// The field's prevalue source; a field without one is edited as one with no prevalues.
+        /// </summary>
+        private static FieldPreValueSource PreValueSourceOf(Field f)
+        {
+            return f.PreValueSource ?? FieldPreValueSource.GetDefaultProvider();
         }
 
         /// <summary>
@@ -305,7 +313,7 @@ namespace Umbraco.Forms.UI.Usercontrols
         {
             if (fld.FieldType.SupportsPrevalues)
             {
-                if (typeof(IFieldPreValueCrudSupport).IsAssignableFrom((fld.PreValueSource ?? FieldPreValueSource.GetDefaultProvider()).Type.GetType()))
+                if (typeof(IFieldPreValueCrudSupport).IsAssignableFrom(PreValueSourceOf(fld).Type.GetType()))
                 {
                     //supports prevalue creation and editing
                     return string.Empty;
